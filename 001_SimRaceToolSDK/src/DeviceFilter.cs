@@ -1,0 +1,11 @@
+namespace SimRaceTool.SDK
+{
+    /// <summary>
+    /// Vendor and product ids to match a device against; zero is the default for both.
+    /// </summary>
+    public class DeviceFilter
+    {
+        public int vid = 0;
+        public int pid = 0;
+    }
+}

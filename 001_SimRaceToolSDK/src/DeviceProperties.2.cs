@@ -1,0 +1,12 @@
+namespace SimRaceTool.SDK
+{
+    /// <summary>
+    /// USB identity of a device: vendor id, product id and release number.
+    /// </summary>
+    public class DeviceProperties
+    {
+        public int VendorId { get; set; }
+        public int ProductId { get; set; }
+        public int ReleaseNumber { get; set; }
+    }
+}

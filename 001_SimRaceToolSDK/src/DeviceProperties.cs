@@ -1,0 +1,12 @@
+namespace SimRaceTool.SDK
+{
+    /// <summary>
+    /// Plain holder for vendor, product and release numbers. Nothing here checks their range.
+    /// </summary>
+    public class DeviceProperties
+    {
+        public int VendorId { get; set; }
+        public int ProductId { get; set; }
+        public int ReleaseNumber { get; set; }
+    }
+}

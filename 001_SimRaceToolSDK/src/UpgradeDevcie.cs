@@ -1,0 +1,141 @@
+using HidApiWarpper;
+using SimRaceTool.SDK.Commands;
+using SimRaceTool.SDK.Interface;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using System.Timers;
+
+namespace SimRaceTool.SDK
+{
+    internal class UpgradeDevcie
+    {
+        #region [Field]
+
+        private static readonly Lazy<UpgradeDevcie> lazy = new Lazy<UpgradeDevcie>(() => new UpgradeDevcie());
+
+        public HidDevice Device;
+
+        private readonly Queue<RequestCommand> Queue = new Queue<RequestCommand>();
+
+        private RequestCommand CurrentCommand;
+
+        private readonly Timer TimeoutTimer;
+
+        public static UpgradeDevcie Instance => lazy.Value;
+
+        public List<DeviceFilter> Filters { get; } = new List<DeviceFilter>();
+
+        private UpgradeDevcie()
+        {
+            TimeoutTimer = new Timer(5000);
+            TimeoutTimer.Elapsed += new ElapsedEventHandler((s, e) =>
+            {
+                if (CurrentCommand != null)
+                {
+                    Queue.Clear();
+                    CurrentCommand.OnError?.Invoke(1);
+                    CurrentCommand = null;
+                }
+            });
+            TimeoutTimer.Enabled = true;
+            TimeoutTimer.AutoReset = false;
+            TimeoutTimer.Stop();
+        }
+
+        #endregion [Field]
+
+        #region [Public_Method]
+        public void SearchDevice()
+        {
+            HidDevice temp = null;
+
+            foreach (var filter in Filters)
+            {
+                temp = DeviceHelper.FindDevice(filter.vid, filter.pid, 0xFF00, 0x01);
+                if (temp != null) break;
+            }
+
+            if (temp != null && Device == null)
+            {
+                Device = temp;
+
+                Read();
+                Write();
+
+                SimApi.DeviceConnectionChanged?.Invoke(DeviceType.UPGRADE, true);
+            }
+
+            if (temp == null && Device != null)
+            {
+                Device = null;
+                Queue.Clear();
+
+                SimApi.DeviceConnectionChanged?.Invoke(DeviceType.UPGRADE, false);
+            }
+        }
+
+        public void ExitUpgradeMode()
+        {
+            Write(new RequestCommand(new byte[] { 0x01, 0x83, 0x00 }));
+        }
+        #endregion [Public_Method]
+
+        #region [Private_Method]
+
+        private async void Read()
+        {
+            while (Device != null)
+            {
+                var report = await Task.Run(() =>
+                {
+                    var buffer = new byte[0x3F];
+                    Device.ReadTimeout(buffer, 5000);
+                    return buffer;
+                });
+
+                if (report[0] == 0x01 && CurrentCommand != null)
+                {
+                    CurrentCommand.Callback?.Invoke(report[1]);
+                    CurrentCommand = null;
+                    TimeoutTimer.Stop();
+                }
+            }
+        }
+
+        private async void Write()
+        {
+            Queue.Clear();
+            CurrentCommand = null;
+
+            while (Device != null)
+            {
+                if (CurrentCommand != null || Queue.Count <= 0)
+                {
+                    await Task.Delay(1);
+                    continue;
+                }
+
+                CurrentCommand = Queue.Dequeue();
+
+                try
+                {
+                    Device.Write(CurrentCommand.Data);
+                }
+                catch { }
+
+                TimeoutTimer.Start();
+
+                await Task.Delay(CurrentCommand.WaitTime);
+            }
+        }
+
+        public void Write(RequestCommand command)
+        {
+            Queue.Enqueue(command);
+        }
+        #endregion [Private_Method]
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows;
+
+namespace SimRaceTool.Update
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            bool restart = false;
+            if (e.Args.Length > 0)
+            {
+                bool.TryParse(e.Args[0], out restart);
+            }
+
+            do
+            {
+            } while (Process.GetProcessesByName("SimRaceTool").Length != 0);
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SimRaceTool", "UpdateTemp");
+            if (Directory.Exists(temp))
+            {
+                CopyFiles(temp, baseDirectory);
+                Directory.Delete(temp, true);
+            }
+
+            if (restart)
+            {
+                Process.Start(Path.Combine(baseDirectory, "SimRaceTool.exe"));
+            }
+
+
+            Shutdown();
+        }
+
+
+        private static void KillProcess(string name)
+        {
+            Process[] process = Process.GetProcesses();
+            Process? p = process.FirstOrDefault(o => o.ProcessName.ToUpper().Equals(name.ToUpper()));
+            if (p != null)
+            {
+                p.Kill();
+            }
+        }
+
+        private static void CopyFiles(string sourceDir, string targetDir)
+        {
+            Directory.CreateDirectory(targetDir);
+
+            foreach (var item in Directory.GetFiles(sourceDir))
+            {
+                try
+                {
+                    var file = Path.GetFileName(item);
+                    if (file.Equals("SimRaceTool.exe"))
+                    {
+                        var newVersion = FileVersionInfo.GetVersionInfo(item).FileVersion;
+                        if (newVersion != null)
+                        {
+                            //更改注册表中的版本号
+                            var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\Uninstall\SimRaceTool";
+                            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registryKey, true))
+                            {
+                                key?.SetValue("DisplayVersion", newVersion);
+                            }
+                        }
+                    }
+                    File.Copy(item, Path.Combine(targetDir, Path.GetFileName(item)), true);
+                }
+                catch (Exception ex)
+                {
+                    LogUtil.LogWrite(ex);
+                }
+            }
+
+            foreach (string subDir in Directory.GetDirectories(sourceDir))
+            {
+                CopyFiles(subDir, Path.Combine(targetDir, Path.GetFileName(subDir)));
+            }
+        }
+    }
+}

@@ -1,0 +1,155 @@
+using Newtonsoft.Json.Linq;
+using SimRaceTool.SDK;
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace SimRaceTool.Desktop
+{
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        public App()
+        {
+            Startup += (sender, e) =>
+            {
+                DispatcherUnhandledException += (s, b) =>
+                {
+                    try
+                    {
+                        b.Handled = true;
+                        MessageBox.Show($"捕获异常：{b.Exception}");
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show($"捕获异常时发生错误: {ex}");
+                    }
+                };
+                TaskScheduler.UnobservedTaskException += (s, d) =>
+                {
+                    MessageBox.Show($"捕获线程内异常：{d.Exception}");
+                    d.SetObserved();
+                };
+                AppDomain.CurrentDomain.UnhandledException += (s, h) =>
+                {
+                    StringBuilder msg = new StringBuilder();
+                    if (h.IsTerminating)
+                        msg.Append("程序即将终止");
+                    if (h.ExceptionObject is Exception ex)
+                    {
+                        msg.Append(ex);
+                    }
+                    else
+                        msg.Append(h.ExceptionObject);
+                    MessageBox.Show(msg.ToString());
+                };
+            };
+        }
+        static System.Threading.Mutex mutex;
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            mutex = new Mutex(true, "71684fbe-38e3-4680-8108-eb5e767ff146", out bool ret);
+            if (!ret)
+            {
+                BringExistingInstanceToFront();
+                Environment.Exit(0);
+            }
+            base.OnStartup(e);
+
+            InitializeLanguage();
+            Resources.MergedDictionaries.Clear();
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/Themes/DefaultTheme.xaml", UriKind.Relative) });
+        }
+
+        static void InitializeLanguage()
+        {
+            var settings = Properties.Settings.Default;
+            string lang = settings.Language;
+            if (string.IsNullOrEmpty(lang))
+            {
+                lang = CultureInfo.CurrentUICulture.Name;
+                if (lang.StartsWith("zh"))
+                {
+                    lang = "zh-CN";
+                }
+                else if (lang.StartsWith("pt"))
+                {
+                    lang = "pt-PT";
+                }
+                else if (lang.StartsWith("pl"))
+                {
+                    lang = "pl-PL";
+                }
+                else if (lang.StartsWith("sv"))
+                {
+                    lang = "sv";
+                }
+                else if (lang.StartsWith("no"))
+                {
+                    lang = "no";
+                }
+                else if (lang.StartsWith("da"))
+                {
+                    lang = "da";
+                }
+                else if (lang.StartsWith("ru"))
+                {
+                    lang = "ru";
+                }
+                else
+                {
+                    lang = "en-US";
+                }
+                settings.Language = lang;
+                settings.Save();
+            }
+            Properties.ResourcesManager.Instance.ChangeCulture(lang);
+        }
+        protected override void OnExit(ExitEventArgs e)
+        {
+            base.OnExit(e);
+            string currDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string cacheDir = Path.Combine(currDir, "SimRaceTool", "UpdateTemp");
+            if (Directory.Exists(cacheDir))
+            {
+                ProcessStartInfo processin = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update.exe"));
+                processin.UseShellExecute = true;
+                processin.ArgumentList.Add(Properties.Settings.Default.Reboot.ToString());
+                Process.Start(processin);
+            }
+        }
+        private const int SW_SHOWNOMAL = 1;
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+        [DllImport("user32.dll", EntryPoint = "ShowWindowAsync")]
+        private static extern bool ShowWindowAsync(IntPtr hWnd, int nCmdShow);
+        private void BringExistingInstanceToFront()
+        {
+            Process current = Process.GetCurrentProcess();
+            var processes = Process.GetProcessesByName(current.ProcessName);
+
+            foreach (var process in processes)
+            {
+                if (process.Id != current.Id)
+                {
+                    IntPtr half = process.MainWindowHandle;
+                    if (half == IntPtr.Zero)
+                        break;
+                    ShowWindowAsync(half, SW_SHOWNOMAL);
+                    SetForegroundWindow(half);
+                    break;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PrileVik.V1.Infra
+{
+    public enum ShakerType
+    {
+        ChA,
+        ChB
+    }
+}
