@@ -2,7 +2,7 @@ using HidApiWarpper;
 
 namespace SimRaceTool.SDK
 {
-    public class DeviceFilter
+    public partial class DeviceFilter
     {
         public int VID;
         public int PID;

@@ -1,5 +1,4 @@
 using System;
-using SimRaceTool.SDK.Interface;
 
 namespace SimRaceTool.SDK
 {

@@ -66,6 +66,16 @@ public class HidDevice
     }
 
     /// <summary>
+    /// Opens the device by the path its enumeration gave; returns false when it cannot be opened.
+    /// </summary>
+    public bool Connect()
+    {
+        m_DevicePtr = HidApi.hid_open_path(m_DeviceInfo.path);
+        m_IsConnected = m_DevicePtr != IntPtr.Zero;
+        return m_IsConnected;
+    }
+
+    /// <summary>
     /// Returns false when there is no open handle, so a second call never closes the same handle
     /// twice.
     /// </summary>

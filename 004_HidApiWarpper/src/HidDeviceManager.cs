@@ -1,3 +1,5 @@
+using System.Runtime.InteropServices;
+
 namespace HidApiWarpper;
 
 public class HidDeviceManager
@@ -22,6 +24,30 @@ public class HidDeviceManager
         HidApi.hid_init();
     }
     
+    /// <summary>
+    /// Unopened devices matching vid and pid (0 matches any). The native list is kept until the
+    /// finalizer, because each device's path points into it.
+    /// </summary>
+    public List<HidDevice> SearchDevices(int vid, int pid)
+    {
+        var devices = new List<HidDevice>();
+        var enumeration = HidApi.hid_enumerate((ushort)vid, (ushort)pid);
+        if (enumeration == IntPtr.Zero)
+        {
+            return devices;
+        }
+
+        devicesEnumerations.Add(enumeration);
+        for (var node = enumeration; node != IntPtr.Zero && devices.Count < MAX_DEVICE_COUNT;)
+        {
+            var info = Marshal.PtrToStructure<HidDeviceInfo>(node);
+            devices.Add(new HidDevice(info, IntPtr.Zero));
+            node = info.next;
+        }
+
+        return devices;
+    }
+
     /// <summary>
     /// Every stored enumeration list is freed before hid_exit, which frees the library's static
     /// data. Keep that order.

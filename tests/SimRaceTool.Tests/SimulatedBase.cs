@@ -1,0 +1,95 @@
+using System.Runtime.InteropServices;
+using SimRaceTool.SDK;
+
+namespace SimRaceTool.Tests;
+
+/// <summary>
+/// The hardware side of stubs/hidapi, which runs inside the test process, and the connect steps the
+/// desktop takes (MainWindow.xaml.cs): every test that talks to the base goes through here.
+/// </summary>
+internal static class SimulatedBase
+{
+    public const int Base = 0, Shifter = 1, Handbrake = 2;
+    public static readonly string LogPath = Path.GetTempFileName();
+
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    [DllImport("hidapi")]
+    public static extern void hidsim_set_input(int device, int iface, byte[] data, int length);
+
+    [DllImport("hidapi")]
+    public static extern void hidsim_set_plugged(int device, int plugged);
+
+    static SimulatedBase()
+    {
+        setenv("HIDAPI_STUB_LOG", LogPath, 1);
+    }
+
+    /// <summary>Reports the base received since the log was last cleared, as upper-case hex.</summary>
+    public static string[] Log => File.ReadAllLines(LogPath);
+
+    public static void ClearLog() => File.WriteAllText(LogPath, "");
+
+    public static readonly List<DeviceFilter> Filters =
+    [
+        new DeviceFilter { VID = 14054, PID = 16399 },
+        new DeviceFilter { VID = 14054, PID = 16398, IsBootMode = true },
+    ];
+
+    /// <summary>Connects the base through DeviceManager, as the desktop does, unless it is.</summary>
+    public static DeviceManager Connect()
+    {
+        var manager = DeviceManager.Instance;
+        if (!manager.IsMotorConnected)
+        {
+            manager.SetDeviceFilter(Filters);
+            Await(DeviceConnectionState.CONNECTED, manager.FindDevices);
+        }
+        return manager;
+    }
+
+    /// <summary>Runs action and waits for the connection state it brings.</summary>
+    public static void Await(DeviceConnectionState state, Action action)
+    {
+        var done = new TaskCompletionSource();
+        void Handler(DeviceConnectionState s)
+        {
+            if (s == state) done.TrySetResult();
+        }
+        DeviceManager.Instance.DeviceConnectionChanged += Handler;
+        try
+        {
+            action();
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(5)), $"no {state}");
+        }
+        finally
+        {
+            DeviceManager.Instance.DeviceConnectionChanged -= Handler;
+        }
+    }
+
+    /// <summary>Runs action and waits for the property it makes the base report.</summary>
+    public static void Await(DeviceProperty property, Action action)
+    {
+        var done = new TaskCompletionSource();
+        void Handler(DeviceProperty p)
+        {
+            if (p == property) done.TrySetResult();
+        }
+        DeviceManager.Instance.DevicePropertyChanged += Handler;
+        try
+        {
+            action();
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(5)), $"no {property}");
+        }
+        finally
+        {
+            DeviceManager.Instance.DevicePropertyChanged -= Handler;
+        }
+    }
+}
+
+/// <summary>One simulated base and one DeviceManager per process: its tests run one at a time.</summary>
+[CollectionDefinition("SimulatedBase", DisableParallelization = true)]
+public class SimulatedBaseCollection;
