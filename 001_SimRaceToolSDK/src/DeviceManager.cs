@@ -15,6 +15,16 @@ public class DeviceManager
 
     private static readonly HttpClient HttpClient = new();
 
+    /// <summary>
+    /// The firmware server that update checks and upgrades ask for a device's version and image.
+    /// </summary>
+    public static string FirmwareServer { get; set; } = "http://203.0.113.10:8090";
+
+    /// <summary>
+    /// The host of the version and image files that GetVersionUrl and GetFirmwareUrl name.
+    /// </summary>
+    public static string FirmwareFileServer { get; set; } = "https://firmware.example";
+
     private DeviceManager()
     {
     }
@@ -289,7 +299,7 @@ public class DeviceManager
     {
         try
         {
-            var url = "http://203.0.113.10:8090/classifyType/getDriverByVPid";
+            var url = $"{FirmwareServer}/classifyType/getDriverByVPid";
             var query = new FormUrlEncodedContent(
                 new Dictionary<string, string>
                 {
@@ -375,9 +385,9 @@ public class DeviceManager
             {
                 // ignored
             }
-
-            complete.Invoke(false);
         }
+
+        complete.Invoke(false);
     }
     
     public async void CheckWheelUpdate(Action<bool> complete)
@@ -398,17 +408,31 @@ public class DeviceManager
             {
                 // ignored
             }
-
-            complete.Invoke(false);
         }
+
+        complete.Invoke(false);
     }
 
     public void CheckPedalsUpdate(Action<bool> complete)
     {
+        if (_MotorDevice == null)
+        {
+            complete.Invoke(false);
+            return;
+        }
+        var state = _MotorDevice.MotorState;
+        CheckUpdate([(Chip.PEDALS, _MotorDevice.VendorId, state.PedalsPID, state.PedalsVersion)], complete);
     }
 
     public void CheckHandbrakeUpdate(Action<bool> complete)
     {
+        if (_MotorDevice == null)
+        {
+            complete.Invoke(false);
+            return;
+        }
+        var state = _MotorDevice.MotorState;
+        CheckUpdate([(Chip.HANDBRAKE, _MotorDevice.VendorId, state.HandbrakePID, state.HandbrakeVersion)], complete);
     }
 
     private static async void CheckUpdate(List<(Chip, int, int, Version)> list, Action<bool> complete)
@@ -469,7 +493,7 @@ public class DeviceManager
                     var list = new string?[] { versionInfo.Url2, versionInfo.Url };
                     var responses = new HttpResponseMessage[list.Length];
                     var bytesArray = new byte[list.Length][];
-                    var totalLength = 1L;
+                    var totalLength = 0L;
                     var bytesReceived = 0.0;
 
                     for (var i = 0; i < list.Length; i++)
@@ -507,7 +531,11 @@ public class DeviceManager
                             bytesArray[i] = writeStream.ToArray();
                         }
                     }
-                    
+
+                    if (bytesArray.All(bytes => bytes == null))
+                    {
+                        throw new Exception();
+                    }
 
                     if (_MotorDevice != null && !_MotorDevice.IsBootMode)
                     {
@@ -597,6 +625,10 @@ public class DeviceManager
                             }
                         }
                     }
+                    else
+                    {
+                        throw new Exception();
+                    }
                 }
                 catch (Exception)
                 {
@@ -606,10 +638,53 @@ public class DeviceManager
 
                 complete.Invoke(0);
             }
+            else
+            {
+                complete.Invoke(1);
+            }
         });
     }
 
     public void UpdateWheel(Action<double> progress, Action<int> complete)
+    {
+        Update(async device =>
+        {
+            var versionInfo =
+                await LoadVersion(device.VendorId, device.MotorState.WheelPID)
+                ?? throw new Exception();
+            return new List<(int, int, string, Chip)>(1)
+            {
+                (device.VendorId, device.MotorState.WheelPID,
+                 versionInfo.Url ?? throw new Exception(), Chip.WHEEL)
+            };
+        }, progress, complete);
+    }
+
+    public void UpdatePedals(Action<double> progress, Action<int> complete)
+    {
+        // The pedals image goes through the wheel's commands, as the older DeviceUpgrader sends it.
+        Update(device => Task.FromResult(new List<(int, int, string, Chip)>(1)
+        {
+            (device.VendorId, device.MotorState.PedalsPID,
+             GetFirmwareUrl(Chip.PEDALS, device.VendorId, device.MotorState.PedalsPID), Chip.WHEEL)
+        }), progress, complete);
+    }
+
+    public void UpdateHandbrake(Action<double> progress, Action<int> complete)
+    {
+        Update(device => Task.FromResult(new List<(int, int, string, Chip)>(1)
+        {
+            (device.VendorId, device.MotorState.HandbrakePID,
+             GetFirmwareUrl(Chip.HANDBRAKE, device.VendorId, device.MotorState.HandbrakePID), Chip.HANDBRAKE)
+        }), progress, complete);
+    }
+
+    /// <summary>
+    /// Downloads the images of the (vid, pid, url, chip) list, switches the base to boot mode and
+    /// flashes each image with its chip's commands.
+    /// </summary>
+    private void Update(Func<MotorDevice, Task<List<(int, int, string, Chip)>>> getList,
+        Action<double> progress, Action<int> complete)
     {
         Task.Run(async () =>
         {
@@ -617,14 +692,7 @@ public class DeviceManager
             {
                 try
                 {
-                    var versionInfo =
-                        await LoadVersion(_MotorDevice.VendorId, _MotorDevice.MotorState.WheelPID)
-                        ?? throw new Exception();
-                    var list = new List<(int, int, string, Chip)>(1)
-                    {
-                        (_MotorDevice.VendorId, _MotorDevice.MotorState.WheelPID,
-                         versionInfo.Url ?? throw new Exception(), Chip.WHEEL)
-                    };
+                    var list = await getList(_MotorDevice);
                     var bytesArray = new byte[list.Count][];
                 
                     double totalCount = 0;
@@ -705,6 +773,10 @@ public class DeviceManager
                         }
                         _MotorDevice.WriteFirmwareComplete(GetCompleteCmd(Chip.MCU));
                     }
+                    else
+                    {
+                        throw new Exception();
+                    }
                 }
                 catch (Exception)
                 {
@@ -714,15 +786,11 @@ public class DeviceManager
 
                 complete.Invoke(0);
             }
+            else
+            {
+                complete.Invoke(1);
+            }
         });
-    }
-
-    public void UpdatePedals(Action<double> progress, Action<int> complete)
-    {
-    }
-
-    public void UpdateHandbrake(Action<double> progress, Action<int> complete)
-    {
     }
 
     private static string GetVersionUrl(Chip chip, int vid, int pid)
@@ -737,40 +805,40 @@ public class DeviceManager
                         {
                             case 0xA000:
                             case 0xA001:
-                                return "https://firmware.example/update/SimRaceTool/vd_455_ver.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/vd_455_ver.bin";
                             case 0xA002:
                             case 0xA003:
-                                return "https://firmware.example/update/SimRaceTool/DP1X_2NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DP1X_2NM_455_VER.bin";
                             case 0xA004:
                             case 0xA005:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_4NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_4NM_455_VER.bin";
                             case 0xA006:
                             case 0xA007:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_4NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_4NM_455_VER.bin";
                             case 0xA008:
                             case 0xA009:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_6NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_6NM_455_VER.bin";
                             case 0xA00A:
                             case 0xA00B:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_8NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_8NM_455_VER.bin";
                             case 0xA00C:
                             case 0xA00D:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_10NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_10NM_455_VER.bin";
                             case 0xA00E:
                             case 0xA00F:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_15NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_15NM_455_VER.bin";
                             case 0xA010:
                             case 0xA011:
-                                return "https://firmware.example/update/SimRaceTool/DDW_NITRO_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DDW_NITRO_455_VER.bin";
                             case 0xA014:
                             case 0xA015:
-                                return "https://firmware.example/update/SimRaceTool/DDW_BRIVOTO_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DDW_BRIVOTO_455_VER.bin";
                             case 0xA016:
                             case 0xA017:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_10NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_10NM_455_VER.bin";
                             case 0xA018:
                             case 0xA019:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_15NM_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_15NM_455_VER.bin";
                         }
 
                         break;
@@ -779,13 +847,13 @@ public class DeviceManager
                         {
                             case 0x4002:
                             case 0x4003:
-                                return "https://firmware.example/update/SimRaceTool/VD10_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/VD10_455_VER.bin";
                             case 0x400C:
                             case 0x400D:
-                                return "https://firmware.example/update/SimRaceTool/VD4_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/VD4_455_VER.bin";
                             case 0x400E:
                             case 0x400F:
-                                return "https://firmware.example/update/SimRaceTool/VD6_455_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/VD6_455_VER.bin";
                         }
 
                         break;
@@ -804,13 +872,13 @@ public class DeviceManager
                             case 0xA017:
                             case 0xA018:
                             case 0xA019:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_582_VER.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_582_VER.bin";
                         }
 
                         break;
                 }
 
-                return "https://firmware.example/update/SimRaceTool/VD_582_VER.bin";
+                return $"{FirmwareFileServer}/update/SimRaceTool/VD_582_VER.bin";
             case Chip.WHEEL:
                 switch (pid)
                 {
@@ -818,15 +886,15 @@ public class DeviceManager
                     case 0xA004:
                         break;
                     case 0xA001:
-                        return "https://firmware.example/update/SimRaceTool/W_CS_R2_VER.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W_CS_R2_VER.bin";
                     case 0xA003:
-                        return "https://firmware.example/update/SimRaceTool/W_DS_R2_VER.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W_DS_R2_VER.bin";
                     case 0xA005:
-                        return "https://firmware.example/update/SimRaceTool/W_AS_VER.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W_AS_VER.bin";
                     case 0xA103:
-                        return "https://firmware.example/update/SimRaceTool/W000A_VER.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W000A_VER.bin";
                     case 0xA105:
-                        return "https://firmware.example/update/SimRaceTool/W000T_VER.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W000T_VER.bin";
                 }
 
                 break;
@@ -834,7 +902,7 @@ public class DeviceManager
                 switch (pid)
                 {
                     case 0x1001:
-                        return "https://firmware.example/update/SimRaceTool/PD_HM2_VER.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/PD_HM2_VER.bin";
                 }
 
                 break;
@@ -855,40 +923,40 @@ public class DeviceManager
                         {
                             case 0xA000:
                             case 0xA001:
-                                return "https://firmware.example/update/SimRaceTool/vd_455_fw.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/vd_455_fw.bin";
                             case 0xA002:
                             case 0xA003:
-                                return "https://firmware.example/update/SimRaceTool/DP1X_2NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DP1X_2NM_455_APP.bin";
                             case 0xA004:
                             case 0xA005:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_4NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_4NM_455_APP.bin";
                             case 0xA006:
                             case 0xA007:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_4NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_4NM_455_APP.bin";
                             case 0xA008:
                             case 0xA009:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_6NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_6NM_455_APP.bin";
                             case 0xA00A:
                             case 0xA00B:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_8NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_8NM_455_APP.bin";
                             case 0xA00C:
                             case 0xA00D:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_10NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_10NM_455_APP.bin";
                             case 0xA00E:
                             case 0xA00F:
-                                return "https://firmware.example/update/SimRaceTool/DM1X_15NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1X_15NM_455_APP.bin";
                             case 0xA010:
                             case 0xA011:
-                                return "https://firmware.example/update/SimRaceTool/DDW_NITRO_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DDW_NITRO_455_APP.bin";
                             case 0xA014:
                             case 0xA015:
-                                return "https://firmware.example/update/SimRaceTool/DDW_BRIVOTO_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DDW_BRIVOTO_455_APP.bin";
                             case 0xA016:
                             case 0xA017:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_10NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_10NM_455_APP.bin";
                             case 0xA018:
                             case 0xA019:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_15NM_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_15NM_455_APP.bin";
                         }
 
                         break;
@@ -897,13 +965,13 @@ public class DeviceManager
                         {
                             case 0x4002:
                             case 0x4003:
-                                return "https://firmware.example/update/SimRaceTool/VD10_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/VD10_455_APP.bin";
                             case 0x400C:
                             case 0x400D:
-                                return "https://firmware.example/update/SimRaceTool/VD4_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/VD4_455_APP.bin";
                             case 0x400E:
                             case 0x400F:
-                                return "https://firmware.example/update/SimRaceTool/VD6_455_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/VD6_455_APP.bin";
                         }
 
                         break;
@@ -922,13 +990,13 @@ public class DeviceManager
                             case 0xA017:
                             case 0xA018:
                             case 0xA019:
-                                return "https://firmware.example/update/SimRaceTool/DM1T_582_APP.bin";
+                                return $"{FirmwareFileServer}/update/SimRaceTool/DM1T_582_APP.bin";
                         }
 
                         break;
                 }
 
-                return "https://firmware.example/update/SimRaceTool/VD_582_APP.bin";
+                return $"{FirmwareFileServer}/update/SimRaceTool/VD_582_APP.bin";
             case Chip.WHEEL:
                 switch (pid)
                 {
@@ -936,23 +1004,24 @@ public class DeviceManager
                     case 0xA004:
                         break;
                     case 0xA001:
-                        return "https://firmware.example/update/SimRaceTool/W_CS_R2_APP.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W_CS_R2_APP.bin";
                     case 0xA003:
-                        return "https://firmware.example/update/SimRaceTool/W_DS_R2_APP.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W_DS_R2_APP.bin";
                     case 0xA005:
-                        return "https://firmware.example/update/SimRaceTool/W_AS_APP.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W_AS_APP.bin";
                     case 0xA103:
-                        return "https://firmware.example/update/SimRaceTool/W000A_APP.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W000A_APP.bin";
                     case 0xA105:
-                        return "https://firmware.example/update/SimRaceTool/W000T_APP.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/W000T_APP.bin";
                 }
 
                 break;
             case Chip.PEDALS:
                 switch (pid)
                 {
+                    case 0x1001:
                     case 0x1000:
-                        return "https://firmware.example/update/SimRaceTool/PD_HM2_APP.bin";
+                        return $"{FirmwareFileServer}/update/SimRaceTool/PD_HM2_APP.bin";
                 }
 
                 break;

@@ -41,3 +41,24 @@ motorData = new TaskCompletionSource();
 manager.ReadMotorData();
 await motorData.Task.WaitAsync(TimeSpan.FromSeconds(5));
 Console.WriteLine($"Max angle read back {manager.GetMotorData()!.MaxAngle}°");
+
+// Given the address of the firmware stand-in (stubs/HttpServer), checks for a motor update there
+// and runs it.
+if (args.Length > 0)
+{
+    DeviceManager.FirmwareServer = DeviceManager.FirmwareFileServer = args[0];
+    var check = new TaskCompletionSource<bool>();
+    manager.CheckMotorUpdate(r => check.TrySetResult(r));
+    Console.WriteLine($"Motor update available: {await check.Task.WaitAsync(TimeSpan.FromSeconds(10))}");
+
+    var done = new TaskCompletionSource<int>();
+    manager.UpdateMotor(p => Console.Write($"\rUpgrading {p:F0}%"), r => done.TrySetResult(r));
+    // The base leaves and comes back under its boot PID; the desktop calls FindDevices on each USB
+    // change.
+    while (!(done.Task.IsCompleted && manager.IsMotorConnected && !manager.IsBootMode))
+    {
+        manager.FindDevices();
+        await Task.Delay(20);
+    }
+    Console.WriteLine($"\nUpgrade result {done.Task.Result} (0 ok)");
+}
