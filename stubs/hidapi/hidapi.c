@@ -124,6 +124,8 @@ static void setup(void)
 	state[22] = 1; put16(state + 23, 0xA109); state[25] = 3; state[26] = 1;
 	state[32] = 35; state[33] = 4; state[34] = 1;
 	state[35] = 10; state[36] = 12; state[37] = 0;
+	/* a shifter on the base: connected, state 1, PID 0x9003, version 1.0 */
+	state[11] = 1; state[12] = 1; put16(state + 13, 0x9003); state[15] = 0; state[16] = 1;
 }
 
 static void log_report(const unsigned char *data, size_t length)
@@ -249,6 +251,7 @@ static void handle(struct device *d, struct iface *in, const unsigned char *data
 		}
 	} else if (data[1] == 0xFD && data[2] == 0x0B) {
 		in->streaming = 1;
+		pthread_cond_broadcast(&changed);
 	} else if (data[1] == 0xFE && data[2] == 0x01) {
 		d->boot = 1;
 		reenumerate(d);

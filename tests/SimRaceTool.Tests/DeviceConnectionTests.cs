@@ -24,4 +24,29 @@ public class DeviceConnectionTests
         Assert.Equal(0x400F, manager.GetMotorProductId());
         Assert.Equal(new Version(1, 5), manager.GetMotorVersion());
     }
+
+    [Fact]
+    public void FindDevicesDropsTheUnpluggedBaseAndConnectsItWhenItIsBack()
+    {
+        var manager = SimulatedBase.Connect();
+        var states = new List<DeviceConnectionState>();
+        manager.DeviceConnectionChanged += states.Add;
+        try
+        {
+            SimulatedBase.hidsim_set_plugged(SimulatedBase.Base, 0);
+            manager.FindDevices();
+            Assert.False(manager.IsMotorConnected);
+            Assert.Null(manager.GetMotorState());
+
+            SimulatedBase.hidsim_set_plugged(SimulatedBase.Base, 1);
+            manager.FindDevices();
+        }
+        finally
+        {
+            manager.DeviceConnectionChanged -= states.Add;
+        }
+
+        Assert.Equal([DeviceConnectionState.DISCONNECTING, DeviceConnectionState.DISCONNECTED, DeviceConnectionState.CONNECTED], states);
+        SimulatedBase.Await(DeviceProperty.MOTOR_STATE, manager.ReadDeviceState);
+    }
 }

@@ -24,6 +24,9 @@ internal static class SimulatedBase
     static SimulatedBase()
     {
         setenv("HIDAPI_STUB_LOG", LogPath, 1);
+        // The base's three blocking read loops take pool threads; on two cores the queue writer
+        // would wait seconds for one (notes: SDK threads and timing).
+        ThreadPool.SetMinThreads(16, 16);
     }
 
     /// <summary>Reports the base received since the log was last cleared, as upper-case hex.</summary>
