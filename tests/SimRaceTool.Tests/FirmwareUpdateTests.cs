@@ -16,7 +16,6 @@ public class FirmwareUpdateTests : IDisposable
 
     public FirmwareUpdateTests()
     {
-        ThreadPool.SetMinThreads(16, 16);
         server = new StubHttpServer(root);
         DeviceManager.FirmwareServer = DeviceManager.FirmwareFileServer = server.BaseAddress.TrimEnd('/');
         manager = SimulatedBase.Connect();
