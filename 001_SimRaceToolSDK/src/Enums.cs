@@ -131,4 +131,27 @@ public enum InputButton
     RS_DOWN,
     RS_LEFT,
     RS_RIGHT,
+    /// <summary>
+    /// Buttons from here on the desktop reads and no report fills: an absent button reads as released.
+    /// </summary>
+    GEAR_9,
+    GEAR_N,
+    GEAR_S1,
+    GEAR_S2,
+    HT_1,
+    HT_2,
+    HT_3,
+    HT_4,
+    HT_7,
+    HT_8,
+    HT_9,
+    HT_10,
+    HT_11,
+    HT_12,
+    HT_13,
+    HT_14,
+    DPAD_LEFT_TOP,
+    DPAD_RIGHT_TOP,
+    DPAD_RIGHT_BOTTOM,
+    DPAD_LEFT_BOTTOM,
 }

@@ -73,7 +73,7 @@ namespace SimRaceTool.Desktop
 
         static void InitializeLanguage()
         {
-            var settings = Properties.Settings.Default;
+            var settings = global::SimRaceTool.Desktop.Properties.Settings.Default;
             string lang = settings.Language;
             if (string.IsNullOrEmpty(lang))
             {
@@ -113,7 +113,7 @@ namespace SimRaceTool.Desktop
                 settings.Language = lang;
                 settings.Save();
             }
-            Properties.ResourcesManager.Instance.ChangeCulture(lang);
+            global::SimRaceTool.Desktop.Properties.ResourcesManager.Instance.ChangeCulture(lang);
         }
         protected override void OnExit(ExitEventArgs e)
         {
@@ -124,7 +124,7 @@ namespace SimRaceTool.Desktop
             {
                 ProcessStartInfo processin = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update.exe"));
                 processin.UseShellExecute = true;
-                processin.ArgumentList.Add(Properties.Settings.Default.Reboot.ToString());
+                processin.ArgumentList.Add(global::SimRaceTool.Desktop.Properties.Settings.Default.Reboot.ToString());
                 Process.Start(processin);
             }
         }

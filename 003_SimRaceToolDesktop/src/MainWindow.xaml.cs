@@ -2,6 +2,7 @@ using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Regions;
 using SimRaceTool.Desktop.Data;
+using SimRaceTool.Desktop.Device;
 using SimRaceTool.Desktop.Pages;
 using SimRaceTool.Desktop.Utils;
 using SimRaceTool.SDK;
@@ -258,6 +259,9 @@ namespace SimRaceTool.Desktop
         {
             DeviceManager manager = DeviceManager.Instance;
             manager.FindDevices();
+            // The stand-alone USB shifter and handbrake are found on the same plug changes.
+            ShiftDevice.Instance.SearchDevice();
+            HandbrakeDevice.Instance.SearchDevice();
         }
     }
 }

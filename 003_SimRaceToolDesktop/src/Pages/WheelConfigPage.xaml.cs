@@ -4,7 +4,6 @@ namespace SimRaceTool.Desktop.Pages
     using System.Windows;
     using System.Windows.Controls;
     using SimRaceTool.Desktop.ViewModels;
-    using MessageBox = UI.MessageBox;
 
     /// <summary>
     /// WheelConfigPage.xaml 的交互逻辑

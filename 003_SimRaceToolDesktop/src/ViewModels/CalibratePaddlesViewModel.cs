@@ -29,12 +29,12 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (o)
             {
-                case DeviceProperty.InputData:
+                case DeviceProperty.MOTOR_INPUT:
                     {
                         SetInputData();
                         break;
                     }
-                case DeviceProperty.PedalsData:
+                case DeviceProperty.PEDALS_DATA:
                     {
                         SetPaddlesData();
                         break;

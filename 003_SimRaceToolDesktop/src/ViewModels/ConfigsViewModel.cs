@@ -50,7 +50,7 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             // Only a product id change can alter which configs match, so other property changes
             // are ignored.
-            if (property == DeviceProperty.VidPidChanged)
+            if (property == DeviceProperty.MOTOR_STATE)
             {
                 SetState();
             }

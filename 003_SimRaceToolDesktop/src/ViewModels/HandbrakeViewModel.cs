@@ -65,10 +65,10 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (obj)
             {
-                case DeviceProperty.SystemParam:
+                case DeviceProperty.MOTOR_STATE:
                     SetState();
                     break;
-                case DeviceProperty.HandbrakeData:
+                case DeviceProperty.HANDBRAKE_DATA:
                     SetData();
                     break;
             }

@@ -1,4 +1,3 @@
-using NingSoft.F1TelemetryAdapter;
 using Prism.Commands;
 using Prism.Mvvm;
 using SimRaceTool.Desktop.Device;
@@ -182,17 +181,17 @@ namespace SimRaceTool.Desktop.ViewModels
         /// </summary>
         private readonly InputButton[] GearSequence =
         [
-            InputButton.GearR,
-            InputButton.Gear1,
-            InputButton.Gear2,
-            InputButton.Gear3,
-            InputButton.Gear4,
-            InputButton.Gear5,
-            InputButton.Gear6,
-            InputButton.Gear7,
-            InputButton.Gear8,
-            InputButton.GearS1,
-            InputButton.GearS2,
+            InputButton.GEAR_R,
+            InputButton.GEAR_1,
+            InputButton.GEAR_2,
+            InputButton.GEAR_3,
+            InputButton.GEAR_4,
+            InputButton.GEAR_5,
+            InputButton.GEAR_6,
+            InputButton.GEAR_7,
+            InputButton.GEAR_8,
+            InputButton.GEAR_S1,
+            InputButton.GEAR_S2,
         ];
 
         /// <summary>
@@ -327,14 +326,14 @@ namespace SimRaceTool.Desktop.ViewModels
             {
                 Buttons.Add(new ButtonItem(button));
             }
-            Buttons.Add(new ButtonItem(InputButton.HT7));
-            Buttons.Add(new ButtonItem(InputButton.HT8));
-            Buttons.Add(new ButtonItem(InputButton.HT9));
-            Buttons.Add(new ButtonItem(InputButton.HT10));
-            Buttons.Add(new ButtonItem(InputButton.HT11));
-            Buttons.Add(new ButtonItem(InputButton.HT12));
-            Buttons.Add(new ButtonItem(InputButton.HT13));
-            Buttons.Add(new ButtonItem(InputButton.HT14));
+            Buttons.Add(new ButtonItem(InputButton.HT_7));
+            Buttons.Add(new ButtonItem(InputButton.HT_8));
+            Buttons.Add(new ButtonItem(InputButton.HT_9));
+            Buttons.Add(new ButtonItem(InputButton.HT_10));
+            Buttons.Add(new ButtonItem(InputButton.HT_11));
+            Buttons.Add(new ButtonItem(InputButton.HT_12));
+            Buttons.Add(new ButtonItem(InputButton.HT_13));
+            Buttons.Add(new ButtonItem(InputButton.HT_14));
 
             for (int i = 0; i < 16; i++)
             {
@@ -483,19 +482,19 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (property)
             {
-                case DeviceProperty.MotorInput:
+                case DeviceProperty.MOTOR_INPUT:
                     SetMotorInput();
                     break;
-                case DeviceProperty.PedalsInput:
+                case DeviceProperty.PEDALS_INPUT:
                     SetPedalsInput();
                     break;
-                case DeviceProperty.MotorState:
+                case DeviceProperty.MOTOR_STATE:
                     SetMotorState();
                     break;
-                case DeviceProperty.MotorData:
+                case DeviceProperty.MOTOR_DATA:
                     SetMotorData();
                     break;
-                case DeviceProperty.PedalsData:
+                case DeviceProperty.PEDALS_DATA:
                     SetPedalsData();
                     break;
             }
@@ -615,14 +614,14 @@ namespace SimRaceTool.Desktop.ViewModels
                 RP = (int)Math.Round(data.RP * 100f / 65535);
                 // TryGetValue leaves false for a button missing from the dictionary, so an absent
                 // key reads as released.
-                data.Buttons.TryGetValue(InputButton.DpadLeftTop, out bool dpad_lt);
-                data.Buttons.TryGetValue(InputButton.DpadRightTop, out bool dpad_rt);
-                data.Buttons.TryGetValue(InputButton.DpadRightBottom, out bool dpad_rb);
-                data.Buttons.TryGetValue(InputButton.DpadLeftBottom, out bool dpad_lb);
-                data.Buttons.TryGetValue(InputButton.HT1, out bool b1);
-                data.Buttons.TryGetValue(InputButton.HT4, out bool b2);
-                data.Buttons.TryGetValue(InputButton.HT2, out bool b3);
-                data.Buttons.TryGetValue(InputButton.HT3, out bool b4);
+                data.Buttons.TryGetValue(InputButton.DPAD_LEFT_TOP, out bool dpad_lt);
+                data.Buttons.TryGetValue(InputButton.DPAD_RIGHT_TOP, out bool dpad_rt);
+                data.Buttons.TryGetValue(InputButton.DPAD_RIGHT_BOTTOM, out bool dpad_rb);
+                data.Buttons.TryGetValue(InputButton.DPAD_LEFT_BOTTOM, out bool dpad_lb);
+                data.Buttons.TryGetValue(InputButton.HT_1, out bool b1);
+                data.Buttons.TryGetValue(InputButton.HT_4, out bool b2);
+                data.Buttons.TryGetValue(InputButton.HT_2, out bool b3);
+                data.Buttons.TryGetValue(InputButton.HT_3, out bool b4);
                 // Each corner lights from the hat value, its own corner button or an HT button.
                 // Even hat values are shared by two neighbours: 2 lights slots 0 and 1, and 8
                 // lights slots 0 and 3. A value of 0, or one outside 1 to 8, lights none. HT4
@@ -657,7 +656,7 @@ namespace SimRaceTool.Desktop.ViewModels
                 // SetPedalsInput sets it from the analog reading instead.
                 if (hb?.Mode == 2)
                 {
-                    data.Buttons.TryGetValue(InputButton.Handbrake, out bool h1_1);
+                    data.Buttons.TryGetValue(InputButton.HANDBRAKE, out bool h1_1);
                     Handbrake = h1_1 ? 1 : 0;
                 }
             }

@@ -30,7 +30,7 @@ namespace SimRaceTool.Desktop.ViewModels
 
         private void DevicePropertyChanged(DeviceProperty property)
         {
-            if (property == DeviceProperty.MotorState)
+            if (property == DeviceProperty.MOTOR_STATE)
             {
                 var state = DeviceManager.Instance.GetMotorState();
                 if (state != null)
@@ -52,7 +52,7 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (state)
             {
-                case DeviceConnectionState.StateConnected:
+                case DeviceConnectionState.CONNECTED:
                     // In boot mode, no reads are made and polling stays off.
                     if (!DeviceManager.Instance.IsBootMode)
                     {
@@ -68,7 +68,7 @@ namespace SimRaceTool.Desktop.ViewModels
                         StateTimer.Start();
                     }
                     break;
-                case DeviceConnectionState.StateDisconnected:
+                case DeviceConnectionState.DISCONNECTED:
                     StateTimer.Stop();
                     break;
             }

@@ -197,16 +197,16 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (o)
             {
-                case DeviceProperty.MotorState:
+                case DeviceProperty.MOTOR_STATE:
                     SetMotorState();
                     break;
 
-                case DeviceProperty.MotorData:
+                case DeviceProperty.MOTOR_DATA:
                     SetMotorData();
                     break;
 
                 // The wheel angle arrives with the pedals input record, not with the motor data.
-                case DeviceProperty.PedalsInput:
+                case DeviceProperty.PEDALS_INPUT:
                     var input = DeviceManager.Instance.GetPedalsInput();
                     // A null input leaves the last angle shown.
                     if (input != null) AngleValue = input.Angle;

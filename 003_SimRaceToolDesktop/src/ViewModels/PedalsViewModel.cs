@@ -105,12 +105,12 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (o)
             {
-                case DeviceProperty.MotorState:
+                case DeviceProperty.MOTOR_STATE:
                     // Set device state.
                     SetState();
                     break;
 
-                case DeviceProperty.PedalsInput:
+                case DeviceProperty.PEDALS_INPUT:
                     // Set input.
                     var input = DeviceManager.Instance.GetPedalsInput();
                     // A null input keeps the last values shown.

@@ -229,7 +229,7 @@ namespace SimRaceTool.Desktop.ViewModels {
         }
 
         private void DevicePropertyChanged(DeviceProperty o) {
-            if (o == DeviceProperty.MotorState) {
+            if (o == DeviceProperty.MOTOR_STATE) {
                 SetMotorState();
             }
         }

@@ -36,10 +36,10 @@ namespace SimRaceTool.Desktop.ViewModels {
 
         private void DevicePropertyChanged(DeviceProperty property) {
             switch (property) {
-                case DeviceProperty.MotorInput:
+                case DeviceProperty.MOTOR_INPUT:
                     SetGear();
                     break;
-                case DeviceProperty.MotorState:
+                case DeviceProperty.MOTOR_STATE:
                     SetState();
                     break;
             }
@@ -85,7 +85,7 @@ namespace SimRaceTool.Desktop.ViewModels {
         /// <summary>
         /// Reordering this array changes the numbers shown for every gear.
         /// </summary>
-        private readonly InputButton[] GearSequence = { InputButton.Gear1, InputButton.Gear2, InputButton.Gear3, InputButton.Gear4,
-        InputButton.Gear5, InputButton.Gear6, InputButton.Gear7, InputButton.GearN, InputButton.GearR, InputButton.Gear8, InputButton.Gear9 };
+        private readonly InputButton[] GearSequence = { InputButton.GEAR_1, InputButton.GEAR_2, InputButton.GEAR_3, InputButton.GEAR_4,
+        InputButton.GEAR_5, InputButton.GEAR_6, InputButton.GEAR_7, InputButton.GEAR_N, InputButton.GEAR_R, InputButton.GEAR_8, InputButton.GEAR_9 };
     }
 }

@@ -203,7 +203,7 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             // Only disconnection is handled here. IsConnected becomes true only through
             // SetMotorState.
-            if (obj == DeviceConnectionState.Disconnected)
+            if (obj == DeviceConnectionState.DISCONNECTED)
             {
                 IsConnected = false;
             }
@@ -211,15 +211,15 @@ namespace SimRaceTool.Desktop.ViewModels
 
         private void DevicePropertyChanged(DeviceProperty o)
         {
-            if (o == DeviceProperty.MOTOR)
+            if (o == DeviceProperty.MOTOR_STATE)
             {
                 SetMotorState();
             }
-            else if (o == DeviceProperty.PEDALS)
+            else if (o == DeviceProperty.PEDALS_DATA)
             {
                 SetPaddlesData();
             }
-            else if (o == DeviceProperty.LIGHTING)
+            else if (o == DeviceProperty.BUTTON_LIGHTING)
                 SetButtonLighting();
         }
 

@@ -172,11 +172,11 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (o)
             {
-                case DeviceProperty.MotorRotation:
+                case DeviceProperty.MOTOR_STATE:
                     SetState();
                     break;
-                case DeviceProperty.RpmLighting:
-                case DeviceProperty.RpmThreshold:
+                case DeviceProperty.RPM_LIGHTING:
+                case DeviceProperty.RPM_THRESHOLD:
                     SetRpmLighting();
                     break;
             }

@@ -234,7 +234,7 @@ namespace SimRaceTool.Desktop.ViewModels
         /// </summary>
         private void DeviceConnectionChanged(DeviceConnectionState state)
         {
-            if (state == DeviceConnectionState.Connected)
+            if (state == DeviceConnectionState.CONNECTED)
             {
                 SetMotorState();
             }
@@ -244,17 +244,17 @@ namespace SimRaceTool.Desktop.ViewModels
         {
             switch (property)
             {
-                case DeviceProperty.MotorRotation:
+                case DeviceProperty.MOTOR_STATE:
                     SetMotorState();
                     break;
-                case DeviceProperty.PaddlesCalibration:
+                case DeviceProperty.PEDALS_DATA:
                     SetPaddlesData();
                     break;
-                case DeviceProperty.ButtonLighting:
+                case DeviceProperty.BUTTON_LIGHTING:
                     SetButtonsLighting();
                     break;
-                case DeviceProperty.RpmLighting:
-                case DeviceProperty.RpmThreshold:
+                case DeviceProperty.RPM_LIGHTING:
+                case DeviceProperty.RPM_THRESHOLD:
                     SetRpmLighting();
                     break;
             }
