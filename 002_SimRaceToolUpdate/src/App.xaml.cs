@@ -61,6 +61,8 @@ namespace SimRaceTool.Update
                 try
                 {
                     var file = Path.GetFileName(item);
+                    // Copied before the registry write, which needs rights the user may lack.
+                    File.Copy(item, Path.Combine(targetDir, Path.GetFileName(item)), true);
                     if (file.Equals("SimRaceTool.exe"))
                     {
                         var newVersion = FileVersionInfo.GetVersionInfo(item).FileVersion;
@@ -74,7 +76,6 @@ namespace SimRaceTool.Update
                             }
                         }
                     }
-                    File.Copy(item, Path.Combine(targetDir, Path.GetFileName(item)), true);
                 }
                 catch (Exception ex)
                 {
