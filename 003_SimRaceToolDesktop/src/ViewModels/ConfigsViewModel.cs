@@ -328,6 +328,8 @@ namespace SimRaceTool.Desktop.ViewModels
                     break;
                 case (int)ConfigType.Combo:
                     var comboConfig = ComboConfigRepository.Get(item.Id);
+                    if (comboConfig == null)
+                        return 1;
                     var configModel1 = ConfigRepository.Get(comboConfig.MotorCid);
                     var configModel2 = ConfigRepository.Get(comboConfig.WheelCid);
                     var configModel3 = ConfigRepository.Get(comboConfig.PedalsCid);

@@ -118,7 +118,7 @@ namespace SimRaceTool.Desktop.ViewModels
         }
 
         /// <summary>
-        /// Set by any field setter. This class does not clear it, including after Save.
+        /// Set by any field setter once Load is done. This class does not clear it after Save.
         /// </summary>
         public bool IsChanged { get; set; }
         public ConfigItem Config { get; set; }
@@ -138,9 +138,7 @@ namespace SimRaceTool.Desktop.ViewModels
                 {
                     var data = new MotorConfigData();
                     data.Unpack(Model.Value);
-                    // These assignments go through the setters, so any value that differs from the
-                    // current one sets IsChanged. A stored flag counts as on only when it is
-                    // exactly 1.
+                    // A stored flag counts as on only when it is exactly 1.
                     IsProtect = data.HandProtect == 1;
                     IsReverse = data.FeedbackReverse == 1;
                     MaxAngle = data.MaxAngle;
@@ -155,6 +153,8 @@ namespace SimRaceTool.Desktop.ViewModels
                     SpringForce = data.SpringForce;
                     DampingForce = data.DampingForce;
                     InertialForce = data.InertialForce;
+                    // The setters above set IsChanged; the loaded config counts as unedited.
+                    IsChanged = false;
                 }
             }
         }

@@ -132,8 +132,6 @@ namespace SimRaceTool.Desktop.ViewModels
                     var data = new PedalsConfigData();
                     data.Unpack(Model.Value);
 
-                    // These setters can set IsChanged, and Load does not clear it afterwards,
-                    // unlike SetData.
                     IsClutchReverse = data.ClutchReverse == 1;
                     IsBrakeReverse = data.BrakeReverse == 1;
                     IsThrottleReverse = data.ThrottleReverse == 1;
@@ -154,6 +152,9 @@ namespace SimRaceTool.Desktop.ViewModels
                     ThrottleCurve.Point2 = new Point(data.ThrottleCurve.Point2.X / 65535.0, data.ThrottleCurve.Point2.Y / 65535.0);
                     ThrottleCurve.Point3 = new Point(data.ThrottleCurve.Point3.X / 65535.0, data.ThrottleCurve.Point3.Y / 65535.0);
                     ThrottleCurve.Point4 = new Point(data.ThrottleCurve.Point4.X / 65535.0, data.ThrottleCurve.Point4.Y / 65535.0);
+
+                    // As in SetData: the setters above set IsChanged; the view counts as unedited.
+                    IsChanged = false;
                 }
             }
         }

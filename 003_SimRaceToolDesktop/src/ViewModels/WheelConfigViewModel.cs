@@ -253,6 +253,8 @@ namespace SimRaceTool.Desktop.ViewModels
                             Threshold = config.RpmLightingThresholds[i]
                         });
                     }
+                    // The setters above set IsChanged; the loaded profile counts as unedited.
+                    IsChanged = false;
                 }
             }
         }
