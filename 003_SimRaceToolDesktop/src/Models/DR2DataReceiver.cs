@@ -49,16 +49,16 @@ internal class DR2DataReceiver : GameDataReceiver
                 {
                     byte[] rawData = UDP.Receive(ref remoteEndPoint);
                     if (rawData.Length == 0) continue;
-                    // All fields are read as floats at fixed byte offsets. Casting through int
-                    // drops the fractional part of the time.
-                    Data.LapTime = (float)(int)BitConverter.ToSingle(rawData, 4);
+                    // All fields are read as floats at fixed byte offsets. Times go from seconds
+                    // to milliseconds.
+                    Data.LapTime = BitConverter.ToSingle(rawData, 4) * 1000;
                     // Converts m/s to km/h, so 25 m/s becomes 90.
                     Data.Speed = (short)(BitConverter.ToSingle(rawData, 28) * 3.6f);
                     Data.Gear = (byte)BitConverter.ToSingle(rawData, 132);
                     Data.Lap = (byte)BitConverter.ToSingle(rawData, 144);
                     Data.EngineRPM = (short)BitConverter.ToSingle(rawData, 148);
-                    Data.Position = (byte)BitConverter.ToSingle(rawData, 152);
-                    Data.LastTime = (float)(int)BitConverter.ToSingle(rawData, 248);
+                    Data.Position = (byte)BitConverter.ToSingle(rawData, 156);
+                    Data.LastTime = BitConverter.ToSingle(rawData, 248) * 1000;
                     Data.MaxRPM = (short)BitConverter.ToSingle(rawData, 252);
                     // Subscribers are called on the receive thread, once per packet.
                     DataReceived?.Invoke(Data);

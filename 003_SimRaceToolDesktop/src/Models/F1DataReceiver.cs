@@ -41,7 +41,8 @@ internal class F1DataReceiver : GameDataReceiver
     /// </summary>
     private bool Read(byte[] data)
     {
-        if (data.Length < 29) return false;
+        // Shorter than any packet: a header and the start of a session history.
+        if (data.Length < 36) return false;
         int format = BitConverter.ToUInt16(data, 0);
         // From 2023 on the header adds the game year and an overall frame number: 29 bytes, not 24.
         bool f22 = format == 2022;

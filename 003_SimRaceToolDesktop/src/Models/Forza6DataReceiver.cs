@@ -29,13 +29,13 @@ internal class Forza6DataReceiver : GameDataReceiver
                     if (result.Length == 324)
                     {
                         var data = MemoryMarshal.Read<ForzaHorizon6Packet>(result);
-                        Data.LapTime = data.CurrentLap;
+                        Data.LapTime = data.CurrentLap * 1000f;
                         Data.Speed = (short)(data.Speed * 3.6f);
                         Data.Gear = data.Gear == 0 ? (byte)255 : data.Gear;
                         Data.Lap = (byte)data.LapNumber;
                         Data.EngineRPM = (short)data.CurrentEngineRpm;
                         Data.Position = data.RacePosition;
-                        Data.LastTime = data.LastLap;
+                        Data.LastTime = data.LastLap * 1000f;
                         Data.MaxRPM = (short)data.EngineMaxRpm;
                         DataReceived?.Invoke(Data);
                     }

@@ -30,9 +30,8 @@ internal class ForzaMotorDataReceiver : GameDataReceiver
                     // A 16-bit lap number narrowed to a byte, so lap 300 shows as 44.
                     Data.Lap = (byte)BitConverter.ToUInt16(data, 300);                                  // LapNumber
                     Data.Position = data[302];                                                          // RacePosition
-                    // Unlike the other receivers, a gear byte of 0 is passed through as 0 rather
-                    // than remapped to 255.
-                    Data.Gear = data[307];
+                    // Gear 0 is reverse, sent on as 255, as in the Horizon receivers.
+                    Data.Gear = data[307] == 0 ? (byte)255 : data[307];
 
                     DataReceived?.Invoke(Data);
                 }
