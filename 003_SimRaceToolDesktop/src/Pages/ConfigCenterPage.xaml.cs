@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -33,6 +34,9 @@ public partial class ConfigCenterPage : Page
         InitializeComponent();
         // One view model is shared as DataContext by this page and both list pages.
         ViewModel = new ConfigsViewModel();
+        // A device event reloads the bound combo list on the SDK's read thread; this lets WPF take
+        // that change instead of throwing.
+        BindingOperations.EnableCollectionSynchronization(ViewModel.ComboConfigs, ViewModel.ComboConfigs);
         DataContext = ViewModel;
         Loaded += (o, e) =>
         {

@@ -3,6 +3,7 @@ using SimRaceTool.Desktop.UserControls;
 using System.Windows;
 using SimRaceTool.Desktop.Properties;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace SimRaceTool.Desktop.Pages
 {
@@ -24,6 +25,10 @@ namespace SimRaceTool.Desktop.Pages
         {
             InitializeComponent();
             ViewModel = new WheelViewModel();
+            // Device events rebuild these bound lists on the SDK's read threads; this lets WPF take
+            // the changes there instead of throwing.
+            BindingOperations.EnableCollectionSynchronization(ViewModel.Buttons, ViewModel.Buttons);
+            BindingOperations.EnableCollectionSynchronization(ViewModel.RpmItems, ViewModel.RpmItems);
             ViewModel.Load();
             DataContext = ViewModel;
             // Loaded and Unloaded can fire more than once as the page enters and leaves the visual
