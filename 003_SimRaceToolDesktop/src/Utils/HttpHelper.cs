@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using SimRaceTool.Desktop.Models;
+using SimRaceTool.Desktop.Properties;
 using System;
 using System.Net.Http;
 using System.Windows;
@@ -17,7 +18,7 @@ namespace SimRaceTool.Desktop.Utils
         {
             try
             {
-                var response = await HttpClient.GetAsync("https://updates.example/update/SimRaceTool/App_Version.json", HttpCompletionOption.ResponseHeadersRead);
+                var response = await HttpClient.GetAsync(Settings.Default.UpdateUrl + "App_Version.json", HttpCompletionOption.ResponseHeadersRead);
                 var result = JsonConvert.DeserializeObject<AppVersion>(await response.Content.ReadAsStringAsync());
                 action(result);
             }

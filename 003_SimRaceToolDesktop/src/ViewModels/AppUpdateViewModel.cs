@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using SimRaceTool.Desktop.Properties;
 using SimRaceTool.Desktop.Utils;
 using System;
 using System.Net.Http;
@@ -26,13 +27,13 @@ namespace SimRaceTool.Desktop.ViewModels
                 state(1);
                 await Download((p) =>
                 {
-                    progress(0.5 * p);
+                    progress(50 * p);
                 }, CTS.Token);
 
                 state(2);
                 await Unzip((p) =>
                 {
-                    progress(0.5 + 0.5 * p);
+                    progress(50 + 50 * p);
                 }, CTS.Token);
                 complete(0);
             }
@@ -55,14 +56,14 @@ namespace SimRaceTool.Desktop.ViewModels
             {
                 Directory.CreateDirectory(dir);
             }
-            HttpResponseMessage response = await HttpHelper.HttpClient.GetAsync("https://updates.example/update/SimRaceTool/Update.zip", HttpCompletionOption.ResponseHeadersRead, token);
+            HttpResponseMessage response = await HttpHelper.HttpClient.GetAsync(Settings.Default.UpdateUrl + "Update.zip", HttpCompletionOption.ResponseHeadersRead, token);
             response.EnsureSuccessStatusCode();
             var content = await response.Content.ReadAsStreamAsync(token);
             using (content)
             using (FileStream writeStream = new FileStream(UpdateFile, FileMode.Create))
             {
                 HttpContentHeaders headers = response.Content.Headers;
-                long totalLength = headers.ContentLength ?? content.Length;
+                long? totalLength = headers.ContentLength;
                 if (headers.ContentLength == null)
                 {
                     headers.ContentLength = totalLength;
@@ -75,7 +76,10 @@ namespace SimRaceTool.Desktop.ViewModels
                 {
                     await writeStream.WriteAsync(buffer.AsMemory(0, read), token);
                     totalRead += read;
-                    progress((double)totalRead / totalLength);
+                    if (totalLength > 0)
+                    {
+                        progress((double)totalRead / totalLength.Value);
+                    }
                     await Task.Delay(1, token);
                 }
             }

@@ -237,8 +237,8 @@ namespace SimRaceTool.Desktop.ViewModels {
         private void SetMotorState() {
             var state = DeviceManager.Instance.GetMotorState();
             if (state is not null) {
-                IsWheelConnected = state.WheelConnection == 1;
-                IsPedalsConnected = state.PedalsConnection == 1;
+                IsWheelConnected = state.WheelConnection == 1 || state.WheelConnection == 2;
+                IsPedalsConnected = state.PedalsConnection == 1 || state.PedalsConnection == 2;
                 WheelVersion = state.WheelVersion;
                 PedalsVersion = state.PedalsVersion;
             }
