@@ -49,14 +49,15 @@ namespace SimRaceTool.Desktop.Device
 
         private async void Read()
         {
-            while (Device != null)
+            // The device is taken once a pass: SearchDevice may clear Device while a read is under way.
+            while (Device is { } device)
             {
                 var buff = await Task.Run(() =>
                 {
                     byte[] buff = new byte[7];
                     // A 7-byte report is read with a 5000 ms timeout. If nothing is written, the
                     // zeroed buffer fails the report check below.
-                    Device.ReadTimeout(buff, 5000);
+                    device.ReadTimeout(buff, 5000);
                     return buff;
                 });
 

@@ -47,12 +47,13 @@ namespace SimRaceTool.Desktop.Device
 
         public async void Read()
         {
-            while (Device != null)
+            // The device is taken once a pass: SearchDevice may clear Device while a read is under way.
+            while (Device is { } device)
             {
                 var buff = await Task.Run(() =>
                 {
                     byte[] buff = new byte[7];
-                    Device.ReadTimeout(buff, 5000);
+                    device.ReadTimeout(buff, 5000);
                     return buff;
                 });
 

@@ -44,14 +44,16 @@ namespace SimRaceTool.Desktop.ViewModels
         private bool _IsHandbrakeConnected = false;
         public bool IsHandbrakeConnected
         {
-            get { return _IsHandbrakeConnected; }
+            // The base's handbrake or the stand-alone USB one (HandbrakeDevice).
+            get { return _IsHandbrakeConnected || HandbrakeDevice.Instance.IsConnected; }
             set { SetProperty(ref _IsHandbrakeConnected, value); }
         }
 
         private bool _IsShiftConnected = false;
         public bool IsShiftConnected
         {
-            get { return _IsShiftConnected; }
+            // The base's shifter or the stand-alone USB one (ShiftDevice).
+            get { return _IsShiftConnected || ShiftDevice.Instance.IsConnected; }
             set { SetProperty(ref _IsShiftConnected, value); }
         }
 
@@ -176,12 +178,11 @@ namespace SimRaceTool.Desktop.ViewModels
         public ObservableCollection<GameInfo> Games { get; } = [];
 
         /// <summary>
-        /// A button's position here plus one becomes Gear: GearR gives 1, Gear1 gives 2 and GearS2
-        /// gives 11. A Gear of 0 means none is pressed.
+        /// A button's position here plus one becomes Gear, the codes of the Shift8R and ShiftSq
+        /// controls: Gear1 gives 1, GearR 9 and GearS2 11. A Gear of 0 means none is pressed.
         /// </summary>
         private readonly InputButton[] GearSequence =
         [
-            InputButton.GEAR_R,
             InputButton.GEAR_1,
             InputButton.GEAR_2,
             InputButton.GEAR_3,
@@ -190,6 +191,7 @@ namespace SimRaceTool.Desktop.ViewModels
             InputButton.GEAR_6,
             InputButton.GEAR_7,
             InputButton.GEAR_8,
+            InputButton.GEAR_R,
             InputButton.GEAR_S1,
             InputButton.GEAR_S2,
         ];
@@ -334,11 +336,6 @@ namespace SimRaceTool.Desktop.ViewModels
             Buttons.Add(new ButtonItem(InputButton.HT_12));
             Buttons.Add(new ButtonItem(InputButton.HT_13));
             Buttons.Add(new ButtonItem(InputButton.HT_14));
-
-            for (int i = 0; i < 16; i++)
-            {
-                ButtonTexts.Add(DEFAULT_BUTTONS_PRINT[i]);
-            }
 
             ShiftDevice.Instance.PropertyChanged += (o, e) =>
             {
@@ -652,12 +649,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     Gear = 0;
                 }
                 var hb = DeviceManager.Instance.GetHandbrakeData();
-                // In handbrake mode 2 the value comes from a button and is 0 or 1. In mode 1,
+                // In handbrake mode 2 the value comes from a button and is 0 or 100. In mode 1,
                 // SetPedalsInput sets it from the analog reading instead.
                 if (hb?.Mode == 2)
                 {
                     data.Buttons.TryGetValue(InputButton.HANDBRAKE, out bool h1_1);
-                    Handbrake = h1_1 ? 1 : 0;
+                    Handbrake = h1_1 ? 100 : 0;
                 }
             }
         }
@@ -675,8 +672,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 var hb = DeviceManager.Instance.GetHandbrakeData();
                 if (hb?.Mode == 1)
                 {
-                    // A fraction from 0 to 1, e.g. 32768 gives about 0.5.
-                    Handbrake = data.Handbrake / 65535d;
+                    // A truncated percent like the pedals and the USB handbrake: 32768 gives 50.
+                    Handbrake = (int)(data.Handbrake * 100f / 65535);
                 }
             }
         }
