@@ -1,5 +1,4 @@
 using PrileVik.Modules.Serializer;
-using PrileVik.DirectInput;
 
 using PrileVik.V1.Domain.Enums;
 using PrileVik.V1.Infra;

@@ -1,4 +1,3 @@
-using PrileVik.DirectInput;
 using System;
 
 namespace PrileVik.V1.Domain.DTOs
