@@ -95,11 +95,11 @@ namespace Brivoto.App.Setup.Presenter
             switch (e)
             {
                 case PackageInstallerState.Error: SetStatus("Erro durante a instalação do software."); break;
-                case PackageInstallerState.DownloadingPackage: SetStatus("Baixando pacote de instalação..."); break;
-                case PackageInstallerState.ExtractingPackage: SetStatus("Extraindo pacote de instalação..."); break;
+                case PackageInstallerState.Downloading: SetStatus("Baixando pacote de instalação..."); break;
+                case PackageInstallerState.Extracting: SetStatus("Extraindo pacote de instalação..."); break;
                 // Shortcuts are created before InstallationCompleted is raised, so they already
                 // exist when listeners react.
-                case PackageInstallerState.Completed:
+                case PackageInstallerState.Done:
                     {
                         CreateShortcuts(destiny);
 
@@ -142,9 +142,9 @@ namespace Brivoto.App.Setup.Presenter
         {
             switch (result)
             {
-                case InstallResult.Success: SetStatus("Instalação iniciada"); break;
-                case InstallResult.ErrorDonloadPackage: MessageBox.Show("Falha ao baixar o pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
-                case InstallResult.ErrorExtractingPackage: MessageBox.Show("Falha ao extrair o pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
+                case InstallResult.Sucess: SetStatus("Instalação concluída!"); break;
+                case InstallResult.DownloadFailed: MessageBox.Show("Falha ao baixar o pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
+                case InstallResult.ExtractFailed: MessageBox.Show("Falha ao extrair o pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
                 default: MessageBox.Show("Erro na instalação do pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
             }
         }
