@@ -94,12 +94,12 @@ public sealed class StubHttpServer : IDisposable
         if (Directory.Exists(folder))
         {
             var info = new Dictionary<string, string>();
-            foreach (var (suffix, key) in new[] { ("", ""), ("2", "2") })
+            foreach (var suffix in new[] { "", "2" })
             {
                 var version = Path.Combine(folder, "version" + suffix);
                 var image = Path.Combine(folder, $"firmware{suffix}.bin");
-                info["version" + key] = File.Exists(version) ? File.ReadAllText(version).Trim() : "";
-                info["driverUrl" + key] = File.Exists(image) ? $"{BaseAddress}{Path.GetFileName(folder)}/firmware{suffix}.bin" : "";
+                info["version" + suffix] = File.Exists(version) ? File.ReadAllText(version).Trim() : "";
+                info["driverUrl" + suffix] = File.Exists(image) ? $"{BaseAddress}{Path.GetFileName(folder)}/firmware{suffix}.bin" : "";
             }
             data.Add(info);
         }

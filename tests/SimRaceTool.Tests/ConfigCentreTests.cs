@@ -10,7 +10,7 @@ namespace SimRaceTool.Tests;
 /// <summary>
 /// The config centre's jobs through its view models as the pages call them, against the simulated
 /// base (motor 0x400F, wheel 0xA109, pedals 0x1001) and the database the app creates in its data
-/// folder, here under a temporary XDG_CONFIG_HOME. What unpacks WPF colours or points (wheel and
+/// folder, here under a temporary XDG_CONFIG_HOME (SimulatedBase.TemporaryUserFolders). What unpacks WPF colours or points (wheel and
 /// pedals configs, the defaults, applying a combo) is followed through the code instead (README).
 /// </summary>
 [Collection("SimulatedBase")]
@@ -18,7 +18,6 @@ public class ConfigCentreTests
 {
     static ConfigCentreTests()
     {
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
         DatabaseHelper.InitializeDatabase(); // as MainWindow.OnSourceInitialized does
     }
 

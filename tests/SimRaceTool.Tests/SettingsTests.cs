@@ -19,15 +19,6 @@ namespace SimRaceTool.Tests;
 [Collection("SimulatedBase")]
 public class SettingsTests : IDisposable
 {
-    /// <summary>The app data folder (UpdateTemp) and Settings.Save's user.config in a temporary one.</summary>
-    [ModuleInitializer]
-    internal static void TemporaryUserFolders()
-    {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
-    }
-
     private readonly string root = Directory.CreateTempSubdirectory().FullName;
     private readonly StubHttpServer server;
 

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using SimRaceTool.SDK;
 
@@ -27,6 +28,18 @@ internal static class SimulatedBase
         // The base's three blocking read loops take pool threads; on two cores the queue writer
         // would wait seconds for one (notes: SDK threads and timing).
         ThreadPool.SetMinThreads(16, 16);
+    }
+
+    /// <summary>
+    /// The app's data folder (database, UpdateTemp) and Settings.Save's user.config go to a temporary
+    /// folder for the whole test run, so no test writes into the user's own.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void TemporaryUserFolders()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
     }
 
     /// <summary>Reports the base received since the log was last cleared, as upper-case hex.</summary>
