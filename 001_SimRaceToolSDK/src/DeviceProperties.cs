@@ -1,6 +1,7 @@
 namespace SimRaceTool.SDK
 {
     /// <summary>
+    /// USB identity of a device: vendor id, product id and release number.
     /// Plain holder for vendor, product and release numbers. Nothing here checks their range.
     /// </summary>
     public class DeviceProperties
