@@ -66,42 +66,31 @@ internal static class SimulatedBase
     }
 
     /// <summary>Runs action and waits for the connection state it brings.</summary>
-    public static void Await(DeviceConnectionState state, Action action)
-    {
-        var done = new TaskCompletionSource();
-        void Handler(DeviceConnectionState s)
-        {
-            if (s == state) done.TrySetResult();
-        }
-        DeviceManager.Instance.DeviceConnectionChanged += Handler;
-        try
-        {
-            action();
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(5)), $"no {state}");
-        }
-        finally
-        {
-            DeviceManager.Instance.DeviceConnectionChanged -= Handler;
-        }
-    }
+    public static void Await(DeviceConnectionState state, Action action) =>
+        Await(state, action, h => DeviceManager.Instance.DeviceConnectionChanged += h,
+            h => DeviceManager.Instance.DeviceConnectionChanged -= h);
 
     /// <summary>Runs action and waits for the property it makes the base report.</summary>
-    public static void Await(DeviceProperty property, Action action)
+    public static void Await(DeviceProperty property, Action action) =>
+        Await(property, action, h => DeviceManager.Instance.DevicePropertyChanged += h,
+            h => DeviceManager.Instance.DevicePropertyChanged -= h);
+
+    private static void Await<T>(T expected, Action action, Action<Action<T>> subscribe, Action<Action<T>> unsubscribe)
     {
         var done = new TaskCompletionSource();
-        void Handler(DeviceProperty p)
+        void Handler(T value)
         {
-            if (p == property) done.TrySetResult();
+            if (EqualityComparer<T>.Default.Equals(value, expected)) done.TrySetResult();
         }
-        DeviceManager.Instance.DevicePropertyChanged += Handler;
+        subscribe(Handler);
         try
         {
             action();
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(5)), $"no {property}");
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(5)), $"no {expected}");
         }
         finally
         {
-            DeviceManager.Instance.DevicePropertyChanged -= Handler;
+            unsubscribe(Handler);
         }
     }
 }
