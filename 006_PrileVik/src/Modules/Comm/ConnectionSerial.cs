@@ -67,12 +67,12 @@ namespace PrileVik.Modules.Comm
         /// </summary>
         public override TResponse SendRequest<TResponse, TRequest>(TRequest request)
         {
-            this.SendMessage(request);
             byte[] buffPacket = null;
             var packetIsComplete = false;
             TResponse response;
             try
             {
+                this.SendMessage(request);
                 if (this.decoder != null)
                 {
                     // The decoder gets one byte at a time and reports when a packet is complete;
@@ -258,6 +258,10 @@ namespace PrileVik.Modules.Comm
                             if (vidMatch.Success)
                             {
                                 port.Vid = vidMatch.Groups[1].Value;
+                            }
+                            else
+                            {
+                                port.Vid = null;
                             }
                             if (pidMatch.Success)
                             {

@@ -131,7 +131,7 @@ namespace PrileVik.Modules.Comm
             {
                 DeviceHatData hatData = new DeviceHatData()
                 {
-                    Id = e.Offset / 4,
+                    Id = (e.Offset - hatOffset) / 4,
                     Value = e.Value
                 };
                 HatChanged?.Invoke(this, hatData);

@@ -11,8 +11,8 @@ using System.Threading.Tasks;
 namespace PrileVik.Modules.FirmwareUpdate
 {
 	/// <summary>
-	/// Flashes an Intel HEX sketch over a serial bootloader. The file is read as a DTO and its
-	/// content is always decrypted with encDec.
+	/// Flashes an Intel HEX sketch over a serial bootloader. With encDec the file is read as a DTO
+	/// and its content decrypted; without it the file is read as plain Intel HEX.
 	/// </summary>
 	public class FirmwareUpdateArduino : IFirmwareUpdate
 	{
@@ -134,6 +134,10 @@ namespace PrileVik.Modules.FirmwareUpdate
 
 		private MemoryStream GetFileContent()
 		{
+			if (encDec == null)
+			{
+				return new MemoryStream(File.ReadAllBytes(filepath));
+			}
 			var dto = FirmwareUpdateModule.FileManager.Read<FirmwareUpdateFileDto>(filepath);
 			return new MemoryStream(encDec.Decrypt(dto.Content));
 		}

@@ -67,6 +67,7 @@ namespace PrileVik.Modules.FirmwareUpdate
 
 			if (!File.Exists(filepath))
 			{
+				dfu.Close();
 				return FirmwareUpdateState.FileNotFound;
 			}
 
@@ -76,6 +77,7 @@ namespace PrileVik.Modules.FirmwareUpdate
 			}
 			catch (Exception)
 			{
+				dfu.Close();
 				return FirmwareUpdateState.FileParseError;
 			}
 
@@ -103,12 +105,12 @@ namespace PrileVik.Modules.FirmwareUpdate
 		public void Erase()
 		{
 			dfu.Dnload(0, new byte[] { 0x41 });
-			if (dfu.GetStatus().State == State.dfuDNBUSY)
+			if (dfu.GetStatus().State != State.dfuDNBUSY)
 			{
 				Console.WriteLine("Erase failed");
 			}
 
-			if (dfu.GetStatus().State == State.dfuDNLOAD_IDLE)
+			if (dfu.GetStatus().State != State.dfuDNLOAD_IDLE)
 			{
 				Console.WriteLine("Erase failed");
 			}

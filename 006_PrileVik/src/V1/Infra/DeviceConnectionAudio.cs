@@ -24,7 +24,7 @@ namespace PrileVik.V1.Infra
         private static List<string> detectedConnectionsGuids;
         private static List<string> detectedConnectionsNames;
         private static bool timerRunning = false;
-        private static int lastConnectionsCount;
+        private static int lastConnectionsCount = -1;
         private static int maxConnectionsCount;
         private readonly SineWaveProvider sineProvider;
         private readonly PanningSampleProvider panProvider;
@@ -256,8 +256,8 @@ namespace PrileVik.V1.Infra
         {
             detectedConnections = GetConnections(true);
             
-            //Quando iniciador atribui todas as conexões a lista de nomes
-            if (lastConnectionsCount == 0) {
+            //Quando iniciador, ou quando passa do máximo de conexões, atribui todas as conexões a lista de nomes
+            if (detectedConnections.Count > maxConnectionsCount) {
                 detectedConnectionsNames.Clear();
                 foreach (AudioConnectionConfigDTO item in detectedConnections) {
                     PrileVik.Config.Log.Info(TAG, $"Conexão detectada [{item.Id}: {item.Name} ({item.Guid})]");
@@ -266,7 +266,7 @@ namespace PrileVik.V1.Infra
             }
 
             //Quando muda alguma coisa, atualiza as portas na UI
-            if (lastConnectionsCount > 0 && lastConnectionsCount != detectedConnections.Count) {
+            if (lastConnectionsCount >= 0 && lastConnectionsCount != detectedConnections.Count) {
 
                 foreach (DeviceConnectionAudio createdConnection in createdConnections) {
                     createdConnection.UpdateStatus();
@@ -349,8 +349,9 @@ namespace PrileVik.V1.Infra
                 return null;
 
             var id = int.Parse(port);
-            // The port is the Id, which is also the index in the last scan.
-            return detectedConnections[id].Guid;
+            // The port is the Id, which is also the index in the last scan. A port past its end,
+            // left by a device since removed, gives null.
+            return id < detectedConnections.Count ? detectedConnections[id].Guid : null;
         }
     
         public static string[] GetConnectionsNames()
@@ -384,6 +385,7 @@ namespace PrileVik.V1.Infra
         public void Dispose()
         {
             player?.Dispose();
+            createdConnections.Remove(this);
         }
         #endregion
 

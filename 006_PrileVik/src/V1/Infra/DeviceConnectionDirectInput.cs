@@ -107,22 +107,30 @@ namespace PrileVik.V1.Infra
 
         private bool FindJoy()
         {
-            foreach (var device in directInput.GetDevices()) {
-                // Matches on instance name, but Guid is set to the product Guid.
-                if (connNames.Contains(device.InstanceName)) {
-                    deviceName = device.InstanceName;
-                    Guid = device.ProductGuid.ToString();
-                    // An existing joystick is reused. It is recreated only after a read failure
-                    // clears it.
-                    if (joystick == null) {
-                        joystick = new Joystick(directInput, device.InstanceGuid);
-                        // The buffer size is set before Acquire, as DirectInput expects for
-                        // buffered data.
-                        joystick.Properties.BufferSize = 128;
-                        joystick.Acquire();
+            try {
+                foreach (var device in directInput.GetDevices()) {
+                    // Matches on instance name, but Guid is set to the product Guid.
+                    if (connNames.Contains(device.InstanceName)) {
+                        deviceName = device.InstanceName;
+                        Guid = device.ProductGuid.ToString();
+                        // An existing joystick is reused. It is recreated only after a read failure
+                        // clears it.
+                        if (joystick == null) {
+                            joystick = new Joystick(directInput, device.InstanceGuid);
+                            // The buffer size is set before Acquire, as DirectInput expects for
+                            // buffered data.
+                            joystick.Properties.BufferSize = 128;
+                            joystick.Acquire();
+                        }
+                        return true;
                     }
-                    return true;
                 }
+            } catch (Exception ex) {
+                // A failed scan or Acquire drops the joystick and reports no device, so the next
+                // loop pass scans again.
+                joystick?.Dispose();
+                joystick = null;
+                Config.Log.Error(TAG, "Erro ao tentar encontrar o dispositivo DirectInput: " + ex);
             }
             
             return false;
@@ -146,6 +154,7 @@ namespace PrileVik.V1.Infra
                 {
                     // Any read error drops the joystick and sets Disconnected, so the next loop
                     // pass rescans and reacquires.
+                    joystick.Dispose();
                     joystick = null;
                     Status = CommunicationStatus.Disconnected;
                     Console.WriteLine(ex.ToString());
@@ -177,6 +186,7 @@ namespace PrileVik.V1.Infra
 
         public void Dispose()
         {
+            Stop();
             // Also disposes the DirectInput instance passed to the constructor.
             directInput.Dispose();
             joystick?.Dispose();

@@ -134,10 +134,10 @@ namespace PrileVik.V1.Infra
         public T SendRequest<T>(IDeviceMessage request)
         {
             Config.Log.Info(TAG, "Enviando requisição à conexão serial");
-            SendMessage(request);
 
             try
             {
+                SendMessage(request);
                 if (decoder == null)
                 {
                     byte[] buffer = Encoding.UTF8.GetBytes(serial.ReadLine());
@@ -189,6 +189,7 @@ namespace PrileVik.V1.Infra
 
         public void Dispose()
         {
+            Stop();
             serial?.Dispose();
             task?.Dispose();
             cancellationTokenSource?.Dispose();
@@ -270,6 +271,11 @@ namespace PrileVik.V1.Infra
                 }
                 else
                 {
+                    if (serial.IsOpen)
+                    {
+                        serial.Close();
+                    }
+
                     serial.PortName = p.Name;
                 }
 
