@@ -11,6 +11,8 @@ namespace SimRaceTool.Update
     /// </summary>
     public partial class App : Application
     {
+        private static bool copyFailed;
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -29,7 +31,11 @@ namespace SimRaceTool.Update
             if (Directory.Exists(temp))
             {
                 CopyFiles(temp, baseDirectory);
-                Directory.Delete(temp, true);
+                // A failed copy keeps the new files, so the next exit of the app runs the update again.
+                if (!copyFailed)
+                {
+                    Directory.Delete(temp, true);
+                }
             }
 
             if (restart)
@@ -58,18 +64,20 @@ namespace SimRaceTool.Update
 
             foreach (var item in Directory.GetFiles(sourceDir))
             {
+                var copied = false;
                 try
                 {
                     var file = Path.GetFileName(item);
                     // Copied before the registry write, which needs rights the user may lack.
                     File.Copy(item, Path.Combine(targetDir, Path.GetFileName(item)), true);
+                    copied = true;
                     if (file.Equals("SimRaceTool.exe"))
                     {
                         var newVersion = FileVersionInfo.GetVersionInfo(item).FileVersion;
                         if (newVersion != null)
                         {
                             //更改注册表中的版本号
-                            var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\Uninstall\SimRaceTool";
+                            var registryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\SimRaceTool";
                             using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registryKey, true))
                             {
                                 key?.SetValue("DisplayVersion", newVersion);
@@ -80,6 +88,7 @@ namespace SimRaceTool.Update
                 catch (Exception ex)
                 {
                     LogUtil.LogWrite(ex);
+                    copyFailed |= !copied;
                 }
             }
 

@@ -16,7 +16,7 @@ internal class LogUtil
             Directory.CreateDirectory(rootPath);
         }
         DateTime dt = DateTime.Now;
-        string filePath = $@"{rootPath}\error_{dt.Year}{dt.Month}{dt.Day}.log";
+        string filePath = $@"{rootPath}\error_{dt:yyyyMMdd}.log";
 
         string context = "\r\n----------------------" + DateTime.Now + " --------------------------\r\n" + ex.Message + "\r\n" +
                          ex.InnerException + "\r\n" + ex.StackTrace + "\r\n" +
