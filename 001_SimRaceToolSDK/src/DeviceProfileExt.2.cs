@@ -65,7 +65,7 @@ namespace SimRaceTool.SDK
         }
 
         /// <summary>
-        /// Colors are appended, so unpacking twice into the same object adds them twice.
+        /// Colors are cleared first, so unpacking twice into the same object replaces them.
         /// </summary>
         internal static WheelLightings Unpack(this WheelLightings lightings, byte[] data){
             lightings.Type = data[4];
@@ -75,6 +75,7 @@ namespace SimRaceTool.SDK
             lightings.PacketNum = Math.Min(16, (int)data[6]);
             lightings.Count = Math.Min(16, (int)data[8]);
             lightings.Brightness = data[9];
+            lightings.Colors.Clear();
             for (var i = 0; i < lightings.Count; i++)
             {
                 // Color i takes bytes 10+3i to 12+3i; color 2 uses bytes 16, 17 and 18.
@@ -93,18 +94,18 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, data, Math.Min(rawData.Length, data.Length));
             }
 
-            // Byte 7 is always written as 1 here.
+            // Byte 7 takes the group.
             data[3] = 5;
             data[4] = (byte)lightings.Type;
             data[5] = (byte)lightings.Scheme;
             data[6] = (byte)lightings.PacketNum;
-            data[7] = 1;
-            // The count is not capped as it is when unpacking, and more than 18 colors would write
-            // past the end of the 64-byte buffer.
-            data[8] = (byte)lightings.Colors.Count;
+            data[7] = group;
+            // The count is capped at 16 as it is when unpacking, so the colors stay inside the
+            // 64-byte buffer.
+            data[8] = (byte)Math.Min(16, lightings.Colors.Count);
             data[9] = (byte)lightings.Brightness;
 
-            for (var i = 0; i < lightings.Colors.Count; i++)
+            for (var i = 0; i < data[8]; i++)
             {
                 var c = lightings.Colors[i];
                 data[10 + i * 3] = c.R;
@@ -121,10 +122,9 @@ namespace SimRaceTool.SDK
         internal static RpmSettings Unpack(this RpmSettings settings, byte[] data){
             settings.Count = data[5];
             settings.TelemetryMode = data[6];
+            settings.PercentList.Clear();
             for (var i = 0; i < settings.Count; i++)
             {
-                // Percentages are appended, so an object that already holds values gets extra
-                // entries.
                 settings.PercentList.Add(data[7 + i]);
             }
             return settings;

@@ -79,6 +79,7 @@ namespace SimRaceTool.SDK
             lightings.PacketNum = Math.Min((byte)16, data[6]);
             lightings.Count = Math.Min((byte)16, data[8]);
             lightings.Brightness = data[9];
+            lightings.Colors.Clear();
             for (int i = 0; i < lightings.Count; i++)
             {
                 byte r = data[10 + i * 3], g = data[11 + i * 3], b = data[12 + i * 3];
@@ -88,8 +89,8 @@ namespace SimRaceTool.SDK
         }
 
         /// <summary>
-        /// Colours are not clamped here. 18 fit (the last blue byte is 63), a 19th throws, and
-        /// Unpack reads back at most 16.
+        /// Colours are clamped to 16 here, as Unpack reads back at most 16, so they stay inside the
+        /// 64-byte report.
         /// </summary>
         internal static byte[] Pack(this WheelLightings lightings, byte[] rawData, byte group)
         {
@@ -102,12 +103,12 @@ namespace SimRaceTool.SDK
             datas[4] = (byte)lightings.Type;
             datas[5] = (byte)lightings.Scheme;
             datas[6] = (byte)lightings.PacketNum;
-            // Byte 7 is always written as 1, whatever rawData held.
-            datas[7] = (byte)1;
+            // Byte 7 takes the group, whatever rawData held.
+            datas[7] = group;
             // The count sent comes from Colors.Count, not from the Count property.
-            datas[8] = (byte)lightings.Colors.Count;
+            datas[8] = (byte)Math.Min(16, lightings.Colors.Count);
             datas[9] = (byte)lightings.Brightness;
-            for (int i = 0; i < lightings.Colors.Count; i++)
+            for (int i = 0; i < datas[8]; i++)
             {
                 var color = lightings.Colors[i];
                 datas[10 + i * 3] = (byte)color.R;
@@ -127,6 +128,7 @@ namespace SimRaceTool.SDK
             settings.Count = data[5];
             settings.TelemetryMode = (byte)(data[6] & 1);
             settings.Threshold = (byte)(data[6] >> 1);
+            settings.PercentList.Clear();
             for (int i = 0; i < settings.Count; i++)
             {
                 settings.PercentList.Add((int)data[7 + i]);

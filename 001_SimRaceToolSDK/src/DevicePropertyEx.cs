@@ -237,9 +237,9 @@ namespace SimRaceTool.SDK
             datas[5] = (byte)obj.Scheme;
             datas[6] = (byte)obj.PacketNum;
             datas[7] = 1;
-            datas[8] = (byte)obj.Colors.Count;
+            datas[8] = (byte)Math.Min(16, obj.Colors.Count);
             datas[9] = (byte)obj.Brightness;
-            for (int i = 0; i < obj.Colors.Count; i++)
+            for (int i = 0; i < datas[8]; i++)
             {
                 var color = obj.Colors[i];
                 datas[10 + i * 3] = (byte)color.R;
