@@ -50,8 +50,8 @@ namespace SimRaceTool.SDK
             state.ShiftVersion = new Version(data[16], data[15]);
             state.HandbrakeVersion = new Version(data[21], data[20]);
             state.WheelVersion = new Version(data[26], data[25]);
-            // Console version minor and product id both read byte 28, so these two fields overlap.
-            state.ConsoleVersion = new Version(data[29], data[28]);
+            // Console version is at bytes 30-31, after the console product id at 28-29.
+            state.ConsoleVersion = new Version(data[31], data[30]);
 
             // Product ids are 16-bit values in the machine's byte order; pedals use bytes 7-8.
             state.PedalsProductId = BitConverter.ToUInt16(data, 7);

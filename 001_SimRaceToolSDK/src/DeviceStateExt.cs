@@ -23,7 +23,7 @@ namespace SimRaceTool.SDK
             state.ShiftVersion = new Version(data[16], data[15]);
             state.HandbrakeVersion = new Version(data[21], data[20]);
             state.WheelVersion = new Version(data[26], data[25]);
-            state.ConsoleVersion = new Version(data[29], data[28]);
+            state.ConsoleVersion = new Version(data[31], data[30]);
             state.PedalsProductId = BitConverter.ToUInt16(data, 7);
             state.ShiftProductId = BitConverter.ToUInt16(data, 13);
             state.HandbrakeProductId = BitConverter.ToUInt16(data, 18);
