@@ -63,11 +63,11 @@ namespace SimRaceTool.SDK
         {
             input.X = BitConverter.ToInt16(data, 1);
             input.Y = BitConverter.ToInt16(data, 3);
-            input.Throttle = BitConverter.ToInt16(data, 5);
+            input.Throttle = BitConverter.ToUInt16(data, 5);
             input.LP = BitConverter.ToUInt16(data, 7);
             input.RP = BitConverter.ToUInt16(data, 9);
-            input.Brake = BitConverter.ToInt16(data, 11);
-            input.Clutch = BitConverter.ToInt16(data, 13);
+            input.Brake = BitConverter.ToUInt16(data, 11);
+            input.Clutch = BitConverter.ToUInt16(data, 13);
             input.Dpad = data[15];
 
             for (int i = 16, index = 0; i < 32 / 8 + 16; i++)
