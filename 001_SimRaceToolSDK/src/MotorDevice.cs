@@ -214,7 +214,7 @@ namespace SimRaceTool.SDK
                         }
                         catch (Exception)
                         {
-                            break;
+                            // Only this command is lost; the loop goes on with the next one.
                         }
                     }
                     // Queued commands are spaced at least 1 ms apart.
