@@ -63,6 +63,7 @@ public class HidDevice
     {
         m_DeviceInfo = deviceInfo;
         m_DevicePtr = devicePtr;
+        m_IsConnected = devicePtr != IntPtr.Zero;
     }
 
     /// <summary>
