@@ -42,7 +42,7 @@ namespace SimRaceTool.SDK
                     {
                         string url = GetVersionUrl(chips[i]);
 
-                        var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                        using var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
 
                         response.EnsureSuccessStatusCode();
 
@@ -51,7 +51,7 @@ namespace SimRaceTool.SDK
                         if (version > vers[i])
                         {
                             callback.Invoke(true);
-                            break;
+                            return;
                         }
                         i++;
                         retryCount = 0;
@@ -62,6 +62,8 @@ namespace SimRaceTool.SDK
                         retryCount++;
                     }
                 }
+
+                callback.Invoke(false);
             });
         }
 
@@ -76,7 +78,7 @@ namespace SimRaceTool.SDK
                 try
                 {
                     Version dev = WorkingDevice.Instance.DeviceState.WheelVersion;
-                    var response = await HttpClient.GetAsync(GetVersionUrl(Chip.WHEEL), HttpCompletionOption.ResponseHeadersRead);
+                    using var response = await HttpClient.GetAsync(GetVersionUrl(Chip.WHEEL), HttpCompletionOption.ResponseHeadersRead);
                     response.EnsureSuccessStatusCode();
                     Version net = new Version(await response.Content.ReadAsStringAsync());
                     callback(net > dev);
@@ -141,7 +143,7 @@ namespace SimRaceTool.SDK
                    {
                        Chip chip = chips[i];
 
-                       UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, chip.GetEraseCmd(), 0x00 }) { WaitTime = 5000 });
+                       UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, chip.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
 
                        byte[] result = results[i];
 
@@ -163,7 +165,8 @@ namespace SimRaceTool.SDK
 
                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(data)
                            {
-                               Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); }
+                               Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
+                               OnError = (x) => { status?.Invoke(2); }
                            });
                            addr++;
                        }

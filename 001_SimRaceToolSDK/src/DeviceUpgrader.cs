@@ -37,13 +37,13 @@ namespace SimRaceTool.SDK
                     try
                     {
                         var url = GetVersionUrl(chips[i]);
-                        var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                        using var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
                         response.EnsureSuccessStatusCode();
                         var latestVersion = new Version(await response.Content.ReadAsStringAsync());
                         if (latestVersion > versions[i])
                         {
                             callback.Invoke(true);
-                            break;
+                            return;
                         }
                         i++;
                         retryCount = 0;
@@ -56,9 +56,10 @@ namespace SimRaceTool.SDK
                             continue;
                         }
                         callback.Invoke(false);
-                        break;
+                        return;
                     }
                 }
+                callback.Invoke(false);
             });
         }
 
@@ -70,7 +71,7 @@ namespace SimRaceTool.SDK
                 {
                     var wheelVersion = WorkingDevice.Instance.DeviceState.WheelVersion;
                     var url = GetVersionUrl(Chip.WHEEL);
-                    var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                    using var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
                     response.EnsureSuccessStatusCode();
                     var latestVersion = new Version(await response.Content.ReadAsStringAsync());
 
@@ -96,7 +97,7 @@ namespace SimRaceTool.SDK
                 {
                     var currentPedalsVersion = WorkingDevice.Instance.DeviceState.PedalsVersion;
                     var url = GetVersionUrl(Chip.PEDALS);
-                    var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                    using var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
                     response.EnsureSuccessStatusCode();
                     var latestVersion = new Version(await response.Content.ReadAsStringAsync());
 
@@ -160,7 +161,7 @@ namespace SimRaceTool.SDK
                     {
                         var chip = chips[j];
 
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, chip.GetEraseCmd(), 0x00]) { WaitTime = 5000 });
+                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, chip.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
 
                         byte[] result = results[j];
                         int pkgIndex = 0;
@@ -176,6 +177,7 @@ namespace SimRaceTool.SDK
 
                             var req = new RequestCommand(pkg);
                             req.Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount);
+                            req.OnError = o => status?.Invoke(2);
                             UpgradeDevcie.Instance.Write(req);
 
                             pkgIndex++;
@@ -412,7 +414,7 @@ namespace SimRaceTool.SDK
                     break;
                 case Chip.PEDALS:
                     productId = WorkingDevice.Instance.DeviceState.PedalsProductId;
-                    if (productId == 0x1000)
+                    if (productId == 0x1001)
                     {
                         return "https://updates.example/update/SimRaceTool/PD_HM2_APP.bin";
                     }
