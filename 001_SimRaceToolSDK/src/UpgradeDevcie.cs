@@ -2,6 +2,7 @@ using HidApiWarpper;
 using SimRaceTool.SDK.Commands;
 using SimRaceTool.SDK.Interface;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
@@ -18,7 +19,7 @@ namespace SimRaceTool.SDK
 
         public HidDevice Device;
 
-        private readonly Queue<RequestCommand> Queue = new Queue<RequestCommand>();
+        private readonly ConcurrentQueue<RequestCommand> Queue = new ConcurrentQueue<RequestCommand>();
 
         private RequestCommand CurrentCommand;
 
@@ -92,7 +93,7 @@ namespace SimRaceTool.SDK
                 var report = await Task.Run(() =>
                 {
                     var buffer = new byte[0x3F];
-                    Device.ReadTimeout(buffer, 5000);
+                    Device?.ReadTimeout(buffer, 5000);
                     return buffer;
                 });
 
@@ -112,23 +113,23 @@ namespace SimRaceTool.SDK
 
             while (Device != null)
             {
-                if (CurrentCommand != null || Queue.Count <= 0)
+                if (CurrentCommand != null || !Queue.TryDequeue(out var command))
                 {
                     await Task.Delay(1);
                     continue;
                 }
 
-                CurrentCommand = Queue.Dequeue();
+                CurrentCommand = command;
 
                 try
                 {
-                    Device.Write(CurrentCommand.Data);
+                    Device.Write(command.Data);
                 }
                 catch { }
 
                 TimeoutTimer.Start();
 
-                await Task.Delay(CurrentCommand.WaitTime);
+                await Task.Delay(command.WaitTime);
             }
         }
 
