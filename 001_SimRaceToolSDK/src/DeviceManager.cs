@@ -330,7 +330,7 @@ public class DeviceManager
     {
         try
         {
-            var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
             response.EnsureSuccessStatusCode();
         
             using var responseBody = await response.Content.ReadAsStreamAsync();
@@ -446,7 +446,7 @@ public class DeviceManager
             {
                 var (chip, vid, pid, ver) = list[i];
                 var url = GetVersionUrl(chip, vid, pid);
-                var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
                 response.EnsureSuccessStatusCode();
                 
                 var serverVersion = new Version(await response.Content.ReadAsStringAsync());
