@@ -198,4 +198,25 @@ public class ConfigCentreTests
         Assert.True(broken.HasError);
         Assert.Equal(1, centre.WriteConfig(broken));
     }
+
+    [Fact]
+    public void ComboListFollowsAWheelSwappedWhileConnected()
+    {
+        var (motor, wheel, pedals) = Parts("Swapped");
+        Assert.Equal(0, SaveCombo(new ComboConfigViewModel(), "Swapped", motor.Id, wheel, pedals));
+        // The page opens while another wheel is fitted; then the base reports wheel 0xA109 again.
+        manager.GetMotorState()!.WheelPID = 0xA10B;
+        var centre = new ConfigsViewModel();
+        centre.OnStart();
+        try
+        {
+            Assert.DoesNotContain(centre.ComboConfigs, c => c.Name == "Swapped");
+            Await(DeviceProperty.MOTOR_STATE, manager.ReadDeviceState);
+            Assert.Contains(centre.ComboConfigs, c => c.Name == "Swapped");
+        }
+        finally
+        {
+            centre.OnStop();
+        }
+    }
 }

@@ -18,6 +18,8 @@ namespace SimRaceTool.Desktop.ViewModels
 
         private readonly ConfigRepository ConfigRepository = new();
         private readonly ComboConfigRepository ComboConfigRepository = new();
+        /// <summary>The product ids the combo list was last loaded for.</summary>
+        private (int, int, int) ComboPids;
 
         /// <summary>
         /// SetProperty runs the callback only when the value actually changes, so the combo list
@@ -68,6 +70,12 @@ namespace SimRaceTool.Desktop.ViewModels
                 // A combo needs both the wheel and the pedals connected; any nonzero connection
                 // value counts as connected.
                 IsComboConnected = state.WheelConnection != 0 && state.PedalsConnection != 0;
+                // A part swapped while both stay connected leaves the flag as it is, so a product
+                // id change reloads the list too.
+                if (IsComboConnected && ComboPids != (DeviceManager.Instance.GetMotorProductId() ?? 0, state.WheelPID, state.PedalsPID))
+                {
+                    LoadComboConfigs();
+                }
             }
             else
             {
@@ -81,6 +89,7 @@ namespace SimRaceTool.Desktop.ViewModels
             var mcVid = DeviceManager.Instance.GetMotorProductId() ?? 0;
             var wcPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
             var pcPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
+            ComboPids = (mcVid, wcPid, pcPid);
             // Lists only combos matching all three product ids; a missing id is passed as 0.
             foreach (var config in ComboConfigRepository.GetAll(mcVid, wcPid, pcPid))
             {
