@@ -21,10 +21,15 @@ public partial class MotorConfigPage : Page
         BasicButton.Checked += (o, e) => { Navigate(0); };
         AdvancedButton.Checked += (o, e) => { Navigate(1); };
 
-        // A new DataContext resets to the basic tab and reloads; Checked fires only on a change,
-        // so an already checked tab is not navigated again.
+        // A new DataContext reaches the cached sub-pages, resets to the basic tab and reloads;
+        // Checked fires only on a change, so an already checked tab is not navigated again.
         DataContextChanged += (o, e) =>
         {
+            foreach (var page in Pages)
+            {
+                if (page != null)
+                    page.DataContext = DataContext as ViewModels.MotorConfigViewModel;
+            }
             BasicButton.IsChecked = true;
             (DataContext as ViewModels.MotorConfigViewModel)?.Load();
         };

@@ -50,7 +50,14 @@ namespace SimRaceTool.Desktop.Pages
             this.DataContextChanged += (o, e) =>
             {
                 // Checked fires only on a change, so if Buttons is already checked this does not
-                // navigate again. Cached pages keep the DataContext assigned when they were built.
+                // navigate again. Cached pages take the new DataContext here.
+                foreach (var page in this.Pages)
+                {
+                    if (page != null)
+                    {
+                        page.DataContext = this.DataContext as WheelConfigViewModel;
+                    }
+                }
                 this.ButtonsButton.IsChecked = true;
                 if (this.DataContext is WheelConfigViewModel vm)
                 {
