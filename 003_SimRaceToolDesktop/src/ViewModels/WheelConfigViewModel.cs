@@ -75,9 +75,10 @@ namespace SimRaceTool.Desktop.ViewModels
                 if (CurrentButton != null)
                 {
                     CurrentButton.Color = ColorUtils.HSVToRGB(value.H, value.S, value.V);
-                    // W3501Buttons holds separate brushes and must be kept in step by hand. A
-                    // SelectedButton of 16 or more throws here.
-                    W3501Buttons[SelectedButton].Color = CurrentButton.Color;
+                    // W3501Buttons holds separate brushes and must be kept in step by hand, for
+                    // the first sixteen lights only.
+                    if (SelectedButton < W3501Buttons.Length)
+                        W3501Buttons[SelectedButton].Color = CurrentButton.Color;
                     IsChanged = true;
                 }
             }
@@ -216,6 +217,7 @@ namespace SimRaceTool.Desktop.ViewModels
                     ButtonsBrightness = config.ButtonLightingBrightness;
                     PaddlesMode = config.PaddlesMode;
                     ClutchBitePoint = config.ClutchBitePoint;
+                    Buttons.Clear();
                     for (int i = 0; i < config.ButtonLightingCount; i++)
                     {
                         ButtonLightingItem item = new ButtonLightingItem();
@@ -240,6 +242,8 @@ namespace SimRaceTool.Desktop.ViewModels
 							W3501Buttons[i].Color = Color.FromRgb(color.R, color.G, color.B);
 						}
 					}
+                    // The lists hold new brushes now; the current ones follow the selected index.
+                    CurrentButton = SelectedButton >= 0 && SelectedButton < Buttons.Count ? Buttons[SelectedButton].Brush : null;
 
                     RpmBrightness = config.RpmLightingBrightness;
                     RpmMode = config.RpmLightingMode;
@@ -253,6 +257,7 @@ namespace SimRaceTool.Desktop.ViewModels
                             Threshold = config.RpmLightingThresholds[i]
                         });
                     }
+                    CurrentRpm = SelectedRpm >= 0 && SelectedRpm < RpmItems.Count ? RpmItems[SelectedRpm].Brush : null;
                     // The setters above set IsChanged; the loaded profile counts as unedited.
                     IsChanged = false;
                 }

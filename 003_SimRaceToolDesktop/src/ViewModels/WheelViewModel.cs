@@ -82,9 +82,11 @@ namespace SimRaceTool.Desktop.ViewModels
                 if (CurrentButton is not null)
                 {
                     CurrentButton.Color = ColorUtils.HSVToRGB(value.H, value.S, value.V);
-                    // Uses the same index in W3501Buttons, so SelectedButton has to be below 16
-                    // here.
-                    W3501Buttons[SelectedButton].Color = CurrentButton.Color;
+                    // Uses the same index in W3501Buttons, which mirrors the first 16 buttons.
+                    if (SelectedButton < W3501Buttons.Length)
+                    {
+                        W3501Buttons[SelectedButton].Color = CurrentButton.Color;
+                    }
                 }
             }
         }
@@ -382,6 +384,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 }
                 RpmItems.Add(item);
             }
+            // The rebuilt items have new brushes, so CurrentRpm follows the selected index.
+            CurrentRpm = SelectedRpm >= 0 && SelectedRpm < RpmItems.Count ? RpmItems[SelectedRpm].Brush : null;
         }
 
         public void OnStop()
