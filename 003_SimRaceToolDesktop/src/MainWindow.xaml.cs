@@ -134,7 +134,7 @@ namespace SimRaceTool.Desktop
             {
                 width = dWidth;
                 height = dHeight;
-                if (Math.Min(dWidth, dHeight) == dHeight)
+                if (dWidth / dHeight >= ratio)
                 {
                     width = dHeight * ratio;
                 }

@@ -44,7 +44,7 @@ namespace SimRaceTool.Desktop.Pages
 				Update();
 			};
 			// One button serves both outcomes: it completes on success and retries on failure. Its
-			// label changes to retry only on result 1.
+			// label reads retry on result 1 and restart on result 0.
 			RebootButton.Click += (o, e) =>
 			{
 				if (success)
@@ -102,6 +102,10 @@ namespace SimRaceTool.Desktop.Pages
 				}
 				if (result == 0)
 				{
+					// A retry after a failure shows the success state again.
+					ResultImage.Source = null;
+					ResultText.Text = Properties.Resources.app_update_success;
+					RebootButton.Content = Properties.Resources.app_update_restart;
 					// Settings are saved before success is set, so they are written before the
 					// button can complete.
 					Settings.Default.Save();
