@@ -183,7 +183,7 @@ namespace SimRaceTool.Desktop.ViewModels
                     return $"http://{ip}:{DashboardServer.Port}/{SelectedStyle?.Url ?? ""}";
                 }
             }
-            return "127.0.0.1";
+            return $"http://127.0.0.1:{DashboardServer.Port}/{SelectedStyle?.Url ?? ""}";
         }
 
         public async Task StartReceiver()

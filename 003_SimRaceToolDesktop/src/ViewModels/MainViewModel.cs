@@ -58,6 +58,11 @@ namespace SimRaceTool.Desktop.ViewModels
                     {
                         // This gives the device a second after connecting before the first reads.
                         await Task.Delay(1000);
+                        // A device gone within that second gets no reads and no polling.
+                        if (!DeviceManager.Instance.IsMotorConnected)
+                        {
+                            break;
+                        }
                         DeviceManager.Instance.StartOriginalInput();
                         DeviceManager.Instance.ReadDeviceState(); // 获取设备状态
                         DeviceManager.Instance.ReadMotorData(); // 获取电机数据
@@ -70,6 +75,8 @@ namespace SimRaceTool.Desktop.ViewModels
                     break;
                 case DeviceConnectionState.DISCONNECTED:
                     StateTimer.Stop();
+                    // A handbrake still attached on reconnect counts as newly connected.
+                    IsHandbrakeConnected = false;
                     break;
             }
         }

@@ -137,7 +137,9 @@ namespace SimRaceTool.Desktop.ViewModels {
                     string exePath = Process.GetCurrentProcess().MainModule?.FileName;
                     if (value) {
                         if (appName != null && exePath != null) {
-                            GetRunKey().SetValue(appName, exePath);
+                            using (RegistryKey key = GetRunKey()) {
+                                key.SetValue(appName, exePath);
+                            }
                         }
                     }
                     else if (appName != null) {
@@ -199,12 +201,14 @@ namespace SimRaceTool.Desktop.ViewModels {
 
         private RegistryKey GetRunKey() {
             return Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true)
-                ?? Registry.CurrentUser.CreateSubKey("SOFTWARE").CreateSubKey("Microsoft").CreateSubKey("Windows").CreateSubKey("CurrentVersion").CreateSubKey("Run");
+                ?? Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
         }
 
         private void LoadAutoStart() {
             string appName = Assembly.GetExecutingAssembly().GetName().Name;
-            IsAutoStart = GetRunKey().GetValue(appName) != null;
+            using (RegistryKey key = GetRunKey()) {
+                IsAutoStart = key.GetValue(appName) != null;
+            }
         }
 
         public void OnStart() {
