@@ -68,8 +68,11 @@ public class DashboardTests
             (8000, 4000, 90, 255, 4, 2, 61500, 60250, 59750) },
     };
 
-    /// <summary>Starts the dashboard for appId, sends the packets, and returns the last report the base got.</summary>
-    private static async Task<byte[]> Play(DashboardViewModel vm, string appId, byte[][] packets)
+    /// <summary>
+    /// Starts the dashboard for appId, sends the packets, and returns the last report the base got;
+    /// the first skipped packets reach no report.
+    /// </summary>
+    private static async Task<byte[]> Play(DashboardViewModel vm, string appId, byte[][] packets, int skipped = 0)
     {
         Connect();
         vm.SelectedGame = new GameInfo { AppID = appId };
@@ -80,7 +83,7 @@ public class DashboardTests
         {
             await game.SendAsync(packet, "127.0.0.1", 20777);
         }
-        Assert.True(SpinWait.SpinUntil(() => Log.Count(l => l.StartsWith("012101")) == packets.Length, 5000), string.Join(",", Log));
+        Assert.True(SpinWait.SpinUntil(() => Log.Count(l => l.StartsWith("012101")) == packets.Length - skipped, 5000), string.Join(",", Log));
         return Convert.FromHexString(Log.Last());
     }
 
@@ -92,6 +95,25 @@ public class DashboardTests
         try
         {
             var r = await Play(vm, appId, packets);
+            Assert.Equal(expected, (BitConverter.ToInt16(r, 3), BitConverter.ToInt16(r, 5), BitConverter.ToInt16(r, 7), r[9], r[10], r[11],
+                BitConverter.ToSingle(r, 16), BitConverter.ToSingle(r, 20), BitConverter.ToSingle(r, 24)));
+        }
+        finally
+        {
+            vm.StopReceiver();
+        }
+    }
+
+    // A datagram too short for the game's layout (here Forza's 232-byte sled format) is skipped,
+    // and the receiver goes on with the next one.
+    [Theory]
+    [MemberData(nameof(Games))]
+    public async Task AShortDatagramIsSkipped(string appId, byte[][] packets, (short, short, short, byte, byte, byte, float, float, float) expected)
+    {
+        var vm = new DashboardViewModel();
+        try
+        {
+            var r = await Play(vm, appId, [new byte[232], .. packets], skipped: 1);
             Assert.Equal(expected, (BitConverter.ToInt16(r, 3), BitConverter.ToInt16(r, 5), BitConverter.ToInt16(r, 7), r[9], r[10], r[11],
                 BitConverter.ToSingle(r, 16), BitConverter.ToSingle(r, 20), BitConverter.ToSingle(r, 24)));
         }

@@ -48,7 +48,8 @@ internal class DR2DataReceiver : GameDataReceiver
                 try
                 {
                     byte[] rawData = UDP.Receive(ref remoteEndPoint);
-                    if (rawData.Length == 0) continue;
+                    // Empty packets, and packets too short for the last float (at 252), are skipped.
+                    if (rawData.Length < 256) continue;
                     // All fields are read as floats at fixed byte offsets. Times go from seconds
                     // to milliseconds.
                     Data.LapTime = BitConverter.ToSingle(rawData, 4) * 1000;

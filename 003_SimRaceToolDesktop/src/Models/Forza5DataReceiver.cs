@@ -21,7 +21,8 @@ internal class Forza5DataReceiver : GameDataReceiver
             {
                 var result = await UDP.ReceiveAsync(cts.Token);
                 var data = result.Buffer;
-                if (data.Length > 0)
+                // A datagram too short for the last field read (the gear, 319) is skipped.
+                if (data.Length > 319)
                 {
                     // Floats are scaled by 1000, so 83.25 becomes 83250.
                     Data.LapTime = BitConverter.ToSingle(data, 304) * 1000f;

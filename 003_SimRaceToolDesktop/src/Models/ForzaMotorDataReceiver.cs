@@ -17,7 +17,9 @@ internal class ForzaMotorDataReceiver : GameDataReceiver
             {
                 var result = await UDP.ReceiveAsync(cts.Token);
                 var data = result.Buffer;
-                if (data.Length > 0)
+                // A datagram too short for the last field read (the gear, 307), such as the sled
+                // format, is skipped.
+                if (data.Length > 307)
                 {
                     Data.MaxRPM = (short)BitConverter.ToSingle(data, 8);                                // Max RPM
                     Data.EngineRPM = (short)BitConverter.ToSingle(data, 16);                            // Current Engine RPM

@@ -77,8 +77,8 @@ namespace SimRaceTool.Desktop.Models
 
                     // Fields are read as floats at fixed byte offsets. Lap time goes from seconds
                     // to milliseconds (1.5 s gives 1500), and speed from m/s to km/h (25 m/s gives
-                    // 90).
-                    if (data.Length != 0)
+                    // 90). A datagram too short for the last float (at 252) is skipped.
+                    if (data.Length >= 256)
                     {
                         // 当前圈时
                         Data.LapTime = BitConverter.ToSingle(data, 4) * 1000;
