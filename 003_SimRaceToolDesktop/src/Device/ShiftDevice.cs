@@ -47,8 +47,10 @@ namespace SimRaceTool.Desktop.Device
 
         public async void Read()
         {
-            // The device is taken once a pass: SearchDevice may clear Device while a read is under way.
-            while (Device is { } device)
+            // The device is taken once: SearchDevice may clear Device while a read is under way, or
+            // replace it on a replug, which starts its own loop; either ends this one.
+            var device = Device;
+            while (device != null && Device == device)
             {
                 var buff = await Task.Run(() =>
                 {
