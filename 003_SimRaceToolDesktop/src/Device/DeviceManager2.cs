@@ -112,6 +112,8 @@ namespace SimRaceTool.Desktop.Device
 
                         // 等待一秒钟
                         await Task.Delay(1000);
+                        // A disconnect during the pause leaves nothing to read or poll.
+                        if (!IsWorkingDeviceConnected) return;
 
                         // 读取基础设置
                         ReadDeviceState();

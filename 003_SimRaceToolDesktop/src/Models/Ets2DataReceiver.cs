@@ -24,7 +24,7 @@ internal class Ets2DataReceiver : GameDataReceiver
         string path = "Steam App 227300";
         // Tries 64-bit HKLM, then HKCU, the 32-bit views, then Wow6432Node; the first key found
         // wins.
-        var key = FindKey(path) ?? FindKey(path, hive: RegistryHive.CurrentUser)
+        using var key = FindKey(path) ?? FindKey(path, hive: RegistryHive.CurrentUser)
                 ?? FindKey(path, view: RegistryView.Registry32)
                 ?? FindKey(path, hive: RegistryHive.CurrentUser, view: RegistryView.Registry32)
                 ?? FindKey(path, @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall")
@@ -35,10 +35,16 @@ internal class Ets2DataReceiver : GameDataReceiver
             {
                 string fileName = "ets2-telemetry.dll";
                 string pluginDir = Path.Combine(ets2, @"bin\win_x64\plugins\");
-                Directory.CreateDirectory(pluginDir);
-                // Copies only when absent, so an existing plugin file is never overwritten.
-                if (!File.Exists(Path.Combine(pluginDir, fileName)))
-                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName), Path.Combine(pluginDir, fileName), false);
+                try
+                {
+                    Directory.CreateDirectory(pluginDir);
+                    // Copies only when absent, so an existing plugin file is never overwritten.
+                    if (!File.Exists(Path.Combine(pluginDir, fileName)))
+                        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName), Path.Combine(pluginDir, fileName), false);
+                }
+                // A game folder the app may not write to, or no plugin beside the app, is ignored as
+                // the other receivers ignore a failed game setup: polling still starts.
+                catch (Exception) { }
             }
         }
         running = true;
@@ -78,7 +84,8 @@ internal class Ets2DataReceiver : GameDataReceiver
     RegistryHive hive = RegistryHive.LocalMachine, RegistryView view = RegistryView.Registry64)
     {
         using var rootKey = RegistryKey.OpenBaseKey(hive, view);
-        return rootKey.OpenSubKey(path)?.OpenSubKey(name);
+        using var uninstallKey = rootKey.OpenSubKey(path);
+        return uninstallKey?.OpenSubKey(name);
     }
 
     public override void Stop()
