@@ -89,12 +89,12 @@ public class DashboardTests
 
     [Theory]
     [MemberData(nameof(Games))]
-    public async Task EachUdpGameReachesTheBase(string appId, byte[][] packets, (short, short, short, byte, byte, byte, float, float, float) expected)
+    public async Task EachUdpGameReachesTheBase(string appId, byte[][] packets, (short, short, short, byte, byte, byte, float, float, float) expected, int skipped = 0)
     {
         var vm = new DashboardViewModel();
         try
         {
-            var r = await Play(vm, appId, packets);
+            var r = await Play(vm, appId, packets, skipped);
             Assert.Equal(expected, (BitConverter.ToInt16(r, 3), BitConverter.ToInt16(r, 5), BitConverter.ToInt16(r, 7), r[9], r[10], r[11],
                 BitConverter.ToSingle(r, 16), BitConverter.ToSingle(r, 20), BitConverter.ToSingle(r, 24)));
         }
@@ -108,20 +108,8 @@ public class DashboardTests
     // and the receiver goes on with the next one.
     [Theory]
     [MemberData(nameof(Games))]
-    public async Task AShortDatagramIsSkipped(string appId, byte[][] packets, (short, short, short, byte, byte, byte, float, float, float) expected)
-    {
-        var vm = new DashboardViewModel();
-        try
-        {
-            var r = await Play(vm, appId, [new byte[232], .. packets], skipped: 1);
-            Assert.Equal(expected, (BitConverter.ToInt16(r, 3), BitConverter.ToInt16(r, 5), BitConverter.ToInt16(r, 7), r[9], r[10], r[11],
-                BitConverter.ToSingle(r, 16), BitConverter.ToSingle(r, 20), BitConverter.ToSingle(r, 24)));
-        }
-        finally
-        {
-            vm.StopReceiver();
-        }
-    }
+    public Task AShortDatagramIsSkipped(string appId, byte[][] packets, (short, short, short, byte, byte, byte, float, float, float) expected)
+        => EachUdpGameReachesTheBase(appId, [new byte[232], .. packets], expected, skipped: 1);
 
     [Fact]
     public async Task ThePhoneDashboardShowsTheGameData()
