@@ -54,9 +54,9 @@ public class HidDeviceManager
     /// </summary>
     ~HidDeviceManager()
     {
-        foreach (var devseEnumeration in devicesEnumerations)
+        foreach (var enumeration in devicesEnumerations)
         {
-            HidApi.hid_free_enumeration(devseEnumeration);
+            HidApi.hid_free_enumeration(enumeration);
         }
         HidApi.hid_exit();
     }
