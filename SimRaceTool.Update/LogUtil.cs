@@ -18,13 +18,13 @@ internal class LogUtil
         DateTime dt = DateTime.Now;
         string filePath = $@"{rootPath}\error_{dt:yyyyMMdd}.log";
 
-        string context = "\r\n----------------------" + DateTime.Now + " --------------------------\r\n" + ex.Message + "\r\n" +
+        string content = "\r\n----------------------" + DateTime.Now + " --------------------------\r\n" + ex.Message + "\r\n" +
                          ex.InnerException + "\r\n" + ex.StackTrace + "\r\n" +
                          "----------------------footer--------------------------" + "\r\n";
         try
         {
             LogWriteLock.EnterWriteLock();
-            File.AppendAllText(filePath, context);
+            File.AppendAllText(filePath, content);
         }
         finally
         {
