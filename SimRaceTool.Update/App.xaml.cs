@@ -50,8 +50,7 @@ namespace SimRaceTool.Update
 
         private static void KillProcess(string name)
         {
-            Process[] process = Process.GetProcesses();
-            Process? p = process.FirstOrDefault(o => o.ProcessName.ToUpper().Equals(name.ToUpper()));
+            Process? p = Process.GetProcesses().FirstOrDefault(o => o.ProcessName.ToUpper().Equals(name.ToUpper()));
             if (p != null)
             {
                 p.Kill();
