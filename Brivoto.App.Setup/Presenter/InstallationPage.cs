@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
@@ -9,7 +8,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using PrileVik.V1.Domain.Interfaces;
-using PrileVik.V1.Infra;
 using Brivoto.App.Setup.Infra;
 
 namespace Brivoto.App.Setup.Presenter
