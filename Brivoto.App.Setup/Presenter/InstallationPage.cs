@@ -77,15 +77,13 @@ namespace Brivoto.App.Setup.Presenter
 
             SetStatus("Baixando manifesto do pacote...");
 
-#pragma warning disable CS4014
             // Install blocks until it finishes, so it runs here on a pool thread and is not
-            // awaited. CS4014 is silenced for that.
+            // awaited.
             Task.Run(() =>
             {
                 result = brivotoAppInstaller.Install(Config.GihubPackageUrl, destiny);
                 ShowResultMessage(result);
             });
-#pragma warning restore CS4014
         }
 
         private void PackageInstaller_StateChanged(object sender, PackageInstallerState e)
