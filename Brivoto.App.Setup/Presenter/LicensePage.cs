@@ -27,7 +27,7 @@ namespace Brivoto.App.Setup.Presenter
 
             var rtf = Resources.license_pt_br;
             // LoadFile reads RTF from a stream, so the resource string is turned into bytes. On
-            // .NET 8, Encoding.Default is UTF-8.
+            // .NET Framework, Encoding.Default is the ANSI code page (UTF-8 under Mono).
             using (var stream = new MemoryStream(Encoding.Default.GetBytes(rtf)))
             {
                 rtbLicense.LoadFile(stream, RichTextBoxStreamType.RichText);
