@@ -142,7 +142,7 @@ namespace Brivoto.App.Setup.Presenter
         {
             switch (result)
             {
-                case InstallResult.Sucess: SetStatus("Instalação concluída!"); break;
+                case InstallResult.Success: SetStatus("Instalação concluída!"); break;
                 case InstallResult.DownloadFailed: MessageBox.Show("Falha ao baixar o pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
                 case InstallResult.ExtractFailed: MessageBox.Show("Falha ao extrair o pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;
                 default: MessageBox.Show("Erro na instalação do pacote! " + brivotoAppInstaller.ErrorMessage, "Instalação finalizada", MessageBoxButtons.OK, MessageBoxIcon.Error); break;

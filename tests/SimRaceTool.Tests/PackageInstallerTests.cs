@@ -25,7 +25,7 @@ public class PackageInstallerTests
         var destiny = Path.Combine(NewFolder(), "Brivoto");
         var (result, states, progress, installer) = Install(Path.Combine(AppContext.BaseDirectory, "SetupPackage"), destiny);
 
-        Assert.Equal(InstallResult.Sucess, result);
+        Assert.Equal(InstallResult.Success, result);
         Assert.Equal(new[] { PackageInstallerState.Downloading, PackageInstallerState.Extracting, PackageInstallerState.Done }, states);
         Assert.Equal(0, progress[0]);
         Assert.Equal(100, progress[^1]);

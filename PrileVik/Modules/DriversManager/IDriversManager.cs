@@ -15,6 +15,6 @@ namespace PrileVik.Modules.DriversManager
     public enum DriverInstallationStatus
     {
         Error = -1,
-        Sucess = 0,
+        Success = 0,
     }
 }

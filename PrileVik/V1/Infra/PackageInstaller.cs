@@ -65,7 +65,7 @@ namespace PrileVik.V1.Infra
                 File.Delete(package);
             }
             State = PackageInstallerState.Done;
-            return InstallResult.Sucess;
+            return InstallResult.Success;
         }
 
         private InstallResult Fail(Exception ex, InstallResult result)

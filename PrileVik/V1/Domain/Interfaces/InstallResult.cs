@@ -7,7 +7,7 @@ namespace PrileVik.V1.Domain.Interfaces
         /// Success has value 0 and Fail is -1, so a default or uninitialized InstallResult reads as
         /// success, not as an unset value.
         /// </summary>
-        Sucess,
+        Success,
         DownloadFailed,
         ExtractFailed,
     }
