@@ -234,8 +234,8 @@ namespace PrileVik.V1.Infra
 
             connection.Port = connectionId.ToString();
 
-            shaker.Write(1, 50);
-            shaker.Write(0, 50);
+            shaker.Write((int)ShakerChannel.Gain, 50);
+            shaker.Write((int)ShakerChannel.Frequency, 50);
             shaker.Connect();
 
             await Task.Delay(time);

@@ -46,14 +46,14 @@ namespace PrileVik.V1.Infra
             {
                 // Routes output to channel A only. In this constructor, Write runs before Config
                 // and lastData exist.
-                connection.Write(2, 100);
-                connection.Write(3, 0);
+                connection.Write((int)ShakerChannel.ChA, 100);
+                connection.Write((int)ShakerChannel.ChB, 0);
             }
 
             if (type == ShakerType.ChB)
             {
-                connection.Write(2, 0);
-                connection.Write(3, 100);
+                connection.Write((int)ShakerChannel.ChA, 0);
+                connection.Write((int)ShakerChannel.ChB, 100);
             }
 
             deviceInfo = new DeviceInfoDTO();
@@ -214,14 +214,14 @@ namespace PrileVik.V1.Infra
 
             if (Config.Type == ShakerType.ChA)
             {
-                connection.Write(2, 100);
-                connection.Write(3, 0);
+                connection.Write((int)ShakerChannel.ChA, 100);
+                connection.Write((int)ShakerChannel.ChB, 0);
             }
 
             if (Config.Type == ShakerType.ChB)
             {
-                connection.Write(2, 0);
-                connection.Write(3, 100);
+                connection.Write((int)ShakerChannel.ChA, 0);
+                connection.Write((int)ShakerChannel.ChB, 100);
             }
 
         }
