@@ -161,7 +161,7 @@ namespace SimRaceTool.SDK
                     {
                         var chip = chips[j];
 
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, chip.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, chip.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
 
                         byte[] result = results[j];
                         int pkgIndex = 0;
@@ -178,13 +178,13 @@ namespace SimRaceTool.SDK
                             var req = new RequestCommand(pkg);
                             req.Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount);
                             req.OnError = o => status?.Invoke(2);
-                            UpgradeDevcie.Instance.Write(req);
+                            UpgradeDevice.Instance.Write(req);
 
                             pkgIndex++;
                         }
                     }
 
-                    UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.MCU.GetFinishCmd(), 0x00]) { Callback = o => status?.Invoke(0) });
+                    UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.MCU.GetFinishCmd(), 0x00]) { Callback = o => status?.Invoke(0) });
                 }
                 catch (Exception e)
                 {
@@ -224,7 +224,7 @@ namespace SimRaceTool.SDK
                         }
 
                         var result = stream.ToArray();
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
 
                         int pkgIndex = 0;
                         for (int i = 0; i < result.Length; i += 56)
@@ -237,13 +237,13 @@ namespace SimRaceTool.SDK
                             Array.Fill(pkg, (byte)0xff, 5, pkgLen);
                             Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, 56));
 
-                            UpgradeDevcie.Instance.Write(new RequestCommand(pkg) { Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount), OnError = o => status?.Invoke(2) });
+                            UpgradeDevice.Instance.Write(new RequestCommand(pkg) { Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount), OnError = o => status?.Invoke(2) });
 
                             pkgIndex++;
                         }
 
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetFinishCmd(), 0x00]));
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.MCU.GetFinishCmd(), 0x00]) { Callback = o => status?.Invoke(0) });
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetFinishCmd(), 0x00]));
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.MCU.GetFinishCmd(), 0x00]) { Callback = o => status?.Invoke(0) });
                     }
                 }
                 catch (Exception e)
@@ -283,7 +283,7 @@ namespace SimRaceTool.SDK
                         }
 
                         var result = stream.ToArray();
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
 
                         int pkgIndex = 0;
                         for (int i = 0; i < result.Length; i += 56)
@@ -296,13 +296,13 @@ namespace SimRaceTool.SDK
                             Array.Fill(pkg, (byte)0xff, 5, pkgLen);
                             Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, 56));
 
-                            UpgradeDevcie.Instance.Write(new RequestCommand(pkg) { Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount), OnError = o => status?.Invoke(2) });
+                            UpgradeDevice.Instance.Write(new RequestCommand(pkg) { Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount), OnError = o => status?.Invoke(2) });
 
                             pkgIndex++;
                         }
 
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetFinishCmd(), 0x00]));
-                        UpgradeDevcie.Instance.Write(new RequestCommand([0x01, Chip.MCU.GetFinishCmd(), 0x00]) { Callback = o => status?.Invoke(0) });
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetFinishCmd(), 0x00]));
+                        UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.MCU.GetFinishCmd(), 0x00]) { Callback = o => status?.Invoke(0) });
                     }
                 }
                 catch (Exception e)
@@ -314,7 +314,7 @@ namespace SimRaceTool.SDK
 
         private static string GetUrl(this Chip chip)
         {
-            var device = WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device;
+            var device = WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device;
             var vendorId = device?.VendorId;
             var productId = device?.ProductId;
 
@@ -425,7 +425,7 @@ namespace SimRaceTool.SDK
 
         private static string GetVersionUrl(this Chip chip)
         {
-            var device = WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device;
+            var device = WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device;
             var vendorId = device?.VendorId;
             var productId = device?.ProductId;
 

@@ -143,7 +143,7 @@ namespace SimRaceTool.SDK
                    {
                        Chip chip = chips[i];
 
-                       UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, chip.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
+                       UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, chip.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
 
                        byte[] result = results[i];
 
@@ -163,7 +163,7 @@ namespace SimRaceTool.SDK
 
                            Buffer.BlockCopy(result, index, data, 5, Math.Min(result.Length - index, pkgLen));
 
-                           UpgradeDevcie.Instance.Write(new Commands.RequestCommand(data)
+                           UpgradeDevice.Instance.Write(new Commands.RequestCommand(data)
                            {
                                Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
                                OnError = (x) => { status?.Invoke(2); }
@@ -172,7 +172,7 @@ namespace SimRaceTool.SDK
                        }
                    }
 
-                   UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
+                   UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
                    {
                        Callback = (x) =>
                        {
@@ -222,7 +222,7 @@ namespace SimRaceTool.SDK
 
                             var result = stream.ToArray();
 
-                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
+                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
 
                             int now = 0;
                             int addr = 0;
@@ -244,7 +244,7 @@ namespace SimRaceTool.SDK
 
                                 Buffer.BlockCopy(result, index, data, 5, Math.Min(result.Length - index, pkgLen));
 
-                                UpgradeDevcie.Instance.Write(new Commands.RequestCommand(data)
+                                UpgradeDevice.Instance.Write(new Commands.RequestCommand(data)
                                 {
                                     Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
                                     OnError = (x) => { status?.Invoke(2); }
@@ -253,9 +253,9 @@ namespace SimRaceTool.SDK
                                 addr++;
                             }
 
-                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetFinishCmd(), 0x00 }));
+                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetFinishCmd(), 0x00 }));
 
-                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
+                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
                             {
                                 Callback = (x) => { status?.Invoke(0); }
                             });
@@ -271,8 +271,8 @@ namespace SimRaceTool.SDK
 
         private static string GetUrl(this Chip chip)
         {
-            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.VendorId;
-            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.ProductId;
+            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
+            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
 
             switch (chip)
             {
@@ -352,8 +352,8 @@ namespace SimRaceTool.SDK
 
         private static string GetVersionUrl(this Chip chip)
         {
-            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.VendorId;
-            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.ProductId;
+            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
+            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
 
             switch (chip)
             {

@@ -11,11 +11,11 @@ using System.Timers;
 
 namespace SimRaceTool.SDK
 {
-    internal class UpgradeDevcie
+    internal class UpgradeDevice
     {
         #region [Field]
 
-        private static readonly Lazy<UpgradeDevcie> lazy = new Lazy<UpgradeDevcie>(() => new UpgradeDevcie());
+        private static readonly Lazy<UpgradeDevice> lazy = new Lazy<UpgradeDevice>(() => new UpgradeDevice());
 
         public HidDevice Device;
 
@@ -25,11 +25,11 @@ namespace SimRaceTool.SDK
 
         private readonly Timer TimeoutTimer;
 
-        public static UpgradeDevcie Instance => lazy.Value;
+        public static UpgradeDevice Instance => lazy.Value;
 
         public List<DeviceFilter> Filters { get; } = new List<DeviceFilter>();
 
-        private UpgradeDevcie()
+        private UpgradeDevice()
         {
             TimeoutTimer = new Timer(5000);
             TimeoutTimer.Elapsed += new ElapsedEventHandler((s, e) =>
