@@ -58,8 +58,8 @@ public class DeviceManager
                 if (devices.Count > 0)
                 {
                     HidDevice? mainDevice = null;
-                    HidDevice? kband = null;
-                    HidDevice? mband = null;
+                    HidDevice? joystick = null;
+                    HidDevice? gamepad = null;
                     foreach (var device in devices)
                     {
                         if (device != null)
@@ -76,19 +76,19 @@ public class DeviceManager
 
                             if (device.UsagePage == 0x01 && device.Usage == 0x04)
                             {
-                                kband = device;
+                                joystick = device;
                             }
 
                             if (device.UsagePage == 0x01 && device.Usage == 0x05)
                             {
-                                mband = device;
+                                gamepad = device;
                             }
                         }
                     }
 
                     if (mainDevice != null)
                     {
-                        _MotorDevice = new MotorDevice(mainDevice, kband, mband, filter.IsBootMode);
+                        _MotorDevice = new MotorDevice(mainDevice, joystick, gamepad, filter.IsBootMode);
                         _MotorDevice.DevicePropertyChanged += o =>
                         {
                             DevicePropertyChanged?.Invoke(o);
