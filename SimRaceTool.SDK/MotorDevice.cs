@@ -9,15 +9,15 @@ using HidApiWarpper;
 namespace SimRaceTool.SDK
 {
     /// <summary>
-    /// One wheel base. Device carries commands, settings and replies; Controller supplies pedal
-    /// input and Controller2 supplies stick input. Either controller may be null, and its reader
+    /// One wheel base. Device carries commands, settings and replies; Joystick supplies pedal
+    /// input and Gamepad supplies stick input. Either controller may be null, and its reader
     /// then exits at once.
     /// </summary>
     internal class MotorDevice
     {
         private readonly HidDevice Device;
-        private readonly HidDevice Controller;
-        private readonly HidDevice Controller2;
+        private readonly HidDevice Joystick;
+        private readonly HidDevice Gamepad;
 
         public int VendorId { get => Device.VendorId; }
         public int ProductId { get => Device.ProductId; }
@@ -44,11 +44,11 @@ namespace SimRaceTool.SDK
         private TaskCompletionSource TCS;
         private readonly Dictionary<DeviceProperty, byte[]> RawDataMap = new Dictionary<DeviceProperty, byte[]>();
 
-        public MotorDevice(HidDevice device, HidDevice controller, HidDevice controller2, bool isBootMode)
+        public MotorDevice(HidDevice device, HidDevice joystick, HidDevice gamepad, bool isBootMode)
         {
             Device = device;
-            Controller = controller;
-            Controller2 = controller2;
+            Joystick = joystick;
+            Gamepad = gamepad;
             IsBootMode = isBootMode;
             // The high byte of the release number is the major version and the low byte the minor,
             // so 0x0105 gives 1.5.
@@ -58,8 +58,8 @@ namespace SimRaceTool.SDK
             _ = ReadDevice();
             if (!isBootMode)
             {
-                _ = ReadController();
-                _ = ReadController2();
+                _ = ReadJoystick();
+                _ = ReadGamepad();
                 _ = Write();
             }
         }
@@ -159,14 +159,14 @@ namespace SimRaceTool.SDK
                 }
             }
         }
-        private async Task ReadController()
+        private async Task ReadJoystick()
         {
-            while (!CTS.IsCancellationRequested && Controller != null)
+            while (!CTS.IsCancellationRequested && Joystick != null)
             {
                 byte[] buf = await Task.Run(() =>
                 {
                     byte[] data = new byte[64];
-                    _ = Controller.ReadTimeout(data, 5000);
+                    _ = Joystick.ReadTimeout(data, 5000);
                     return data;
                 }, CTS.Token);
 
@@ -177,14 +177,14 @@ namespace SimRaceTool.SDK
                 }
             }
         }
-        private async Task ReadController2()
+        private async Task ReadGamepad()
         {
-            while (!CTS.IsCancellationRequested && Controller2 != null)
+            while (!CTS.IsCancellationRequested && Gamepad != null)
             {
                 byte[] buf = await Task.Run(() =>
                 {
                     byte[] data = new byte[64];
-                    _ = Controller2.ReadTimeout(data, 5000);
+                    _ = Gamepad.ReadTimeout(data, 5000);
                     return data;
                 }, CTS.Token);
 

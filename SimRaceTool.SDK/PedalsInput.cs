@@ -1,7 +1,7 @@
 namespace SimRaceTool.SDK
 {
     /// <summary>
-    /// Filled from Controller reports rather than the main device. Values stay at 0 until the first
+    /// Filled from Joystick reports rather than the main device. Values stay at 0 until the first
     /// report.
     /// </summary>
     public class PedalsInput

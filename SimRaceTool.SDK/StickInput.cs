@@ -1,7 +1,7 @@
 namespace SimRaceTool.SDK
 {
     /// <summary>
-    /// Each axis starts at 128, the midpoint of 0–255, until the first Controller2 report arrives.
+    /// Each axis starts at 128, the midpoint of 0–255, until the first Gamepad report arrives.
     /// </summary>
     public class StickInput
     {
