@@ -16,36 +16,35 @@ namespace SimRaceTool.SDK
         /// </summary>
         public static HidDevice? FindDevice(int vid, int pid, int usagePage = 0x0001, int usage = 0x0004)
         {
-            HidDevice? deviceInfo = default;
-            var   manager = HidApiWarpper.HidDeviceManager.GetManager();
-            var deviceInfos = manager.SearchDevices(vid, pid);
+            HidDevice? device = default;
+            var devices = HidDeviceManager.GetManager().SearchDevices(vid, pid);
 
             // Returns null when nothing is found.
-            if (deviceInfos.Count == 0)
+            if (devices.Count == 0)
             {
-                return deviceInfo;
+                return device;
             }
 
-            foreach (var hidDeviceInfo in deviceInfos)
+            foreach (var candidate in devices)
             {
-                if(hidDeviceInfo != null)
+                if(candidate != null)
                 {
-                    if(hidDeviceInfo.IsConnected == false)
+                    if(candidate.IsConnected == false)
                     {
                         // Every device found is connected, including ones whose usage does not
                         // match, so the returned device is already connected.
-                        hidDeviceInfo.Connect();
+                        candidate.Connect();
                     }
 
                     // When several devices match, the last one in the list is returned.
-                    if ( hidDeviceInfo.Usage == usage && hidDeviceInfo.UsagePage == usagePage)
+                    if ( candidate.Usage == usage && candidate.UsagePage == usagePage)
                     {
-                        deviceInfo = hidDeviceInfo;
+                        device = candidate;
                     }
                 }
             }
 
-            return deviceInfo;
+            return device;
         }
     }
 }
