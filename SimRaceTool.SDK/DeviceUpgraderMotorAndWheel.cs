@@ -271,20 +271,20 @@ namespace SimRaceTool.SDK
 
         private static string GetUrl(this Chip chip)
         {
-            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
-            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
+            int? vendorId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
+            int? productId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
 
             switch (chip)
             {
                 case Chip.MCU:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607://VD5
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0xA000: return "https://firmware.example/update/SimRaceTool/vd_455_fw.bin";
                                         case 0xA001: return "https://firmware.example/update/SimRaceTool/vd_455_fw.bin";
@@ -308,9 +308,9 @@ namespace SimRaceTool.SDK
                                 }
                                 break;
                             case 0x36E6:
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0x4002: return "https://firmware.example/update/SimRaceTool/VD10_455_APP.bin";
                                         case 0x4003: return "https://firmware.example/update/SimRaceTool/VD10_455_APP.bin";
@@ -325,9 +325,9 @@ namespace SimRaceTool.SDK
                     }
                     break;
                 case Chip.WIRELESS:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607://VD5
                                 return "https://firmware.example/update/SimRaceTool/DM_DP_582_APP.bin";
@@ -352,20 +352,20 @@ namespace SimRaceTool.SDK
 
         private static string GetVersionUrl(this Chip chip)
         {
-            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
-            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
+            int? vendorId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
+            int? productId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
 
             switch (chip)
             {
                 case Chip.MCU:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607:
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0xA000: return "https://firmware.example/update/SimRaceTool/vd_455_ver.bin";
                                         case 0xA001: return "https://firmware.example/update/SimRaceTool/vd_455_ver.bin";
@@ -389,9 +389,9 @@ namespace SimRaceTool.SDK
                                 }
                                 break;
                             case 0x36E6:
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0x4002: return "https://firmware.example/update/SimRaceTool/VD10_455_VER.bin";
                                         case 0x4003: return "https://firmware.example/update/SimRaceTool/VD10_455_VER.bin";
@@ -406,9 +406,9 @@ namespace SimRaceTool.SDK
                     }
                     break;
                 case Chip.WIRELESS:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607:
                                 return "https://firmware.example/update/SimRaceTool/DM_DP_582_VER.bin";
