@@ -30,11 +30,11 @@ namespace SimRaceTool.SDK
             {
                 Chip[] chips = new Chip[] { Chip.WIRELESS, Chip.MCU };
 
-                int v = WorkingDevice.Instance.ReleaseNumber;
-                Version W = new Version((v >> 8), (byte)v);
-                Version MCU = WorkingDevice.Instance.DeviceState.AppVersion;
+                int releaseNumber = WorkingDevice.Instance.ReleaseNumber;
+                Version releaseVersion = new Version((releaseNumber >> 8), (byte)releaseNumber);
+                Version appVersion = WorkingDevice.Instance.DeviceState.AppVersion;
 
-                Version[] vers = new Version[] { W, MCU };
+                Version[] versions = new Version[] { releaseVersion, appVersion };
 
                 for (int i = 0, retryCount = 0; i < chips.Length;)
                 {
@@ -48,7 +48,7 @@ namespace SimRaceTool.SDK
 
                         Version version = new Version(await response.Content.ReadAsStringAsync());
 
-                        if (version > vers[i])
+                        if (version > versions[i])
                         {
                             callback.Invoke(true);
                             return;
