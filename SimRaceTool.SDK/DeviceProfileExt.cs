@@ -111,9 +111,9 @@ namespace SimRaceTool.SDK
             for (int i = 0; i < datas[8]; i++)
             {
                 var color = lightings.Colors[i];
-                datas[10 + i * 3] = (byte)color.R;
-                datas[11 + i * 3] = (byte)color.G;
-                datas[12 + i * 3] = (byte)color.B;
+                datas[10 + i * 3] = color.R;
+                datas[11 + i * 3] = color.G;
+                datas[12 + i * 3] = color.B;
             }
             return datas;
         }
@@ -131,7 +131,7 @@ namespace SimRaceTool.SDK
             settings.PercentList.Clear();
             for (int i = 0; i < settings.Count; i++)
             {
-                settings.PercentList.Add((int)data[7 + i]);
+                settings.PercentList.Add(data[7 + i]);
             }
             return settings;
         }

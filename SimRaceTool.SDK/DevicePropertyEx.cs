@@ -242,9 +242,9 @@ namespace SimRaceTool.SDK
             for (int i = 0; i < datas[8]; i++)
             {
                 var color = obj.Colors[i];
-                datas[10 + i * 3] = (byte)color.R;
-                datas[11 + i * 3] = (byte)color.G;
-                datas[12 + i * 3] = (byte)color.B;
+                datas[10 + i * 3] = color.R;
+                datas[11 + i * 3] = color.G;
+                datas[12 + i * 3] = color.B;
             }
             return datas;
         }
@@ -256,12 +256,12 @@ namespace SimRaceTool.SDK
         public static void Unpack(this RpmThreshold obj, byte[] data)
         {
             obj.Count = data[5];
-            obj.TelemetryMode = (byte)(data[6] & 1);
-            obj.Threshold = (byte)(data[6] >> 1);
+            obj.TelemetryMode = data[6] & 1;
+            obj.Threshold = data[6] >> 1;
             obj.PercentList.Clear();
             for (int i = 0; i < obj.Count; i++)
             {
-                obj.PercentList.Add((int)data[7 + i]);
+                obj.PercentList.Add(data[7 + i]);
             }
         }
 

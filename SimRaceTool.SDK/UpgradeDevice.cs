@@ -32,7 +32,7 @@ namespace SimRaceTool.SDK
         private UpgradeDevice()
         {
             TimeoutTimer = new Timer(5000);
-            TimeoutTimer.Elapsed += new ElapsedEventHandler((s, e) =>
+            TimeoutTimer.Elapsed += (s, e) =>
             {
                 if (CurrentCommand != null)
                 {
@@ -40,7 +40,7 @@ namespace SimRaceTool.SDK
                     CurrentCommand.OnError?.Invoke(1);
                     CurrentCommand = null;
                 }
-            });
+            };
             TimeoutTimer.Enabled = true;
             TimeoutTimer.AutoReset = false;
             TimeoutTimer.Stop();
