@@ -311,9 +311,7 @@ public class DeviceManager
             var response = await HttpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             var result = await response.Content.ReadAsStringAsync();
-            var temp = JsonSerializer.Deserialize<HttpResponse<List<VersionInfo>>>(result, CachedJsonSerializerOptions);
-            
-            return temp?.Content?.First();
+            return JsonSerializer.Deserialize<HttpResponse<List<VersionInfo>>>(result, CachedJsonSerializerOptions)?.Content?.First();
         }
         catch (Exception)
         {
