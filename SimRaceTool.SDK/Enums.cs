@@ -66,7 +66,7 @@ internal enum ControlInput
     GEAR_R = 0x97,
     BIAS_MINUS = 0x98,
     BIAS_PLUS = 0x99,
-    CON_MINES = 0x9A,
+    CON_MINUS = 0x9A,
     CON_PLUS = 0x9B,
     BIAS = 0x9C,
     CON = 0x9D,
