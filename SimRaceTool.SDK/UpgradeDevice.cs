@@ -51,17 +51,17 @@ namespace SimRaceTool.SDK
         #region [Public_Method]
         public void SearchDevice()
         {
-            HidDevice temp = null;
+            HidDevice found = null;
 
             foreach (var filter in Filters)
             {
-                temp = DeviceHelper.FindDevice(filter.vid, filter.pid, 0xFF00, 0x01);
-                if (temp != null) break;
+                found = DeviceHelper.FindDevice(filter.vid, filter.pid, 0xFF00, 0x01);
+                if (found != null) break;
             }
 
-            if (temp != null && Device == null)
+            if (found != null && Device == null)
             {
-                Device = temp;
+                Device = found;
 
                 Read();
                 Write();
@@ -69,7 +69,7 @@ namespace SimRaceTool.SDK
                 SimApi.DeviceConnectionChanged?.Invoke(DeviceType.UPGRADE, true);
             }
 
-            if (temp == null && Device != null)
+            if (found == null && Device != null)
             {
                 Device = null;
                 Queue.Clear();
