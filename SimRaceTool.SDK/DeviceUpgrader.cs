@@ -173,7 +173,7 @@ namespace SimRaceTool.SDK
                             pkg[2] = (byte)pkgLen;
                             BitConverter.GetBytes((short)pkgIndex).CopyTo(pkg, 3);
                             Array.Fill(pkg, (byte)0xff, 5, pkgLen);
-                            Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, 56));
+                            Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, pkgLen));
 
                             var req = new RequestCommand(pkg);
                             req.Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount);
@@ -227,7 +227,7 @@ namespace SimRaceTool.SDK
                         UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
 
                         int pkgIndex = 0;
-                        for (int i = 0; i < result.Length; i += 56)
+                        for (int i = 0; i < result.Length; i += pkgLen)
                         {
                             byte[] pkg = new byte[7 + pkgLen];
                             pkg[0] = 0x01;
@@ -235,7 +235,7 @@ namespace SimRaceTool.SDK
                             pkg[2] = (byte)pkgLen;
                             BitConverter.GetBytes((short)pkgIndex).CopyTo(pkg, 3);
                             Array.Fill(pkg, (byte)0xff, 5, pkgLen);
-                            Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, 56));
+                            Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, pkgLen));
 
                             UpgradeDevice.Instance.Write(new RequestCommand(pkg) { Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount), OnError = o => status?.Invoke(2) });
 
@@ -286,7 +286,7 @@ namespace SimRaceTool.SDK
                         UpgradeDevice.Instance.Write(new RequestCommand([0x01, Chip.WHEEL.GetEraseCmd(), 0x00]) { WaitTime = 5000, OnError = o => status?.Invoke(2) });
 
                         int pkgIndex = 0;
-                        for (int i = 0; i < result.Length; i += 56)
+                        for (int i = 0; i < result.Length; i += pkgLen)
                         {
                             byte[] pkg = new byte[7 + pkgLen];
                             pkg[0] = 0x01;
@@ -294,7 +294,7 @@ namespace SimRaceTool.SDK
                             pkg[2] = (byte)pkgLen;
                             BitConverter.GetBytes((short)pkgIndex).CopyTo(pkg, 3);
                             Array.Fill(pkg, (byte)0xff, 5, pkgLen);
-                            Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, 56));
+                            Array.Copy(result, i, pkg, 5, Math.Min(result.Length - i, pkgLen));
 
                             UpgradeDevice.Instance.Write(new RequestCommand(pkg) { Callback = o => progress?.Invoke(++completed * 100 / (double)pkgCount), OnError = o => status?.Invoke(2) });
 
