@@ -30,11 +30,11 @@ namespace SimRaceTool.SDK
             {
                 Chip[] chips = new Chip[] { Chip.WIRELESS, Chip.MCU };
 
-                int v = WorkingDevice.Instance.ReleaseNumber;
-                Version W = new Version((v >> 8), (byte)v);
-                Version MCU = WorkingDevice.Instance.DeviceState.AppVersion;
+                int releaseNumber = WorkingDevice.Instance.ReleaseNumber;
+                Version releaseVersion = new Version((releaseNumber >> 8), (byte)releaseNumber);
+                Version appVersion = WorkingDevice.Instance.DeviceState.AppVersion;
 
-                Version[] vers = new Version[] { W, MCU };
+                Version[] versions = new Version[] { releaseVersion, appVersion };
 
                 for (int i = 0, retryCount = 0; i < chips.Length;)
                 {
@@ -48,7 +48,7 @@ namespace SimRaceTool.SDK
 
                         Version version = new Version(await response.Content.ReadAsStringAsync());
 
-                        if (version > vers[i])
+                        if (version > versions[i])
                         {
                             callback.Invoke(true);
                             return;
@@ -143,7 +143,7 @@ namespace SimRaceTool.SDK
                    {
                        Chip chip = chips[i];
 
-                       UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, chip.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
+                       UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, chip.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
 
                        byte[] result = results[i];
 
@@ -163,7 +163,7 @@ namespace SimRaceTool.SDK
 
                            Buffer.BlockCopy(result, index, data, 5, Math.Min(result.Length - index, pkgLen));
 
-                           UpgradeDevcie.Instance.Write(new Commands.RequestCommand(data)
+                           UpgradeDevice.Instance.Write(new Commands.RequestCommand(data)
                            {
                                Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
                                OnError = (x) => { status?.Invoke(2); }
@@ -172,7 +172,7 @@ namespace SimRaceTool.SDK
                        }
                    }
 
-                   UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
+                   UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
                    {
                        Callback = (x) =>
                        {
@@ -222,7 +222,7 @@ namespace SimRaceTool.SDK
 
                             var result = stream.ToArray();
 
-                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
+                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
 
                             int now = 0;
                             int addr = 0;
@@ -244,7 +244,7 @@ namespace SimRaceTool.SDK
 
                                 Buffer.BlockCopy(result, index, data, 5, Math.Min(result.Length - index, pkgLen));
 
-                                UpgradeDevcie.Instance.Write(new Commands.RequestCommand(data)
+                                UpgradeDevice.Instance.Write(new Commands.RequestCommand(data)
                                 {
                                     Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
                                     OnError = (x) => { status?.Invoke(2); }
@@ -253,9 +253,9 @@ namespace SimRaceTool.SDK
                                 addr++;
                             }
 
-                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetFinishCmd(), 0x00 }));
+                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetFinishCmd(), 0x00 }));
 
-                            UpgradeDevcie.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
+                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.MCU.GetFinishCmd(), 0x00 })
                             {
                                 Callback = (x) => { status?.Invoke(0); }
                             });
@@ -271,20 +271,20 @@ namespace SimRaceTool.SDK
 
         private static string GetUrl(this Chip chip)
         {
-            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.VendorId;
-            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.ProductId;
+            int? vendorId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
+            int? productId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
 
             switch (chip)
             {
                 case Chip.MCU:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607://VD5
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0xA000: return "https://firmware.example/update/SimRaceTool/vd_455_fw.bin";
                                         case 0xA001: return "https://firmware.example/update/SimRaceTool/vd_455_fw.bin";
@@ -308,9 +308,9 @@ namespace SimRaceTool.SDK
                                 }
                                 break;
                             case 0x36E6:
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0x4002: return "https://firmware.example/update/SimRaceTool/VD10_455_APP.bin";
                                         case 0x4003: return "https://firmware.example/update/SimRaceTool/VD10_455_APP.bin";
@@ -325,9 +325,9 @@ namespace SimRaceTool.SDK
                     }
                     break;
                 case Chip.WIRELESS:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607://VD5
                                 return "https://firmware.example/update/SimRaceTool/DM_DP_582_APP.bin";
@@ -352,20 +352,20 @@ namespace SimRaceTool.SDK
 
         private static string GetVersionUrl(this Chip chip)
         {
-            int? vip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.VendorId;
-            int? pip = (WorkingDevice.Instance.Device ?? UpgradeDevcie.Instance.Device)?.ProductId;
+            int? vendorId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.VendorId;
+            int? productId = (WorkingDevice.Instance.Device ?? UpgradeDevice.Instance.Device)?.ProductId;
 
             switch (chip)
             {
                 case Chip.MCU:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607:
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0xA000: return "https://firmware.example/update/SimRaceTool/vd_455_ver.bin";
                                         case 0xA001: return "https://firmware.example/update/SimRaceTool/vd_455_ver.bin";
@@ -389,9 +389,9 @@ namespace SimRaceTool.SDK
                                 }
                                 break;
                             case 0x36E6:
-                                if (pip.HasValue)
+                                if (productId.HasValue)
                                 {
-                                    switch (pip.Value)
+                                    switch (productId.Value)
                                     {
                                         case 0x4002: return "https://firmware.example/update/SimRaceTool/VD10_455_VER.bin";
                                         case 0x4003: return "https://firmware.example/update/SimRaceTool/VD10_455_VER.bin";
@@ -406,9 +406,9 @@ namespace SimRaceTool.SDK
                     }
                     break;
                 case Chip.WIRELESS:
-                    if (vip.HasValue)
+                    if (vendorId.HasValue)
                     {
-                        switch (vip.Value)
+                        switch (vendorId.Value)
                         {
                             case 4607:
                                 return "https://firmware.example/update/SimRaceTool/DM_DP_582_VER.bin";

@@ -11,11 +11,11 @@ using System.Timers;
 
 namespace SimRaceTool.SDK
 {
-    internal class UpgradeDevcie
+    internal class UpgradeDevice
     {
         #region [Field]
 
-        private static readonly Lazy<UpgradeDevcie> lazy = new Lazy<UpgradeDevcie>(() => new UpgradeDevcie());
+        private static readonly Lazy<UpgradeDevice> lazy = new Lazy<UpgradeDevice>(() => new UpgradeDevice());
 
         public HidDevice Device;
 
@@ -25,14 +25,14 @@ namespace SimRaceTool.SDK
 
         private readonly Timer TimeoutTimer;
 
-        public static UpgradeDevcie Instance => lazy.Value;
+        public static UpgradeDevice Instance => lazy.Value;
 
         public List<DeviceFilter> Filters { get; } = new List<DeviceFilter>();
 
-        private UpgradeDevcie()
+        private UpgradeDevice()
         {
             TimeoutTimer = new Timer(5000);
-            TimeoutTimer.Elapsed += new ElapsedEventHandler((s, e) =>
+            TimeoutTimer.Elapsed += (s, e) =>
             {
                 if (CurrentCommand != null)
                 {
@@ -40,7 +40,7 @@ namespace SimRaceTool.SDK
                     CurrentCommand.OnError?.Invoke(1);
                     CurrentCommand = null;
                 }
-            });
+            };
             TimeoutTimer.Enabled = true;
             TimeoutTimer.AutoReset = false;
             TimeoutTimer.Stop();
@@ -51,17 +51,17 @@ namespace SimRaceTool.SDK
         #region [Public_Method]
         public void SearchDevice()
         {
-            HidDevice temp = null;
+            HidDevice found = null;
 
             foreach (var filter in Filters)
             {
-                temp = DeviceHelper.FindDevice(filter.vid, filter.pid, 0xFF00, 0x01);
-                if (temp != null) break;
+                found = DeviceHelper.FindDevice(filter.vid, filter.pid, 0xFF00, 0x01);
+                if (found != null) break;
             }
 
-            if (temp != null && Device == null)
+            if (found != null && Device == null)
             {
-                Device = temp;
+                Device = found;
 
                 Read();
                 Write();
@@ -69,7 +69,7 @@ namespace SimRaceTool.SDK
                 SimApi.DeviceConnectionChanged?.Invoke(DeviceType.UPGRADE, true);
             }
 
-            if (temp == null && Device != null)
+            if (found == null && Device != null)
             {
                 Device = null;
                 Queue.Clear();
