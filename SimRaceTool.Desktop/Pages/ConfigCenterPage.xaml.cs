@@ -67,7 +67,7 @@ public partial class ConfigCenterPage : Page
                 DetailAction = it => ShowDetail(it, false),
                 SaveAction = () =>
                 {
-                    ViewModel.Refresh(0);
+                    ViewModel.Refresh((int)ConfigType.Combo);
                     HideSidebar();
                 }
             };
@@ -214,7 +214,7 @@ public partial class ConfigCenterPage : Page
                             // 0.
                             if (item.Type > 0)
                             {
-                                ViewModel.Refresh(0);
+                                ViewModel.Refresh((int)ConfigType.Combo);
                             }
                             DialogController?.Dismiss();
                         });
@@ -238,7 +238,7 @@ public partial class ConfigCenterPage : Page
     {
         switch (item.Type)
         {
-            case 0:
+            case (int)ConfigType.Combo:
                 {
                     var page = new ComboConfigPage
                     {
@@ -256,7 +256,7 @@ public partial class ConfigCenterPage : Page
                     ShowSidebar(page);
                 }
                 break;
-            case 1:
+            case (int)ConfigType.MotorConfig:
                 {
                     var page = new MotorConfigPage
                     {
@@ -275,7 +275,7 @@ public partial class ConfigCenterPage : Page
                     RootNavigationService?.Navigate(page);
                 }
                 break;
-            case 2:
+            case (int)ConfigType.WheelConfig:
                 {
                     var page = new WheelConfigPage
                     {
@@ -293,7 +293,7 @@ public partial class ConfigCenterPage : Page
                     RootNavigationService?.Navigate(page);
                 }
                 break;
-            case 3:
+            case (int)ConfigType.PedalsConfig:
                 {
                     var page = new PedalsConfigPage
                     {
