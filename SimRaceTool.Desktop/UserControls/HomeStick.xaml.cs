@@ -28,7 +28,7 @@ public partial class HomeStick : UserControl
         // Positions depend on the laid-out sizes, which are zero before loading.
         Loaded += (o, e) =>
         {
-            SetValue();
+            OnValueChanged();
         };
     }
 
@@ -40,10 +40,10 @@ public partial class HomeStick : UserControl
 
     private static void PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        (d as HomeStick)?.SetValue();
+        (d as HomeStick)?.OnValueChanged();
     }
 
-    private void SetValue()
+    private void OnValueChanged()
     {
         // Axes are centred on 128: 0 maps to -1, 128 to 0 and 255 to about 0.99.
         var xx = (X - 128) / 128.0;
