@@ -193,21 +193,21 @@ public partial class AxisResponseCurve : UserControl {
         var thumb = thumbs[i];
         var point = points[i];
 
-        double mouse_x = point.X * CurevePanel.ActualWidth;
-        double mouse_y = point.Y * CurevePanel.ActualHeight;
+        double px = point.X * CurevePanel.ActualWidth;
+        double py = point.Y * CurevePanel.ActualHeight;
 
-        thumb.Margin = thumb.Margin with { Left = mouse_x - thumb.ActualWidth / 2, Bottom = mouse_y - thumb.ActualHeight / 2 };
+        thumb.Margin = thumb.Margin with { Left = px - thumb.ActualWidth / 2, Bottom = py - thumb.ActualHeight / 2 };
 
         // Geometry Y grows downward, so it is flipped: Y 0.2 in a 200-high panel draws at 160.
-        Point point_2 = new Point(mouse_x, CurevePanel.ActualHeight - mouse_y);
+        Point drawnPoint = new Point(px, CurevePanel.ActualHeight - py);
         // Fill segment 0 is the fixed line to the bottom-left corner, so point i drives segment i
         // + 1. The stroke starts at that corner, so it uses segment i. The last segment of each
         // stays at the top-right.
         if (FillSegments?[i + 1] is LineSegment fillLine) {
-            fillLine.Point = point_2;
+            fillLine.Point = drawnPoint;
         }
         if (StrokeSegments?[i] is LineSegment strokeLine) {
-            strokeLine.Point = point_2;
+            strokeLine.Point = drawnPoint;
         }
     }
 
@@ -240,10 +240,10 @@ public partial class AxisResponseCurve : UserControl {
             }
             points[i] = new Point(x, y);
 
-            double mouse_x = CurevePanel.ActualWidth * x;
-            double mouse_y = CurevePanel.ActualHeight * y;
+            double px = CurevePanel.ActualWidth * x;
+            double py = CurevePanel.ActualHeight * y;
 
-            thumb.Margin = thumb.Margin with { Left = mouse_x - thumb.ActualWidth / 2, Bottom = mouse_y - thumb.ActualHeight / 2 };
+            thumb.Margin = thumb.Margin with { Left = px - thumb.ActualWidth / 2, Bottom = py - thumb.ActualHeight / 2 };
         }
 
 
