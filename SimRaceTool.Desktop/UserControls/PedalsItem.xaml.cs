@@ -58,14 +58,14 @@ namespace SimRaceTool.Desktop.UserControls
             // The segments are captured once and then changed in place, so the geometry redraws
             // without being rebuilt. If the shapes differ, the fields stay null and curve updates
             // are skipped.
-            if (CurevePath.Data is PathGeometry pathGeometry && pathGeometry.Figures[0] is PathFigure pathFigure)
+            if (CurevePath.Data is PathGeometry strokeGeometry && strokeGeometry.Figures[0] is PathFigure strokeFigure)
             {
-                StrokeSegments = pathFigure.Segments;
+                StrokeSegments = strokeFigure.Segments;
             }
 
-            if (CurveRect.Clip is PathGeometry pathGeometry1 && pathGeometry1.Figures[0] is PathFigure pathFigure1)
+            if (CurveRect.Clip is PathGeometry fillGeometry && fillGeometry.Figures[0] is PathFigure fillFigure)
             {
-                FillSegments = pathFigure1.Segments;
+                FillSegments = fillFigure.Segments;
             }
 
             CureveButton1.Click += (o, e) => { SetPresetCureve(0); };
