@@ -76,7 +76,7 @@ namespace SimRaceTool.Desktop.UserControls
             this.Loaded += (o, e) =>
             {
                 // 从配置恢复曲线编辑的各个控制点位置
-                if (base.DataContext is PedalsItemModel pedalsItem)
+                if (DataContext is PedalsItemModel pedalsItem)
                 {
                     for (var i=0;i<Thumbs.Length;i++)
                     {
@@ -137,7 +137,7 @@ namespace SimRaceTool.Desktop.UserControls
                     if (FillSegments?[idx + 1] is LineSegment fillSegment) { fillSegment.Point = point; }
                     if (StrokeSegments?[idx] is LineSegment strokeSegment) { strokeSegment.Point = point; }
 
-                    if (base.DataContext is PedalsItemModel pedalsItem)
+                    if (DataContext is PedalsItemModel pedalsItem)
                     {
                         // The thumb centre is stored normalised, in the same form the Loaded
                         // handler reads back.
@@ -169,7 +169,7 @@ namespace SimRaceTool.Desktop.UserControls
                 var py = CurevePanel.ActualHeight * y;
                 thumb.Margin = new Thickness(px - thumb.ActualWidth / 2, thumb.Margin.Top, thumb.Margin.Right, py - thumb.ActualHeight / 2);
 
-                if (base.DataContext is PedalsItemModel pedalsItem)
+                if (DataContext is PedalsItemModel pedalsItem)
                 {
                     pedalsItem.CureveValues[i] = new Point(x, y);
                 }
