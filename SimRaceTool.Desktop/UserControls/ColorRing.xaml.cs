@@ -120,10 +120,10 @@ public partial class ColorRing : UserControl
         var R = Math.Min(CenterX, CenterY) - 12;
         // Reverses the +90 offset from MoveOutsideThumb.
         var T = (H - 90) * Math.PI / 180;
-        var R2 = new Point(CenterX + R * Math.Cos(T), CenterY + R * Math.Sin(T));
+        var thumbCenter = new Point(CenterX + R * Math.Cos(T), CenterY + R * Math.Sin(T));
         var margin = OutsideThumb.Margin;
-        margin.Left = R2.X - OutsideThumb.ActualWidth / 2;
-        margin.Top = R2.Y - OutsideThumb.ActualHeight / 2;
+        margin.Left = thumbCenter.X - OutsideThumb.ActualWidth / 2;
+        margin.Top = thumbCenter.Y - OutsideThumb.ActualHeight / 2;
         OutsideThumb.Margin = margin;
     }
 
