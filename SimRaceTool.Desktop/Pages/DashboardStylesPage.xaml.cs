@@ -15,8 +15,7 @@ namespace SimRaceTool.Desktop.Pages
             // DataContext adds another handler.
             DataContextChanged += (o, e) =>
             {
-                var vm = DataContext;
-                if (vm is DashboardViewModel ViewModel)
+                if (DataContext is DashboardViewModel ViewModel)
                 {
                     ViewModel.PropertyChanged += (o, e) =>
                     {
