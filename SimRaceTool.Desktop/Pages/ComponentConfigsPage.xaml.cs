@@ -33,13 +33,13 @@ public partial class ComponentConfigsPage : Page
         InitializeComponent();
         // Loaded fires again each time the cached page is put back into the frame, so the lists
         // reload on every return.
-        this.Loaded += new RoutedEventHandler((o, e) =>
+        this.Loaded += (o, e) =>
         {
             if (this.DataContext is ConfigsViewModel model)
             {
                 model.LoadComponentConfigs();
             }
-        });
+        };
         // Filled after InitializeComponent, because the named toggle fields are null before it.
         Toggles = [MotorToggleButton, WheelToggleButton, PedalsToggleButton];
     }

@@ -22,25 +22,25 @@ namespace SimRaceTool.Desktop.Pages
         public WheelPaddlesPage()
         {
             InitializeComponent();
-            PaddleModeButton.Click += new(PaddlesButtonClick);
-            ClutchModeButton.Click += new(PaddlesButtonClick);
+            PaddleModeButton.Click += PaddlesButtonClick;
+            ClutchModeButton.Click += PaddlesButtonClick;
             // Only the release of the slider's mouse capture triggers a write, so a drag sends one
             // update at the end rather than one per tick.
-            ClutchBitePointSlider.LostMouseCapture += new((o, e) =>
+            ClutchBitePointSlider.LostMouseCapture += (o, e) =>
             {
                 if (DataContext is WheelViewModel vm)
                 {
                     vm.WritePaddlesData();
                 }
-            });
-            CalibrateButton.Click += new((o, e) =>
+            };
+            CalibrateButton.Click += (o, e) =>
             {
                 CalibrateAction?.Invoke();
-            });
-            CreateButton.Click += new((o, e) =>
+            };
+            CreateButton.Click += (o, e) =>
             {
                 CreateAction?.Invoke();
-            });
+            };
         }
 
         /// <summary>

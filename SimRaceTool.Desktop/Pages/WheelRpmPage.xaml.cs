@@ -13,22 +13,22 @@ namespace SimRaceTool.Desktop.Pages
             InitializeComponent();
             // The colour ring and brightness slider write lighting only when mouse capture is
             // released, giving one write per drag.
-            ColorRing.LostMouseCapture += new((o, e) =>
+            ColorRing.LostMouseCapture += (o, e) =>
             {
                 if (DataContext is WheelViewModel vm)
                 {
                     vm.WriteRpmLighting();
                 }
-            });
-            StaticModeButton.Click += new(ModeClick);
-            TelemetryModeButton.Click += new(ModeClick);
-            BrightnessSlider.LostMouseCapture += new((o, e) =>
+            };
+            StaticModeButton.Click += ModeClick;
+            TelemetryModeButton.Click += ModeClick;
+            BrightnessSlider.LostMouseCapture += (o, e) =>
             {
                 if (DataContext is WheelViewModel vm)
                 {
                     vm.WriteRpmLighting();
                 }
-            });
+            };
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace SimRaceTool.Desktop.UserControls
             {
                 // The index in Tag lets the drag handler find the neighbouring thumbs.
                 thumb.Tag = Array.IndexOf(Thumbs, thumb);
-                thumb.DragDelta += new DragDeltaEventHandler(DragVerticalThumb);
+                thumb.DragDelta += DragVerticalThumb;
                 thumb.DragCompleted += (o, e) =>
                 {
                     if (o is Thumb item)
