@@ -40,7 +40,7 @@ namespace SimRaceTool.Desktop.UserControls
             {
                 // The index in Tag lets the drag handler find the neighbouring thumbs.
                 thumb.Tag = Array.IndexOf(Thumbs, thumb);
-                thumb.DragDelta += new DragDeltaEventHandler(DragVerticalThumb);
+                thumb.DragDelta += DragVerticalThumb;
                 thumb.DragCompleted += (o, e) =>
                 {
                     if (o is Thumb item)
@@ -58,14 +58,14 @@ namespace SimRaceTool.Desktop.UserControls
             // The segments are captured once and then changed in place, so the geometry redraws
             // without being rebuilt. If the shapes differ, the fields stay null and curve updates
             // are skipped.
-            if (CurevePath.Data is PathGeometry pathGeometry && pathGeometry.Figures[0] is PathFigure pathFigure)
+            if (CurevePath.Data is PathGeometry strokeGeometry && strokeGeometry.Figures[0] is PathFigure strokeFigure)
             {
-                StrokeSegments = pathFigure.Segments;
+                StrokeSegments = strokeFigure.Segments;
             }
 
-            if (CurveRect.Clip is PathGeometry pathGeometry1 && pathGeometry1.Figures[0] is PathFigure pathFigure1)
+            if (CurveRect.Clip is PathGeometry fillGeometry && fillGeometry.Figures[0] is PathFigure fillFigure)
             {
-                FillSegments = pathFigure1.Segments;
+                FillSegments = fillFigure.Segments;
             }
 
             CureveButton1.Click += (o, e) => { SetPresetCureve(0); };
@@ -76,7 +76,7 @@ namespace SimRaceTool.Desktop.UserControls
             this.Loaded += (o, e) =>
             {
                 // 从配置恢复曲线编辑的各个控制点位置
-                if (base.DataContext is PedalsItemModel pedalsItem)
+                if (DataContext is PedalsItemModel pedalsItem)
                 {
                     for (var i=0;i<Thumbs.Length;i++)
                     {
@@ -137,7 +137,7 @@ namespace SimRaceTool.Desktop.UserControls
                     if (FillSegments?[idx + 1] is LineSegment fillSegment) { fillSegment.Point = point; }
                     if (StrokeSegments?[idx] is LineSegment strokeSegment) { strokeSegment.Point = point; }
 
-                    if (base.DataContext is PedalsItemModel pedalsItem)
+                    if (DataContext is PedalsItemModel pedalsItem)
                     {
                         // The thumb centre is stored normalised, in the same form the Loaded
                         // handler reads back.
@@ -169,7 +169,7 @@ namespace SimRaceTool.Desktop.UserControls
                 var py = CurevePanel.ActualHeight * y;
                 thumb.Margin = new Thickness(px - thumb.ActualWidth / 2, thumb.Margin.Top, thumb.Margin.Right, py - thumb.ActualHeight / 2);
 
-                if (base.DataContext is PedalsItemModel pedalsItem)
+                if (DataContext is PedalsItemModel pedalsItem)
                 {
                     pedalsItem.CureveValues[i] = new Point(x, y);
                 }
