@@ -1,6 +1,4 @@
 using Prism.Mvvm;
-using Prism.Navigation;
-using Prism.Regions;
 using SimRaceTool.Desktop.Data;
 using SimRaceTool.Desktop.Device;
 using SimRaceTool.Desktop.Pages;

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using SimRaceTool.Desktop.Data;
 using SimRaceTool.Desktop.Models;
