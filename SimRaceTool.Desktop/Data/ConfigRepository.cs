@@ -44,7 +44,7 @@ namespace SimRaceTool.Desktop.Data
         /// Deletes the config off the calling thread, and clears its id from the combos that use
         /// it, which then show as broken (a 0 part id). result gets 0 when done, on that thread.
         /// </summary>
-        public void Delete2(int id, Action<int> result)
+        public void Delete(int id, Action<int> result)
         {
             Task.Run(() =>
             {

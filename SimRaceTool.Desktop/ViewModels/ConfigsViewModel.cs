@@ -247,7 +247,7 @@ namespace SimRaceTool.Desktop.ViewModels
         }
         /// <summary>
         /// A combo delete reports 0 at once; for a component config the callback is handed to
-        /// Delete2.
+        /// ConfigRepository.Delete.
         /// </summary>
         public void DeleteConfig(ConfigItem item, Action<int> result)
         {
@@ -258,7 +258,7 @@ namespace SimRaceTool.Desktop.ViewModels
             }
             else
             {
-                ConfigRepository.Delete2(item.Id, result);
+                ConfigRepository.Delete(item.Id, result);
             }
         }
 
