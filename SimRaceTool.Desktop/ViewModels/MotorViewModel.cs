@@ -291,7 +291,7 @@ namespace SimRaceTool.Desktop.ViewModels
         public int InsertMotorConfig(string name)
         {
             if (string.IsNullOrEmpty(name)) return 1;
-            var list = Repository.GetAll(1, name);
+            var list = Repository.GetAll((int)ConfigType.MotorConfig, name);
             if (list.Count > 0) return 2;
             // The preset is built from GetMotorData, not from the properties bound on this view
             // model.
@@ -302,7 +302,7 @@ namespace SimRaceTool.Desktop.ViewModels
             var model = new ConfigModel()
             {
                 Name = name,
-                Type = 1,
+                Type = (int)ConfigType.MotorConfig,
                 Value = new MotorConfigData()
                 {
                     HandProtect = data.HandFreeProtect,

@@ -192,7 +192,7 @@ namespace SimRaceTool.Desktop.ViewModels
             if (string.IsNullOrEmpty(name)) return 1;
             
             //重名验证
-            var list = Repository.GetAll(3, name);
+            var list = Repository.GetAll((int)ConfigType.PedalsConfig, name);
             if (list.Count > 0) return 2;
 
             //设备数据
@@ -206,7 +206,7 @@ namespace SimRaceTool.Desktop.ViewModels
             var model = new ConfigModel()
             {
                 Name = name,
-                Type = 3,
+                Type = (int)ConfigType.PedalsConfig,
                 Value = new PedalsConfigData
                 {
                     ThrottleReverse = data.ThrottleReverse,

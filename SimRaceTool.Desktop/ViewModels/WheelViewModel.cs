@@ -554,7 +554,7 @@ namespace SimRaceTool.Desktop.ViewModels
             if (string.IsNullOrEmpty(name)) return 1;
 
             //查询用户设置
-            var models = Repository.GetAll(2, name);
+            var models = Repository.GetAll((int)ConfigType.WheelConfig, name);
             if (models.Count > 0) return 2;
 
             //检查设备
@@ -618,7 +618,7 @@ namespace SimRaceTool.Desktop.ViewModels
             ConfigModel item = new()
             {
                 Name = name,
-                Type = 2,
+                Type = (int)ConfigType.WheelConfig,
                 Value = data.Pack(),
                 ModifyDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                 ProductId = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0
