@@ -103,11 +103,11 @@ namespace SimRaceTool.Desktop.ViewModels
                 comboConfig = ComboRepository.Get(ComboConfig.Id);
             }
             // Each product id falls back to 0 when no motor or state is available.
-            var mcVid = DeviceManager.Instance.GetMotorProductId() ?? 0;
-            var wcPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
-            var pcPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
+            var motorPid = DeviceManager.Instance.GetMotorProductId() ?? 0;
+            var wheelPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
+            var pedalsPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
             MotorConfigs.Clear();
-            foreach (var config in ConfigRepository.GetAll((int)ConfigType.MotorConfig, mcVid))
+            foreach (var config in ConfigRepository.GetAll((int)ConfigType.MotorConfig, motorPid))
             {
                 var configItem = new ConfigItem
                 {
@@ -122,7 +122,7 @@ namespace SimRaceTool.Desktop.ViewModels
                 if (comboConfig?.MotorCid == config.Id) MotorConfig = configItem;
             }
             WheelConfigs.Clear();
-            foreach (var config in ConfigRepository.GetAll((int)ConfigType.WheelConfig, wcPid))
+            foreach (var config in ConfigRepository.GetAll((int)ConfigType.WheelConfig, wheelPid))
             {
                 var configItem = new ConfigItem
                 {
@@ -135,7 +135,7 @@ namespace SimRaceTool.Desktop.ViewModels
                 if (comboConfig?.WheelCid == config.Id) WheelConfig = configItem;
             }
             PedalsConfigs.Clear();
-            foreach (var config in ConfigRepository.GetAll((int)ConfigType.PedalsConfig, pcPid))
+            foreach (var config in ConfigRepository.GetAll((int)ConfigType.PedalsConfig, pedalsPid))
             {
                 var configItem = new ConfigItem
                 {

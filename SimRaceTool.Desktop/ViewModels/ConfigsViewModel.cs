@@ -86,12 +86,12 @@ namespace SimRaceTool.Desktop.ViewModels
         public void LoadComboConfigs()
         {
             ComboConfigs.Clear();
-            var mcVid = DeviceManager.Instance.GetMotorProductId() ?? 0;
-            var wcPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
-            var pcPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
-            ComboPids = (mcVid, wcPid, pcPid);
+            var motorPid = DeviceManager.Instance.GetMotorProductId() ?? 0;
+            var wheelPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
+            var pedalsPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
+            ComboPids = (motorPid, wheelPid, pedalsPid);
             // Lists only combos matching all three product ids; a missing id is passed as 0.
-            foreach (var config in ComboConfigRepository.GetAll(mcVid, wcPid, pcPid))
+            foreach (var config in ComboConfigRepository.GetAll(motorPid, wheelPid, pedalsPid))
             {
                 // HasError flags a combo in which any of the three part ids is 0.
                 ComboConfigs.Add(new ConfigItem
