@@ -339,20 +339,20 @@ namespace SimRaceTool.Desktop.ViewModels
                     var comboConfig = ComboConfigRepository.Get(item.Id);
                     if (comboConfig == null)
                         return 1;
-                    var configModel1 = ConfigRepository.Get(comboConfig.MotorCid);
-                    var configModel2 = ConfigRepository.Get(comboConfig.WheelCid);
-                    var configModel3 = ConfigRepository.Get(comboConfig.PedalsCid);
+                    var motorModel = ConfigRepository.Get(comboConfig.MotorCid);
+                    var wheelModel = ConfigRepository.Get(comboConfig.WheelCid);
+                    var pedalsModel = ConfigRepository.Get(comboConfig.PedalsCid);
                     // All three parts must exist before anything is written, so a combo is never
                     // applied partly.
-                    if (configModel1 == null || configModel2 == null || configModel3 == null)
+                    if (motorModel == null || wheelModel == null || pedalsModel == null)
                         return 1;
 
                     MotorConfigData motorConfigData2 = new();
-                    motorConfigData2.Unpack(configModel1.Value);
+                    motorConfigData2.Unpack(motorModel.Value);
                     WheelConfigData wheelConfigData2 = new();
-                    wheelConfigData2.Unpack(configModel2.Value);
+                    wheelConfigData2.Unpack(wheelModel.Value);
                     PedalsConfigData pedalsConfigData2 = new();
-                    pedalsConfigData2.Unpack(configModel3.Value);
+                    pedalsConfigData2.Unpack(pedalsModel.Value);
                     // The pedals go last and get the curves and the wheel's paddle settings in a
                     // single write.
                     WriteMotorData(motorConfigData2);
