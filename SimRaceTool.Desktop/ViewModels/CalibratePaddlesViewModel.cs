@@ -25,9 +25,9 @@ namespace SimRaceTool.Desktop.ViewModels
             SetPaddlesData();
             SetInputData();
         }
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_INPUT:
                     {

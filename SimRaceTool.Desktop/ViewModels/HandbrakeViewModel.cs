@@ -61,9 +61,9 @@ namespace SimRaceTool.Desktop.ViewModels
             SetState();
         }
 
-        private void DevicePropertyChanged(DeviceProperty obj)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (obj)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     SetState();

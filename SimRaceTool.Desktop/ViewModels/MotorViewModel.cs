@@ -193,9 +193,9 @@ namespace SimRaceTool.Desktop.ViewModels
             SetMotorConnection();
         }
 
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     SetMotorState();

@@ -93,16 +93,16 @@ namespace SimRaceTool.Desktop.ViewModels
             SetPedals();
         }
 
-        private void DeviceConnectionChanged(DeviceConnectionState obj)
+        private void DeviceConnectionChanged(DeviceConnectionState state)
         {
             // Set device state.
             SetState();
         }
 
         //设备属性改变
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     // Set device state.

@@ -224,7 +224,7 @@ namespace SimRaceTool.Desktop.ViewModels {
             DeviceManager.Instance.DevicePropertyChanged -= DevicePropertyChanged;
         }
 
-        private void DeviceConnectionChanged(DeviceConnectionState o) {
+        private void DeviceConnectionChanged(DeviceConnectionState state) {
             IsMotorConnected = DeviceManager.Instance.IsMotorConnected;
             if (!IsMotorConnected) {
                 IsWheelConnected = false;
@@ -232,8 +232,8 @@ namespace SimRaceTool.Desktop.ViewModels {
             }
         }
 
-        private void DevicePropertyChanged(DeviceProperty o) {
-            if (o == DeviceProperty.MOTOR_STATE) {
+        private void DevicePropertyChanged(DeviceProperty property) {
+            if (property == DeviceProperty.MOTOR_STATE) {
                 SetMotorState();
             }
         }

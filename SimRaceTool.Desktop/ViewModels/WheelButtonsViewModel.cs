@@ -199,27 +199,27 @@ namespace SimRaceTool.Desktop.ViewModels
             DeviceManager.Instance.DevicePropertyChanged += DevicePropertyChanged;
         }
 
-        private void DeviceConnectionChanged(DeviceConnectionState obj)
+        private void DeviceConnectionChanged(DeviceConnectionState state)
         {
             // Only disconnection is handled here. IsConnected becomes true only through
             // SetMotorState.
-            if (obj == DeviceConnectionState.DISCONNECTED)
+            if (state == DeviceConnectionState.DISCONNECTED)
             {
                 IsConnected = false;
             }
         }
 
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            if (o == DeviceProperty.MOTOR_STATE)
+            if (property == DeviceProperty.MOTOR_STATE)
             {
                 SetMotorState();
             }
-            else if (o == DeviceProperty.PEDALS_DATA)
+            else if (property == DeviceProperty.PEDALS_DATA)
             {
                 SetPaddlesData();
             }
-            else if (o == DeviceProperty.BUTTON_LIGHTING)
+            else if (property == DeviceProperty.BUTTON_LIGHTING)
                 SetButtonLighting();
         }
 

@@ -160,7 +160,7 @@ namespace SimRaceTool.Desktop.ViewModels
         /// <summary>
         /// Only clears IsConnected. Setting it true is left to SetState.
         /// </summary>
-        private void DeviceConnectionChanged(DeviceConnectionState e)
+        private void DeviceConnectionChanged(DeviceConnectionState state)
         {
             if(!DeviceManager.Instance.IsMotorConnected)
             {
@@ -168,9 +168,9 @@ namespace SimRaceTool.Desktop.ViewModels
             }
         }
 
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     SetState();
