@@ -65,11 +65,11 @@ namespace SimRaceTool.Desktop.ViewModels
             set => SetProperty(ref _FeedbackForce, value);
         }
 
-        private int _Torque;
+        private int _MaxTorque;
         public int MaxTorque
         {
-            get => _Torque;
-            set => SetProperty(ref _Torque, value);
+            get => _MaxTorque;
+            set => SetProperty(ref _MaxTorque, value);
         }
 
         private int _MachineDampingForce;
