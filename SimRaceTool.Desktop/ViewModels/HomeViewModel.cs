@@ -615,18 +615,18 @@ namespace SimRaceTool.Desktop.ViewModels
                 data.Buttons.TryGetValue(InputButton.DPAD_RIGHT_TOP, out bool dpad_rt);
                 data.Buttons.TryGetValue(InputButton.DPAD_RIGHT_BOTTOM, out bool dpad_rb);
                 data.Buttons.TryGetValue(InputButton.DPAD_LEFT_BOTTOM, out bool dpad_lb);
-                data.Buttons.TryGetValue(InputButton.HT_1, out bool b1);
-                data.Buttons.TryGetValue(InputButton.HT_4, out bool b2);
-                data.Buttons.TryGetValue(InputButton.HT_2, out bool b3);
-                data.Buttons.TryGetValue(InputButton.HT_3, out bool b4);
+                data.Buttons.TryGetValue(InputButton.HT_1, out bool ht1);
+                data.Buttons.TryGetValue(InputButton.HT_4, out bool ht4);
+                data.Buttons.TryGetValue(InputButton.HT_2, out bool ht2);
+                data.Buttons.TryGetValue(InputButton.HT_3, out bool ht3);
                 // Each corner lights from the hat value, its own corner button or an HT button.
                 // Even hat values are shared by two neighbours: 2 lights slots 0 and 1, and 8
                 // lights slots 0 and 3. A value of 0, or one outside 1 to 8, lights none. HT4
                 // feeds slot 1 and HT2 feeds slot 2.
-                DpadButtons[0] = (data.Dpad == 8 || data.Dpad == 1 || data.Dpad == 2) || dpad_lt || b1;
-                DpadButtons[1] = (data.Dpad == 2 || data.Dpad == 3 || data.Dpad == 4) || dpad_rt || b2;
-                DpadButtons[2] = (data.Dpad == 4 || data.Dpad == 5 || data.Dpad == 6) || dpad_rb || b3;
-                DpadButtons[3] = (data.Dpad == 6 || data.Dpad == 7 || data.Dpad == 8) || dpad_lb || b4;
+                DpadButtons[0] = (data.Dpad == 8 || data.Dpad == 1 || data.Dpad == 2) || dpad_lt || ht1;
+                DpadButtons[1] = (data.Dpad == 2 || data.Dpad == 3 || data.Dpad == 4) || dpad_rt || ht4;
+                DpadButtons[2] = (data.Dpad == 4 || data.Dpad == 5 || data.Dpad == 6) || dpad_rb || ht2;
+                DpadButtons[3] = (data.Dpad == 6 || data.Dpad == 7 || data.Dpad == 8) || dpad_lb || ht3;
                 foreach (var button in Buttons)
                 {
                     data.Buttons.TryGetValue(button.Button, out bool v);
@@ -653,8 +653,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 // SetPedalsInput sets it from the analog reading instead.
                 if (hb?.Mode == 2)
                 {
-                    data.Buttons.TryGetValue(InputButton.HANDBRAKE, out bool h1_1);
-                    Handbrake = h1_1 ? 100 : 0;
+                    data.Buttons.TryGetValue(InputButton.HANDBRAKE, out bool handbrakePressed);
+                    Handbrake = handbrakePressed ? 100 : 0;
                 }
             }
         }
