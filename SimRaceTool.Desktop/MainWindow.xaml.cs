@@ -121,7 +121,7 @@ namespace SimRaceTool.Desktop
             double dHeight = workingArea.Height;
             int openWidth = 1280;
             int openHeight = 795;
-            double ratio = (double)openWidth / (double)openHeight;
+            double ratio = (double)openWidth / openHeight;
             double width, height;
             if (IsMaximize)
             {

@@ -236,11 +236,11 @@ namespace SimRaceTool.Desktop.ViewModels
                     {
                         // Each frame goes to the device and replaces the server's current game
                         // data.
-                        GameDataReceiver.DataReceived = new Action<GameData>(o =>
+                        GameDataReceiver.DataReceived = data =>
                         {
-                            DeviceManager.Instance.WriteGameData(o);
-                            DashboardServer.GameData = o;                            
-                        });
+                            DeviceManager.Instance.WriteGameData(data);
+                            DashboardServer.GameData = data;
+                        };
                         GameDataReceiver.Start();
                     }
                     IsRunning = true;

@@ -203,8 +203,8 @@ namespace SimRaceTool.Desktop.ViewModels
             // many entries.
             if(lighting is not null)
             {
-                Brightness = (int)lighting.Brightness;
-                Count = (int)lighting.Count;
+                Brightness = lighting.Brightness;
+                Count = lighting.Count;
             }
 
             if (threshold is not null)
