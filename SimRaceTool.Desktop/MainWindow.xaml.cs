@@ -47,8 +47,7 @@ namespace SimRaceTool.Desktop
                 if (Properties.Settings.Default.ExitRemind)
                 {
                     e.Cancel = true;
-                    var v = ContentFrame.Content;
-                    if (v is IDialogController controller)
+                    if (ContentFrame.Content is IDialogController controller)
                     {
                         controller.Show(new ExitDialog
                         {
@@ -164,7 +163,6 @@ namespace SimRaceTool.Desktop
             DatabaseHelper.InitializeDatabase();
             HwndSource hwndSource = HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
             hwndSource.AddHook(new HwndSourceHook(WndProc));
-            DeviceManager deviceManager = DeviceManager.Instance;
             List<DeviceFilter> filters = new List<DeviceFilter>()
             {
                 new DeviceFilter { VID = 14054, PID = 16399 },
@@ -222,7 +220,7 @@ namespace SimRaceTool.Desktop
                 new DeviceFilter { VID = 3767, PID = 32 },
                 new DeviceFilter { VID = 3767, PID = 1824, IsBootMode = true }
             };
-            deviceManager.SetDeviceFilter(filters);
+            DeviceManager.Instance.SetDeviceFilter(filters);
             FindDevices();
         }
         private void OnSizeChanged(double ratio)
@@ -245,8 +243,7 @@ namespace SimRaceTool.Desktop
         {
             if (msg == WM_DEVICECHANGED)
             {
-                int val = wParam.ToInt32();
-                if (val == DBT_DEVNODES_CHANGED)
+                if (wParam.ToInt32() == DBT_DEVNODES_CHANGED)
                 {
                     FindDevices();
                 }
@@ -255,8 +252,7 @@ namespace SimRaceTool.Desktop
         }
         private static void FindDevices()
         {
-            DeviceManager manager = DeviceManager.Instance;
-            manager.FindDevices();
+            DeviceManager.Instance.FindDevices();
             // The stand-alone USB shifter and handbrake are found on the same plug changes.
             ShiftDevice.Instance.SearchDevice();
             HandbrakeDevice.Instance.SearchDevice();

@@ -119,8 +119,7 @@ namespace SimRaceTool.Desktop.ViewModels {
         }
         private void SavePreset() {
             // The whole list is saved again as JSON after every change.
-            var s = JsonConvert.SerializeObject(Presets);
-            Settings.Default.PresetColors = s;
+            Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Settings.Default.Save();
         }
     }

@@ -346,8 +346,7 @@ namespace SimRaceTool.Desktop.ViewModels
         { 
             // Same PresetColors setting that WheelConfigViewModel reads and writes, stored as a
             // JSON string array.
-            var tmp = JsonConvert.SerializeObject(Presets);
-            Settings.Default.PresetColors = tmp;
+            Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Settings.Default.Save();
         }
         #endregion

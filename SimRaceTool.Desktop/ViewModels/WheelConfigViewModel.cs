@@ -369,8 +369,7 @@ namespace SimRaceTool.Desktop.ViewModels
         /// </summary>
         private void SavePreset()
         {
-            var tmp = JsonConvert.SerializeObject(Presets);
-            Settings.Default.PresetColors = tmp;
+            Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Settings.Default.Save();
         }
         #endregion

@@ -300,8 +300,7 @@ namespace SimRaceTool.Desktop.ViewModels
         private void SavePresets()
         {
             // Empty entries are stored too.
-            var data = JsonConvert.SerializeObject(Presets);
-            Properties.Settings.Default.PresetColors = data;
+            Properties.Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Properties.Settings.Default.Save();
         }
 

@@ -538,8 +538,7 @@ namespace SimRaceTool.Desktop.ViewModels
 
         private void SavePreset()
         {
-            var data = JsonConvert.SerializeObject(Presets);
-            Properties.Settings.Default.PresetColors = data;
+            Properties.Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Properties.Settings.Default.Save();
         }
 
