@@ -128,7 +128,7 @@ namespace SimRaceTool.Desktop
                 Process.Start(processin);
             }
         }
-        private const int SW_SHOWNOMAL = 1;
+        private const int SW_SHOWNORMAL = 1;
         [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
         [DllImport("user32.dll", EntryPoint = "ShowWindowAsync")]
@@ -145,7 +145,7 @@ namespace SimRaceTool.Desktop
                     IntPtr half = process.MainWindowHandle;
                     if (half == IntPtr.Zero)
                         break;
-                    ShowWindowAsync(half, SW_SHOWNOMAL);
+                    ShowWindowAsync(half, SW_SHOWNORMAL);
                     SetForegroundWindow(half);
                     break;
                 }

@@ -108,7 +108,7 @@ namespace SimRaceTool.Desktop
             }
         }
 
-        public const int WM_DEVICECHANGED = 537;
+        public const int WM_DEVICECHANGE = 537;
         public const int DBT_DEVNODES_CHANGED = 7;
         public const int DBT_DEVICEARRIVAL = 32768;
         public const int DBT_DEVICEREMOVECOMPLETE = 32772;
@@ -241,7 +241,7 @@ namespace SimRaceTool.Desktop
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == WM_DEVICECHANGED)
+            if (msg == WM_DEVICECHANGE)
             {
                 if (wParam.ToInt32() == DBT_DEVNODES_CHANGED)
                 {
