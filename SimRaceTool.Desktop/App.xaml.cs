@@ -23,34 +23,34 @@ namespace SimRaceTool.Desktop
         {
             Startup += (sender, e) =>
             {
-                DispatcherUnhandledException += (s, b) =>
+                DispatcherUnhandledException += (s, args) =>
                 {
                     try
                     {
-                        b.Handled = true;
-                        MessageBox.Show($"捕获异常：{b.Exception}");
+                        args.Handled = true;
+                        MessageBox.Show($"捕获异常：{args.Exception}");
                     }
                     catch (Exception ex)
                     {
                         MessageBox.Show($"捕获异常时发生错误: {ex}");
                     }
                 };
-                TaskScheduler.UnobservedTaskException += (s, d) =>
+                TaskScheduler.UnobservedTaskException += (s, args) =>
                 {
-                    MessageBox.Show($"捕获线程内异常：{d.Exception}");
-                    d.SetObserved();
+                    MessageBox.Show($"捕获线程内异常：{args.Exception}");
+                    args.SetObserved();
                 };
-                AppDomain.CurrentDomain.UnhandledException += (s, h) =>
+                AppDomain.CurrentDomain.UnhandledException += (s, args) =>
                 {
                     StringBuilder msg = new StringBuilder();
-                    if (h.IsTerminating)
+                    if (args.IsTerminating)
                         msg.Append("程序即将终止");
-                    if (h.ExceptionObject is Exception ex)
+                    if (args.ExceptionObject is Exception ex)
                     {
                         msg.Append(ex);
                     }
                     else
-                        msg.Append(h.ExceptionObject);
+                        msg.Append(args.ExceptionObject);
                     MessageBox.Show(msg.ToString());
                 };
             };
@@ -122,10 +122,10 @@ namespace SimRaceTool.Desktop
             string cacheDir = Path.Combine(currDir, "SimRaceTool", "UpdateTemp");
             if (Directory.Exists(cacheDir))
             {
-                ProcessStartInfo processin = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update.exe"));
-                processin.UseShellExecute = true;
-                processin.ArgumentList.Add(global::SimRaceTool.Desktop.Properties.Settings.Default.Reboot.ToString());
-                Process.Start(processin);
+                ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update.exe"));
+                startInfo.UseShellExecute = true;
+                startInfo.ArgumentList.Add(global::SimRaceTool.Desktop.Properties.Settings.Default.Reboot.ToString());
+                Process.Start(startInfo);
             }
         }
         private const int SW_SHOWNORMAL = 1;
@@ -142,11 +142,11 @@ namespace SimRaceTool.Desktop
             {
                 if (process.Id != current.Id)
                 {
-                    IntPtr half = process.MainWindowHandle;
-                    if (half == IntPtr.Zero)
+                    IntPtr hWnd = process.MainWindowHandle;
+                    if (hWnd == IntPtr.Zero)
                         break;
-                    ShowWindowAsync(half, SW_SHOWNORMAL);
-                    SetForegroundWindow(half);
+                    ShowWindowAsync(hWnd, SW_SHOWNORMAL);
+                    SetForegroundWindow(hWnd);
                     break;
                 }
             }
