@@ -24,15 +24,15 @@ internal class OverlayManager : BindableBase
 
     /// <summary>
     /// type must be a Page with a public parameterless constructor. Pages are cached by full type
-    /// name and reused with their state. isSingleTon instead builds a new page on each call and
+    /// name and reused with their state. newInstance instead builds a new page on each call and
     /// leaves the cache alone. A type whose FullName is null is ignored.
     /// </summary>
-    public void Show(Type type, bool isSingleTon = false)
+    public void Show(Type type, bool newInstance = false)
     {
         var name = type.FullName;
         if (name != null)
         {
-            if (isSingleTon)
+            if (newInstance)
             {
                 Content = (Page)Activator.CreateInstance(type);
                 return;
