@@ -60,7 +60,7 @@ internal class DashboardServer(int port = 8080)
                 _ = Task.Run(() => HandleClient(client), token);
             }
         }
-        catch (SocketException ex) when (ex.ErrorCode == 10004)
+        catch (SocketException ex) when (ex.ErrorCode == (int)SocketError.Interrupted)
         {
         }
         catch (Exception ex)
