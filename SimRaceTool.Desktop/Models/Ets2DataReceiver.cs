@@ -21,20 +21,20 @@ internal class Ets2DataReceiver : GameDataReceiver
     /// </summary>
     public override async void Start()
     {
-        string path = "Steam App 227300";
+        string keyName = "Steam App 227300";
         // Tries 64-bit HKLM, then HKCU, the 32-bit views, then Wow6432Node; the first key found
         // wins.
-        using var key = FindKey(path) ?? FindKey(path, hive: RegistryHive.CurrentUser)
-                ?? FindKey(path, view: RegistryView.Registry32)
-                ?? FindKey(path, hive: RegistryHive.CurrentUser, view: RegistryView.Registry32)
-                ?? FindKey(path, @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall")
-                ?? FindKey(path, @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall", view: RegistryView.Registry32);
+        using var key = FindKey(keyName) ?? FindKey(keyName, hive: RegistryHive.CurrentUser)
+                ?? FindKey(keyName, view: RegistryView.Registry32)
+                ?? FindKey(keyName, hive: RegistryHive.CurrentUser, view: RegistryView.Registry32)
+                ?? FindKey(keyName, @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall")
+                ?? FindKey(keyName, @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall", view: RegistryView.Registry32);
         if (key != null)
         {
-            if (key.GetValue("InstallLocation") is string ets2)
+            if (key.GetValue("InstallLocation") is string installLocation)
             {
                 string fileName = "ets2-telemetry.dll";
-                string pluginDir = Path.Combine(ets2, @"bin\win_x64\plugins\");
+                string pluginDir = Path.Combine(installLocation, @"bin\win_x64\plugins\");
                 try
                 {
                     Directory.CreateDirectory(pluginDir);
