@@ -91,8 +91,8 @@ namespace SimRaceTool.Desktop.ViewModels {
         public void SelectPreset(int index) {
             // This changes the selected button's colour through the HSV setter. The index must be
             // valid.
-            var c = (Color)ColorConverter.ConvertFromString(Presets[index]);
-            HSV = new HSVColor(Utils.ColorUtils.RGBToHSV(c));
+            var color = (Color)ColorConverter.ConvertFromString(Presets[index]);
+            HSV = new HSVColor(Utils.ColorUtils.RGBToHSV(color));
         }
 
         /// <summary>
@@ -109,12 +109,12 @@ namespace SimRaceTool.Desktop.ViewModels {
 
         private void LoadPresets() {
             // A null result keeps the current list, including the default entry.
-            var p = JsonConvert.DeserializeObject<List<string>>(Settings.Default.PresetColors);
-            if (p is not null) {
+            var list = JsonConvert.DeserializeObject<List<string>>(Settings.Default.PresetColors);
+            if (list is not null) {
                 // Only the first empty string is removed.
-                p.Remove("");
+                list.Remove("");
                 Presets.Clear();
-                Presets.AddRange(p);
+                Presets.AddRange(list);
             }
         }
         private void SavePreset() {

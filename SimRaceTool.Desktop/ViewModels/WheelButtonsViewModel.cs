@@ -110,8 +110,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 if (list != null)
                 {
                     var idx = list.ItemContainerGenerator.IndexFromContainer(o);
-                    var cv = (Color)ColorConverter.ConvertFromString(Presets[idx]);
-                    HSV = new(ColorUtils.RGBToHSV(cv));
+                    var color = (Color)ColorConverter.ConvertFromString(Presets[idx]);
+                    HSV = new(ColorUtils.RGBToHSV(color));
                     // Choosing a preset writes every button colour and the brightness to the
                     // device at once.
                     SaveButtonLighting();

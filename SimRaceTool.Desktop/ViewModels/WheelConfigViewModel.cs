@@ -321,8 +321,8 @@ namespace SimRaceTool.Desktop.ViewModels
 
         public void SelectButtonColor(int index)
         {
-            var cv = (Color)ColorConverter.ConvertFromString(Presets[index]);
-            ButtonHSV = new(ColorUtils.RGBToHSV(cv));
+            var color = (Color)ColorConverter.ConvertFromString(Presets[index]);
+            ButtonHSV = new(ColorUtils.RGBToHSV(color));
         }
 
         public void InsertButtonColor()
@@ -338,8 +338,8 @@ namespace SimRaceTool.Desktop.ViewModels
 
         public void SelectRpmColor(int index)
         {
-            var cv = (Color)ColorConverter.ConvertFromString(Presets[index]);
-            RpmHSV = new(ColorUtils.RGBToHSV(cv));
+            var color = (Color)ColorConverter.ConvertFromString(Presets[index]);
+            RpmHSV = new(ColorUtils.RGBToHSV(color));
         }
 
         public void InsertRpmColor()
