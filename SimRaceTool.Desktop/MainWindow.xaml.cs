@@ -1,6 +1,4 @@
 using Prism.Mvvm;
-using Prism.Navigation;
-using Prism.Regions;
 using SimRaceTool.Desktop.Data;
 using SimRaceTool.Desktop.Device;
 using SimRaceTool.Desktop.Pages;
@@ -49,8 +47,7 @@ namespace SimRaceTool.Desktop
                 if (Properties.Settings.Default.ExitRemind)
                 {
                     e.Cancel = true;
-                    var v = ContentFrame.Content;
-                    if (v is IDialogController controller)
+                    if (ContentFrame.Content is IDialogController controller)
                     {
                         controller.Show(new ExitDialog
                         {
@@ -111,7 +108,7 @@ namespace SimRaceTool.Desktop
             }
         }
 
-        public const int WM_DEVICECHANGED = 537;
+        public const int WM_DEVICECHANGE = 537;
         public const int DBT_DEVNODES_CHANGED = 7;
         public const int DBT_DEVICEARRIVAL = 32768;
         public const int DBT_DEVICEREMOVECOMPLETE = 32772;
@@ -123,7 +120,7 @@ namespace SimRaceTool.Desktop
             double dHeight = workingArea.Height;
             int openWidth = 1280;
             int openHeight = 795;
-            double ratio = (double)openWidth / (double)openHeight;
+            double ratio = (double)openWidth / openHeight;
             double width, height;
             if (IsMaximize)
             {
@@ -166,7 +163,6 @@ namespace SimRaceTool.Desktop
             DatabaseHelper.InitializeDatabase();
             HwndSource hwndSource = HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
             hwndSource.AddHook(new HwndSourceHook(WndProc));
-            DeviceManager deviceManager = DeviceManager.Instance;
             List<DeviceFilter> filters = new List<DeviceFilter>()
             {
                 new DeviceFilter { VID = 14054, PID = 16399 },
@@ -224,7 +220,7 @@ namespace SimRaceTool.Desktop
                 new DeviceFilter { VID = 3767, PID = 32 },
                 new DeviceFilter { VID = 3767, PID = 1824, IsBootMode = true }
             };
-            deviceManager.SetDeviceFilter(filters);
+            DeviceManager.Instance.SetDeviceFilter(filters);
             FindDevices();
         }
         private void OnSizeChanged(double ratio)
@@ -245,10 +241,9 @@ namespace SimRaceTool.Desktop
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == WM_DEVICECHANGED)
+            if (msg == WM_DEVICECHANGE)
             {
-                int val = wParam.ToInt32();
-                if (val == DBT_DEVNODES_CHANGED)
+                if (wParam.ToInt32() == DBT_DEVNODES_CHANGED)
                 {
                     FindDevices();
                 }
@@ -257,8 +252,7 @@ namespace SimRaceTool.Desktop
         }
         private static void FindDevices()
         {
-            DeviceManager manager = DeviceManager.Instance;
-            manager.FindDevices();
+            DeviceManager.Instance.FindDevices();
             // The stand-alone USB shifter and handbrake are found on the same plug changes.
             ShiftDevice.Instance.SearchDevice();
             HandbrakeDevice.Instance.SearchDevice();

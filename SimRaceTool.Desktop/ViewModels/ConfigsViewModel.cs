@@ -86,12 +86,12 @@ namespace SimRaceTool.Desktop.ViewModels
         public void LoadComboConfigs()
         {
             ComboConfigs.Clear();
-            var mcVid = DeviceManager.Instance.GetMotorProductId() ?? 0;
-            var wcPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
-            var pcPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
-            ComboPids = (mcVid, wcPid, pcPid);
+            var motorPid = DeviceManager.Instance.GetMotorProductId() ?? 0;
+            var wheelPid = DeviceManager.Instance.GetMotorState()?.WheelPID ?? 0;
+            var pedalsPid = DeviceManager.Instance.GetMotorState()?.PedalsPID ?? 0;
+            ComboPids = (motorPid, wheelPid, pedalsPid);
             // Lists only combos matching all three product ids; a missing id is passed as 0.
-            foreach (var config in ComboConfigRepository.GetAll(mcVid, wcPid, pcPid))
+            foreach (var config in ComboConfigRepository.GetAll(motorPid, wheelPid, pedalsPid))
             {
                 // HasError flags a combo in which any of the three part ids is 0.
                 ComboConfigs.Add(new ConfigItem
@@ -247,7 +247,7 @@ namespace SimRaceTool.Desktop.ViewModels
         }
         /// <summary>
         /// A combo delete reports 0 at once; for a component config the callback is handed to
-        /// Delete2.
+        /// ConfigRepository.Delete.
         /// </summary>
         public void DeleteConfig(ConfigItem item, Action<int> result)
         {
@@ -258,7 +258,7 @@ namespace SimRaceTool.Desktop.ViewModels
             }
             else
             {
-                ConfigRepository.Delete2(item.Id, result);
+                ConfigRepository.Delete(item.Id, result);
             }
         }
 
@@ -339,20 +339,20 @@ namespace SimRaceTool.Desktop.ViewModels
                     var comboConfig = ComboConfigRepository.Get(item.Id);
                     if (comboConfig == null)
                         return 1;
-                    var configModel1 = ConfigRepository.Get(comboConfig.MotorCid);
-                    var configModel2 = ConfigRepository.Get(comboConfig.WheelCid);
-                    var configModel3 = ConfigRepository.Get(comboConfig.PedalsCid);
+                    var motorModel = ConfigRepository.Get(comboConfig.MotorCid);
+                    var wheelModel = ConfigRepository.Get(comboConfig.WheelCid);
+                    var pedalsModel = ConfigRepository.Get(comboConfig.PedalsCid);
                     // All three parts must exist before anything is written, so a combo is never
                     // applied partly.
-                    if (configModel1 == null || configModel2 == null || configModel3 == null)
+                    if (motorModel == null || wheelModel == null || pedalsModel == null)
                         return 1;
 
                     MotorConfigData motorConfigData2 = new();
-                    motorConfigData2.Unpack(configModel1.Value);
+                    motorConfigData2.Unpack(motorModel.Value);
                     WheelConfigData wheelConfigData2 = new();
-                    wheelConfigData2.Unpack(configModel2.Value);
+                    wheelConfigData2.Unpack(wheelModel.Value);
                     PedalsConfigData pedalsConfigData2 = new();
-                    pedalsConfigData2.Unpack(configModel3.Value);
+                    pedalsConfigData2.Unpack(pedalsModel.Value);
                     // The pedals go last and get the curves and the wheel's paddle settings in a
                     // single write.
                     WriteMotorData(motorConfigData2);

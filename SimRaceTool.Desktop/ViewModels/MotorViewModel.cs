@@ -65,11 +65,11 @@ namespace SimRaceTool.Desktop.ViewModels
             set => SetProperty(ref _FeedbackForce, value);
         }
 
-        private int _Torque;
+        private int _MaxTorque;
         public int MaxTorque
         {
-            get => _Torque;
-            set => SetProperty(ref _Torque, value);
+            get => _MaxTorque;
+            set => SetProperty(ref _MaxTorque, value);
         }
 
         private int _MachineDampingForce;
@@ -193,9 +193,9 @@ namespace SimRaceTool.Desktop.ViewModels
             SetMotorConnection();
         }
 
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     SetMotorState();
@@ -291,7 +291,7 @@ namespace SimRaceTool.Desktop.ViewModels
         public int InsertMotorConfig(string name)
         {
             if (string.IsNullOrEmpty(name)) return 1;
-            var list = Repository.GetAll(1, name);
+            var list = Repository.GetAll((int)ConfigType.MotorConfig, name);
             if (list.Count > 0) return 2;
             // The preset is built from GetMotorData, not from the properties bound on this view
             // model.
@@ -302,7 +302,7 @@ namespace SimRaceTool.Desktop.ViewModels
             var model = new ConfigModel()
             {
                 Name = name,
-                Type = 1,
+                Type = (int)ConfigType.MotorConfig,
                 Value = new MotorConfigData()
                 {
                     HandProtect = data.HandFreeProtect,

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using SimRaceTool.Desktop.Data;
 using SimRaceTool.Desktop.Models;
@@ -94,16 +93,16 @@ namespace SimRaceTool.Desktop.ViewModels
             SetPedals();
         }
 
-        private void DeviceConnectionChanged(DeviceConnectionState obj)
+        private void DeviceConnectionChanged(DeviceConnectionState state)
         {
             // Set device state.
             SetState();
         }
 
         //设备属性改变
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     // Set device state.
@@ -193,7 +192,7 @@ namespace SimRaceTool.Desktop.ViewModels
             if (string.IsNullOrEmpty(name)) return 1;
             
             //重名验证
-            var list = Repository.GetAll(3, name);
+            var list = Repository.GetAll((int)ConfigType.PedalsConfig, name);
             if (list.Count > 0) return 2;
 
             //设备数据
@@ -207,7 +206,7 @@ namespace SimRaceTool.Desktop.ViewModels
             var model = new ConfigModel()
             {
                 Name = name,
-                Type = 3,
+                Type = (int)ConfigType.PedalsConfig,
                 Value = new PedalsConfigData
                 {
                     ThrottleReverse = data.ThrottleReverse,

@@ -110,8 +110,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 if (list != null)
                 {
                     var idx = list.ItemContainerGenerator.IndexFromContainer(o);
-                    var cv = (Color)ColorConverter.ConvertFromString(Presets[idx]);
-                    HSV = new(ColorUtils.RGBToHSV(cv));
+                    var color = (Color)ColorConverter.ConvertFromString(Presets[idx]);
+                    HSV = new(ColorUtils.RGBToHSV(color));
                     // Choosing a preset writes every button colour and the brightness to the
                     // device at once.
                     SaveButtonLighting();
@@ -199,27 +199,27 @@ namespace SimRaceTool.Desktop.ViewModels
             DeviceManager.Instance.DevicePropertyChanged += DevicePropertyChanged;
         }
 
-        private void DeviceConnectionChanged(DeviceConnectionState obj)
+        private void DeviceConnectionChanged(DeviceConnectionState state)
         {
             // Only disconnection is handled here. IsConnected becomes true only through
             // SetMotorState.
-            if (obj == DeviceConnectionState.DISCONNECTED)
+            if (state == DeviceConnectionState.DISCONNECTED)
             {
                 IsConnected = false;
             }
         }
 
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            if (o == DeviceProperty.MOTOR_STATE)
+            if (property == DeviceProperty.MOTOR_STATE)
             {
                 SetMotorState();
             }
-            else if (o == DeviceProperty.PEDALS_DATA)
+            else if (property == DeviceProperty.PEDALS_DATA)
             {
                 SetPaddlesData();
             }
-            else if (o == DeviceProperty.BUTTON_LIGHTING)
+            else if (property == DeviceProperty.BUTTON_LIGHTING)
                 SetButtonLighting();
         }
 
@@ -346,8 +346,7 @@ namespace SimRaceTool.Desktop.ViewModels
         { 
             // Same PresetColors setting that WheelConfigViewModel reads and writes, stored as a
             // JSON string array.
-            var tmp = JsonConvert.SerializeObject(Presets);
-            Settings.Default.PresetColors = tmp;
+            Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Settings.Default.Save();
         }
         #endregion

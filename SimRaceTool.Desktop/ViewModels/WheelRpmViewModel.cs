@@ -160,7 +160,7 @@ namespace SimRaceTool.Desktop.ViewModels
         /// <summary>
         /// Only clears IsConnected. Setting it true is left to SetState.
         /// </summary>
-        private void DeviceConnectionChanged(DeviceConnectionState e)
+        private void DeviceConnectionChanged(DeviceConnectionState state)
         {
             if(!DeviceManager.Instance.IsMotorConnected)
             {
@@ -168,9 +168,9 @@ namespace SimRaceTool.Desktop.ViewModels
             }
         }
 
-        private void DevicePropertyChanged(DeviceProperty o)
+        private void DevicePropertyChanged(DeviceProperty property)
         {
-            switch (o)
+            switch (property)
             {
                 case DeviceProperty.MOTOR_STATE:
                     SetState();
@@ -203,8 +203,8 @@ namespace SimRaceTool.Desktop.ViewModels
             // many entries.
             if(lighting is not null)
             {
-                Brightness = (int)lighting.Brightness;
-                Count = (int)lighting.Count;
+                Brightness = lighting.Brightness;
+                Count = lighting.Count;
             }
 
             if (threshold is not null)
@@ -300,8 +300,7 @@ namespace SimRaceTool.Desktop.ViewModels
         private void SavePresets()
         {
             // Empty entries are stored too.
-            var data = JsonConvert.SerializeObject(Presets);
-            Properties.Settings.Default.PresetColors = data;
+            Properties.Settings.Default.PresetColors = JsonConvert.SerializeObject(Presets);
             Properties.Settings.Default.Save();
         }
 
