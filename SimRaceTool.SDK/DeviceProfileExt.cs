@@ -162,17 +162,17 @@ namespace SimRaceTool.SDK
         /// </summary>
         internal static PedalsCurve Unpack(this PedalsCurve pedals, byte[] data)
         {
-            for (int i = 0; i < pedals.ThrottleCureve.Length; i++)
+            for (int i = 0; i < pedals.ThrottleCurve.Length; i++)
             {
-                pedals.ThrottleCureve[i] = new Point { X = BitConverter.ToInt16(data, 4 + 4 * i), Y = BitConverter.ToInt16(data, 6 + 4 * i) };
+                pedals.ThrottleCurve[i] = new Point { X = BitConverter.ToInt16(data, 4 + 4 * i), Y = BitConverter.ToInt16(data, 6 + 4 * i) };
             }
-            for (int i = 0; i < pedals.BrakeCureve.Length; i++)
+            for (int i = 0; i < pedals.BrakeCurve.Length; i++)
             {
-                pedals.BrakeCureve[i] = new Point { X = BitConverter.ToInt16(data, 20 + 4 * i), Y = BitConverter.ToInt16(data, 22 + 4 * i) };
+                pedals.BrakeCurve[i] = new Point { X = BitConverter.ToInt16(data, 20 + 4 * i), Y = BitConverter.ToInt16(data, 22 + 4 * i) };
             }
-            for (int i = 0; i < pedals.ClutchCureve.Length; i++)
+            for (int i = 0; i < pedals.ClutchCurve.Length; i++)
             {
-                pedals.ClutchCureve[i] = new Point { X = BitConverter.ToInt16(data, 36 + 4 * i), Y = BitConverter.ToInt16(data, 38 + 4 * i) };
+                pedals.ClutchCurve[i] = new Point { X = BitConverter.ToInt16(data, 36 + 4 * i), Y = BitConverter.ToInt16(data, 38 + 4 * i) };
             }
             pedals.PaddlesClutchMode = data[52];
             pedals.ClutchBitePoint = data[53];
@@ -194,20 +194,20 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, datas, Math.Min(rawData.Length, datas.Length));
             }
             datas[3] = 4;
-            for (int i = 0; i < pedals.ThrottleCureve.Length; i++)
+            for (int i = 0; i < pedals.ThrottleCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)pedals.ThrottleCureve[i].X).CopyTo(datas, 4 + 4 * i);
-                BitConverter.GetBytes((short)pedals.ThrottleCureve[i].Y).CopyTo(datas, 6 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ThrottleCurve[i].X).CopyTo(datas, 4 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ThrottleCurve[i].Y).CopyTo(datas, 6 + 4 * i);
             }
-            for (int i = 0; i < pedals.BrakeCureve.Length; i++)
+            for (int i = 0; i < pedals.BrakeCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)pedals.BrakeCureve[i].X).CopyTo(datas, 20 + 4 * i);
-                BitConverter.GetBytes((short)pedals.BrakeCureve[i].Y).CopyTo(datas, 22 + 4 * i);
+                BitConverter.GetBytes((short)pedals.BrakeCurve[i].X).CopyTo(datas, 20 + 4 * i);
+                BitConverter.GetBytes((short)pedals.BrakeCurve[i].Y).CopyTo(datas, 22 + 4 * i);
             }
-            for (int i = 0; i < pedals.ClutchCureve.Length; i++)
+            for (int i = 0; i < pedals.ClutchCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)pedals.ClutchCureve[i].X).CopyTo(datas, 36 + 4 * i);
-                BitConverter.GetBytes((short)pedals.ClutchCureve[i].Y).CopyTo(datas, 38 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ClutchCurve[i].X).CopyTo(datas, 36 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ClutchCurve[i].Y).CopyTo(datas, 38 + 4 * i);
             }
             datas[52] = (byte)pedals.PaddlesClutchMode;
             datas[53] = (byte)pedals.ClutchBitePoint;

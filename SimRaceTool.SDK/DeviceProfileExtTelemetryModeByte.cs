@@ -154,27 +154,27 @@ namespace SimRaceTool.SDK
         internal static PedalsCurve Unpack(this PedalsCurve pedals, byte[] data){
             // Four points per curve fit into the 16 bytes before the next curve starts; longer
             // arrays read into the following curve's bytes.
-            for (var i = 0; i < pedals.ThrottleCureve.Length; i++)
+            for (var i = 0; i < pedals.ThrottleCurve.Length; i++)
             {
-                pedals.ThrottleCureve[i] = new Point
+                pedals.ThrottleCurve[i] = new Point
                 {
                     X = BitConverter.ToInt16(data, 0x04 + 4 * i),
                     Y = BitConverter.ToInt16(data, 0x06 + 4 * i)
                 };
             }
 
-            for (var i = 0; i < pedals.BrakeCureve.Length; i++)
+            for (var i = 0; i < pedals.BrakeCurve.Length; i++)
             {
-                pedals.BrakeCureve[i] = new Point
+                pedals.BrakeCurve[i] = new Point
                 {
                     X = BitConverter.ToInt16(data, 0x14 + 4 * i),
                     Y = BitConverter.ToInt16(data, 0x16 + 4 * i)
                 };
             }
 
-            for (var i = 0; i < pedals.ClutchCureve.Length; i++)
+            for (var i = 0; i < pedals.ClutchCurve.Length; i++)
             {
-                pedals.ClutchCureve[i] = new Point
+                pedals.ClutchCurve[i] = new Point
                 {
                     X = BitConverter.ToInt16(data, 0x24 + 4 * i),
                     Y = BitConverter.ToInt16(data, 0x26 + 4 * i)
@@ -196,24 +196,24 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, data, Math.Min(rawData.Length, data.Length));
             }
             data[3] = 4;
-            for (var i = 0; i < pedals.ThrottleCureve.Length; i++)
+            for (var i = 0; i < pedals.ThrottleCurve.Length; i++)
             {
                 // Decimal offsets 4, 20, 36 match the hex offsets 0x04, 0x14, 0x24 used when
                 // unpacking.
-                BitConverter.GetBytes((short)pedals.ThrottleCureve[i].X).CopyTo(data, 4 + 4 * i);
-                BitConverter.GetBytes((short)pedals.ThrottleCureve[i].Y).CopyTo(data, 6 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ThrottleCurve[i].X).CopyTo(data, 4 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ThrottleCurve[i].Y).CopyTo(data, 6 + 4 * i);
             }
 
-            for (var i = 0; i < pedals.BrakeCureve.Length; i++)
+            for (var i = 0; i < pedals.BrakeCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)pedals.BrakeCureve[i].X).CopyTo(data, 20 + 4 * i);
-                BitConverter.GetBytes((short)pedals.BrakeCureve[i].Y).CopyTo(data, 22 + 4 * i);
+                BitConverter.GetBytes((short)pedals.BrakeCurve[i].X).CopyTo(data, 20 + 4 * i);
+                BitConverter.GetBytes((short)pedals.BrakeCurve[i].Y).CopyTo(data, 22 + 4 * i);
             }
 
-            for (var i = 0; i < pedals.ClutchCureve.Length; i++)
+            for (var i = 0; i < pedals.ClutchCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)pedals.ClutchCureve[i].X).CopyTo(data, 36 + 4 * i);
-                BitConverter.GetBytes((short)pedals.ClutchCureve[i].Y).CopyTo(data, 38 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ClutchCurve[i].X).CopyTo(data, 36 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ClutchCurve[i].Y).CopyTo(data, 38 + 4 * i);
             }
 
             data[52] = (byte)pedals.PaddlesClutchMode;

@@ -10,7 +10,7 @@ internal class PedalsItemModel : BindableBase
     /// Replacing the collection raises no change notification, so edit it in place for bound views
     /// to update.
     /// </summary>
-    public ObservableCollection<Point> CureveValues { get; set; } = new ObservableCollection<Point>();
+    public ObservableCollection<Point> CurveValues { get; set; } = new ObservableCollection<Point>();
 
     private bool _IsReversed;
     private double _InputValue;
@@ -32,9 +32,9 @@ internal class PedalsItemModel : BindableBase
     /// </summary>
     public PedalsItemModel()
     {
-        CureveValues.Add(new Point(0.2, 0.2));
-        CureveValues.Add(new Point(0.4, 0.4));
-        CureveValues.Add(new Point(0.6, 0.6));
-        CureveValues.Add(new Point(0.8, 0.8));
+        CurveValues.Add(new Point(0.2, 0.2));
+        CurveValues.Add(new Point(0.4, 0.4));
+        CurveValues.Add(new Point(0.6, 0.6));
+        CurveValues.Add(new Point(0.8, 0.8));
     }
 }

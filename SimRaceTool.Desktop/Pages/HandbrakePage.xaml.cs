@@ -48,25 +48,25 @@ namespace SimRaceTool.Desktop.Pages
             };
 
             // The four buttons select curves 0 to 3 and write at once.
-            CureveButton1.Click += (o, e) =>
+            CurveButton1.Click += (o, e) =>
             {
                 CurveView.SetCurve(0);
                 Write();
             };
 
-            CureveButton2.Click += (o, e) =>
+            CurveButton2.Click += (o, e) =>
             {
                 CurveView.SetCurve(1);
                 Write();
             };
 
-            CureveButton3.Click += (o, e) =>
+            CurveButton3.Click += (o, e) =>
             {
                 CurveView.SetCurve(2);
                 Write();
             };
 
-            CureveButton4.Click += (o, e) =>
+            CurveButton4.Click += (o, e) =>
             {
                 CurveView.SetCurve(3);
                 Write();

@@ -68,7 +68,7 @@ public partial class AxisResponseCurve : UserControl {
         Loaded += (o, e) => {
             PresetsPanel.SetBinding(VisibilityProperty, new Binding("PresetVisibility") { Source = this, Mode = BindingMode.OneWay });
 
-            if (CurevePath.Data is PathGeometry geometryCurve && geometryCurve.Figures[0] is PathFigure curveFigure) {
+            if (CurvePath.Data is PathGeometry geometryCurve && geometryCurve.Figures[0] is PathFigure curveFigure) {
                 StrokeSegments = curveFigure.Segments;
             }
 
@@ -81,16 +81,16 @@ public partial class AxisResponseCurve : UserControl {
             }
         };
 
-        CureveButton1.Click += (o, e) => {
+        CurveButton1.Click += (o, e) => {
             SetCurve(0);
         };
-        CureveButton2.Click += (o, e) => {
+        CurveButton2.Click += (o, e) => {
             SetCurve(1);
         };
-        CureveButton3.Click += (o, e) => {
+        CurveButton3.Click += (o, e) => {
             SetCurve(2);
         };
-        CureveButton4.Click += (o, e) => {
+        CurveButton4.Click += (o, e) => {
             SetCurve(3);
         };
 
@@ -121,9 +121,9 @@ public partial class AxisResponseCurve : UserControl {
                 double y = thumb.Margin.Bottom + thumb.ActualHeight / 2;
 
 
-                Point1 = new Point(x / CurevePanel.ActualWidth, y / CurevePanel.ActualHeight);
+                Point1 = new Point(x / CurvePanel.ActualWidth, y / CurvePanel.ActualHeight);
             }
-            CurevePath.IsEnabled = false;
+            CurvePath.IsEnabled = false;
         };
 
         Thumb2.DragCompleted += (o, e) => {
@@ -133,9 +133,9 @@ public partial class AxisResponseCurve : UserControl {
                 double y = thumb.Margin.Bottom + thumb.ActualHeight / 2;
 
 
-                Point2 = new Point(x / CurevePanel.ActualWidth, y / CurevePanel.ActualHeight);
+                Point2 = new Point(x / CurvePanel.ActualWidth, y / CurvePanel.ActualHeight);
             }
-            CurevePath.IsEnabled = false;
+            CurvePath.IsEnabled = false;
         };
 
         Thumb3.DragCompleted += (o, e) => {
@@ -145,9 +145,9 @@ public partial class AxisResponseCurve : UserControl {
                 double y = thumb.Margin.Bottom + thumb.ActualHeight / 2;
 
 
-                Point3 = new Point(x / CurevePanel.ActualWidth, y / CurevePanel.ActualHeight);
+                Point3 = new Point(x / CurvePanel.ActualWidth, y / CurvePanel.ActualHeight);
             }
-            CurevePath.IsEnabled = false;
+            CurvePath.IsEnabled = false;
         };
 
         Thumb4.DragCompleted += (o, e) => {
@@ -157,9 +157,9 @@ public partial class AxisResponseCurve : UserControl {
                 double y = thumb.Margin.Bottom + thumb.ActualHeight / 2;
 
 
-                Point4 = new Point(x / CurevePanel.ActualWidth, y / CurevePanel.ActualHeight);
+                Point4 = new Point(x / CurvePanel.ActualWidth, y / CurvePanel.ActualHeight);
             }
-            CurevePath.IsEnabled = false;
+            CurvePath.IsEnabled = false;
         };
     }
 
@@ -193,13 +193,13 @@ public partial class AxisResponseCurve : UserControl {
         var thumb = thumbs[i];
         var point = points[i];
 
-        double px = point.X * CurevePanel.ActualWidth;
-        double py = point.Y * CurevePanel.ActualHeight;
+        double px = point.X * CurvePanel.ActualWidth;
+        double py = point.Y * CurvePanel.ActualHeight;
 
         thumb.Margin = thumb.Margin with { Left = px - thumb.ActualWidth / 2, Bottom = py - thumb.ActualHeight / 2 };
 
         // Geometry Y grows downward, so it is flipped: Y 0.2 in a 200-high panel draws at 160.
-        Point drawnPoint = new Point(px, CurevePanel.ActualHeight - py);
+        Point drawnPoint = new Point(px, CurvePanel.ActualHeight - py);
         // Fill segment 0 is the fixed line to the bottom-left corner, so point i drives segment i
         // + 1. The stroke starts at that corner, so it uses segment i. The last segment of each
         // stays at the top-right.
@@ -240,8 +240,8 @@ public partial class AxisResponseCurve : UserControl {
             }
             points[i] = new Point(x, y);
 
-            double px = CurevePanel.ActualWidth * x;
-            double py = CurevePanel.ActualHeight * y;
+            double px = CurvePanel.ActualWidth * x;
+            double py = CurvePanel.ActualHeight * y;
 
             thumb.Margin = thumb.Margin with { Left = px - thumb.ActualWidth / 2, Bottom = py - thumb.ActualHeight / 2 };
         }
@@ -263,7 +263,7 @@ public partial class AxisResponseCurve : UserControl {
         if (o is Thumb thumb) {
             Thumb[] thumbs = new[] { Thumb1, Thumb2, Thumb3, Thumb4 };
 
-            CurevePath.IsEnabled = true;
+            CurvePath.IsEnabled = true;
             // Raised while dragging so it stays above the neighbours it touches. DragCompleted
             // lowers it again.
             Panel.SetZIndex(thumb, 1);
@@ -278,18 +278,18 @@ public partial class AxisResponseCurve : UserControl {
 
             // End thumbs may move until their centre sits on the panel edge.
             var min_x = i <= 0 ? -thumb.ActualWidth / 2 : thumbs[i - 1].Margin.Left;
-            var max_x = i >= thumbs.Length - 1 ? CurevePanel.ActualWidth - thumb.ActualWidth / 2 : thumbs[i + 1].Margin.Left;
+            var max_x = i >= thumbs.Length - 1 ? CurvePanel.ActualWidth - thumb.ActualWidth / 2 : thumbs[i + 1].Margin.Left;
             x = Math.Max(min_x, Math.Min(max_x, x));
 
             var min_y = i <= 0 ? -thumb.ActualHeight / 2 : thumbs[i - 1].Margin.Bottom;
-            var max_y = i >= thumbs.Length - 1 ? CurevePanel.ActualHeight - thumb.ActualHeight / 2 : thumbs[i + 1].Margin.Bottom;
+            var max_y = i >= thumbs.Length - 1 ? CurvePanel.ActualHeight - thumb.ActualHeight / 2 : thumbs[i + 1].Margin.Bottom;
             y = Math.Max(min_y, Math.Min(max_y, y));
 
             thumb.Margin = thumb.Margin with { Left = x, Bottom = y };
 
             // This reverses the OnValueChanged conversion, going from the margin back to the thumb
             // centre in geometry coordinates.
-            Point point = new Point(x + thumb.ActualWidth / 2, CurevePanel.ActualHeight - y - thumb.ActualHeight / 2);
+            Point point = new Point(x + thumb.ActualWidth / 2, CurvePanel.ActualHeight - y - thumb.ActualHeight / 2);
             if (FillSegments?[i + 1] is LineSegment fillLine) {
                 fillLine.Point = point;
             }

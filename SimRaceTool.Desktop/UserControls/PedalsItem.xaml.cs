@@ -23,7 +23,7 @@ namespace SimRaceTool.Desktop.UserControls
         private readonly PathSegmentCollection? FillSegments;
 
         /// <summary>
-        /// Thumbs are ordered left to right. Index i matches CureveValues[i], StrokeSegments[i] and
+        /// Thumbs are ordered left to right. Index i matches CurveValues[i], StrokeSegments[i] and
         /// FillSegments[i + 1]. The fill figure has an extra bottom-left segment at index 0.
         /// </summary>
         readonly Thumb[] Thumbs = new Thumb[4];
@@ -48,7 +48,7 @@ namespace SimRaceTool.Desktop.UserControls
                         Panel.SetZIndex(item, 0);
                     }
                     // The path is enabled only while a thumb is being dragged.
-                    CurevePath.IsEnabled = false;
+                    CurvePath.IsEnabled = false;
                     // The command runs with a null parameter once per finished drag, not on every
                     // delta.
                     Command?.Execute(null);
@@ -58,7 +58,7 @@ namespace SimRaceTool.Desktop.UserControls
             // The segments are captured once and then changed in place, so the geometry redraws
             // without being rebuilt. If the shapes differ, the fields stay null and curve updates
             // are skipped.
-            if (CurevePath.Data is PathGeometry strokeGeometry && strokeGeometry.Figures[0] is PathFigure strokeFigure)
+            if (CurvePath.Data is PathGeometry strokeGeometry && strokeGeometry.Figures[0] is PathFigure strokeFigure)
             {
                 StrokeSegments = strokeFigure.Segments;
             }
@@ -68,10 +68,10 @@ namespace SimRaceTool.Desktop.UserControls
                 FillSegments = fillFigure.Segments;
             }
 
-            CureveButton1.Click += (o, e) => { SetPresetCureve(0); };
-            CureveButton2.Click += (o, e) => { SetPresetCureve(1); };
-            CureveButton3.Click += (o, e) => { SetPresetCureve(2); };
-            CureveButton4.Click += (o, e) => { SetPresetCureve(3); };
+            CurveButton1.Click += (o, e) => { SetPresetCurve(0); };
+            CurveButton2.Click += (o, e) => { SetPresetCurve(1); };
+            CurveButton3.Click += (o, e) => { SetPresetCurve(2); };
+            CurveButton4.Click += (o, e) => { SetPresetCurve(3); };
 
             this.Loaded += (o, e) =>
             {
@@ -81,18 +81,18 @@ namespace SimRaceTool.Desktop.UserControls
                     for (var i=0;i<Thumbs.Length;i++)
                     {
                         var thumb = Thumbs[i];
-                        // CureveValues are normalised to 0–1, with Y measured up from the bottom.
+                        // CurveValues are normalised to 0–1, with Y measured up from the bottom.
                         // Example: (0.4, 0.4) on a 200×200 panel gives x 80, bottom offset 80 and
                         // a drawn point of (80, 120).
-                        double x = pedalsItem.CureveValues[i].X * CurevePanel.ActualWidth;
-                        double y = pedalsItem.CureveValues[i].Y * CurevePanel.ActualHeight;
+                        double x = pedalsItem.CurveValues[i].X * CurvePanel.ActualWidth;
+                        double y = pedalsItem.CurveValues[i].Y * CurvePanel.ActualHeight;
 
                         // The thumbs are aligned Left/Bottom, so the Left and Bottom margins place
                         // them. Subtracting half the size centres the thumb on the point.
                         thumb.Margin = new Thickness(x - thumb.ActualWidth / 2, thumb.Margin.Top, thumb.Margin.Right, y - thumb.ActualHeight / 2);
 
                         // 曲线的实时轨迹
-                        var point = new Point(x, CurevePanel.ActualHeight - y);
+                        var point = new Point(x, CurvePanel.ActualHeight - y);
                         if (FillSegments?[i + 1] is LineSegment fillSegment) { fillSegment.Point = point; }
                         if (StrokeSegments?[i] is LineSegment strokeSegment) { strokeSegment.Point = point; }
                     }
@@ -109,7 +109,7 @@ namespace SimRaceTool.Desktop.UserControls
             {
                 if (thumb.Tag is int idx)
                 {
-                    CurevePath.IsEnabled = true;
+                    CurvePath.IsEnabled = true;
                 
                     Panel.SetZIndex(thumb, 1);
 
@@ -122,16 +122,16 @@ namespace SimRaceTool.Desktop.UserControls
 
                     // 移动范围约束
                     var minx = idx <= 0 ? -thumb.ActualWidth / 2 : Thumbs[idx - 1].Margin.Left;
-                    var maxx = idx >= Thumbs.Length - 1 ? CurevePanel.ActualWidth - thumb.ActualWidth / 2 : Thumbs[idx + 1].Margin.Left;
+                    var maxx = idx >= Thumbs.Length - 1 ? CurvePanel.ActualWidth - thumb.ActualWidth / 2 : Thumbs[idx + 1].Margin.Left;
                     x = Math.Max(minx, Math.Min(maxx, x));
 
                     var miny = idx <= 0 ? -thumb.ActualHeight / 2 : Thumbs[idx - 1].Margin.Bottom;
-                    var maxy = idx >= Thumbs.Length - 1 ? CurevePanel.ActualHeight - thumb.ActualHeight / 2 : Thumbs[idx + 1].Margin.Bottom;
+                    var maxy = idx >= Thumbs.Length - 1 ? CurvePanel.ActualHeight - thumb.ActualHeight / 2 : Thumbs[idx + 1].Margin.Bottom;
                     y = Math.Max(miny, Math.Min(maxy, y));
 
                     thumb.Margin = new Thickness(x, thumb.Margin.Top, thumb.Margin.Right, y);
 
-                    var point = new Point(x + thumb.ActualWidth / 2, CurevePanel.ActualHeight - y - thumb.ActualHeight / 2);
+                    var point = new Point(x + thumb.ActualWidth / 2, CurvePanel.ActualHeight - y - thumb.ActualHeight / 2);
 
                     // 曲线的实时轨迹
                     if (FillSegments?[idx + 1] is LineSegment fillSegment) { fillSegment.Point = point; }
@@ -141,13 +141,13 @@ namespace SimRaceTool.Desktop.UserControls
                     {
                         // The thumb centre is stored normalised, in the same form the Loaded
                         // handler reads back.
-                        pedalsItem.CureveValues[idx] = new Point((x + thumb.ActualWidth / 2) / CurevePanel.ActualWidth, (y + thumb.ActualHeight / 2) / CurevePanel.ActualHeight);
+                        pedalsItem.CurveValues[idx] = new Point((x + thumb.ActualWidth / 2) / CurvePanel.ActualWidth, (y + thumb.ActualHeight / 2) / CurvePanel.ActualHeight);
                     }
                 }
             }
         }
 
-        private void SetPresetCureve(int type)
+        private void SetPresetCurve(int type)
         {
             for (var i = 0; i < Thumbs.Length; i++)
             {
@@ -165,17 +165,17 @@ namespace SimRaceTool.Desktop.UserControls
                     case 3: y = Math.Pow(x, 2) * 3 - Math.Pow(x, 3) * 2; break;
                 }
 
-                var px = CurevePanel.ActualWidth * x;
-                var py = CurevePanel.ActualHeight * y;
+                var px = CurvePanel.ActualWidth * x;
+                var py = CurvePanel.ActualHeight * y;
                 thumb.Margin = new Thickness(px - thumb.ActualWidth / 2, thumb.Margin.Top, thumb.Margin.Right, py - thumb.ActualHeight / 2);
 
                 if (DataContext is PedalsItemModel pedalsItem)
                 {
-                    pedalsItem.CureveValues[i] = new Point(x, y);
+                    pedalsItem.CurveValues[i] = new Point(x, y);
                 }
 
                 // 曲线的实时轨迹
-                var point = new Point(px, CurevePanel.ActualHeight - py);
+                var point = new Point(px, CurvePanel.ActualHeight - py);
                 if (FillSegments?[i + 1] is LineSegment fillSegment) { fillSegment.Point = point; }
                 if (StrokeSegments?[i] is LineSegment strokeSegment) { strokeSegment.Point = point; }
             }

@@ -47,27 +47,27 @@ namespace SimRaceTool.Desktop.ViewModels
                     data.BrakeReverse = BrakeModel.IsReversed ? 1 : 0;
                     data.ThrottleReverse = ThrottleModel.IsReversed ? 1 : 0;
 
-                    // CureveValues.Count sets how many points are sent, so each device curve must
+                    // CurveValues.Count sets how many points are sent, so each device curve must
                     // have at least that many entries.
-                    for (int i = 0; i < ClutchModel.CureveValues.Count; i++)
+                    for (int i = 0; i < ClutchModel.CurveValues.Count; i++)
                     {
                         // The cast truncates, so 0.25 × 65535 = 16383.75 becomes 16383.
-                        int x = (int)(ClutchModel.CureveValues[i].X * 65535.0);
-                        int y = (int)(ClutchModel.CureveValues[i].Y * 65535.0);
+                        int x = (int)(ClutchModel.CurveValues[i].X * 65535.0);
+                        int y = (int)(ClutchModel.CurveValues[i].Y * 65535.0);
                         data.ClutchCurve[i] = new System.Drawing.Point(x, y);
                     }
 
-                    for (int i = 0; i < BrakeModel.CureveValues.Count; i++)
+                    for (int i = 0; i < BrakeModel.CurveValues.Count; i++)
                     {
-                        int x = (int)(BrakeModel.CureveValues[i].X * 65535.0);
-                        int y = (int)(BrakeModel.CureveValues[i].Y * 65535.0);
+                        int x = (int)(BrakeModel.CurveValues[i].X * 65535.0);
+                        int y = (int)(BrakeModel.CurveValues[i].Y * 65535.0);
                         data.BrakeCurve[i] = new System.Drawing.Point(x, y);
                     }
 
-                    for (int i = 0; i < ThrottleModel.CureveValues.Count; i++)
+                    for (int i = 0; i < ThrottleModel.CurveValues.Count; i++)
                     {
-                        int x = (int)(ThrottleModel.CureveValues[i].X * 65535.0);
-                        int y = (int)(ThrottleModel.CureveValues[i].Y * 65535.0);
+                        int x = (int)(ThrottleModel.CurveValues[i].X * 65535.0);
+                        int y = (int)(ThrottleModel.CurveValues[i].Y * 65535.0);
                         data.ThrottleCurve[i] = new System.Drawing.Point(x, y);
                     }
 
@@ -152,30 +152,30 @@ namespace SimRaceTool.Desktop.ViewModels
                 BrakeModel.IsReversed = data.BrakeReverse == 1;
                 ThrottleModel.IsReversed = data.ThrottleReverse == 1;
 
-                for (int i = 0; i < ClutchModel.CureveValues.Count; i++)
+                for (int i = 0; i < ClutchModel.CurveValues.Count; i++)
                 {
                     var point = data.ClutchCurve[i];
                     // The mask keeps the low 16 bits, so the value is read as unsigned: -1 becomes
                     // 65535 and shows as 1.0.
                     double x = (point.X & 0xFFFF) / 65535.0;
                     double y = (point.Y & 0xFFFF) / 65535.0;
-                    ClutchModel.CureveValues[i] = new Point(x, y);
+                    ClutchModel.CurveValues[i] = new Point(x, y);
                 }
 
-                for (int i = 0; i < BrakeModel.CureveValues.Count; i++)
+                for (int i = 0; i < BrakeModel.CurveValues.Count; i++)
                 {
                     var point = data.BrakeCurve[i];
                     double x = (point.X & 0xFFFF) / 65535.0;
                     double y = (point.Y & 0xFFFF) / 65535.0;
-                    BrakeModel.CureveValues[i] = new Point(x, y);
+                    BrakeModel.CurveValues[i] = new Point(x, y);
                 }
 
-                for (int i = 0; i < ThrottleModel.CureveValues.Count; i++)
+                for (int i = 0; i < ThrottleModel.CurveValues.Count; i++)
                 {
                     var point = data.ThrottleCurve[i];
                     double x = (point.X & 0xFFFF) / 65535.0;
                     double y = (point.Y & 0xFFFF) / 65535.0;
-                    ThrottleModel.CureveValues[i] = new Point(x, y);
+                    ThrottleModel.CurveValues[i] = new Point(x, y);
                 }
             }
         }
