@@ -32,7 +32,7 @@ namespace SimRaceTool.Desktop.Pages
 				CompletePanel.Visibility = System.Windows.Visibility.Visible;
 				StartAction?.Invoke();
 			};
-			ComplateButton.Click += (o, e) =>
+			CompleteButton.Click += (o, e) =>
 			{
 				CompleteAction?.Invoke();
 			};
