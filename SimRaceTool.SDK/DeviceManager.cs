@@ -553,8 +553,8 @@ public class DeviceManager
                         double bytesWritten = 0;
                         const int size = 56;
                         {
-                            var bytes_582 = bytesArray[0];
-                            if (bytes_582 != null)
+                            var wirelessImage = bytesArray[0];
+                            if (wirelessImage != null)
                             {
                                 if (_MotorDevice == null)
                                 {
@@ -562,7 +562,7 @@ public class DeviceManager
                                 }
                                 await _MotorDevice.WriteErase(0xC1);
                                 
-                                var count = Math.Ceiling((double)bytes_582.Length / size);
+                                var count = Math.Ceiling((double)wirelessImage.Length / size);
                                 for (var i = 0; i < count; i++)
                                 {
                                     if (_MotorDevice == null)
@@ -570,10 +570,10 @@ public class DeviceManager
                                         throw new Exception();
                                     }
                                     var start = i * size;
-                                    var len = Math.Min(size, bytes_582.Length - start);
+                                    var len = Math.Min(size, wirelessImage.Length - start);
                                     var data = new byte[size];
                                     Array.Fill<byte>(data, 0xff, 0, size);
-                                    Array.Copy(bytes_582, start, data, 0, len);
+                                    Array.Copy(wirelessImage, start, data, 0, len);
                                 
                                     await _MotorDevice.WriteFirmware(0xC0, i, data);
                                 
@@ -588,8 +588,8 @@ public class DeviceManager
                             }
                         }
                         {
-                            var bytes_455 = bytesArray[1];
-                            if (bytes_455 != null)
+                            var mcuImage = bytesArray[1];
+                            if (mcuImage != null)
                             {
                                 if (_MotorDevice == null)
                                 {
@@ -597,7 +597,7 @@ public class DeviceManager
                                 }
                                 await _MotorDevice.WriteErase(0x81);
                                 
-                                var count = Math.Ceiling((double)bytes_455.Length / size);
+                                var count = Math.Ceiling((double)mcuImage.Length / size);
                                 for (var i = 0; i < count; i++)
                                 {
                                     if (_MotorDevice == null)
@@ -605,10 +605,10 @@ public class DeviceManager
                                         throw new Exception();
                                     }
                                     var start = i * size;
-                                    var len = Math.Min(size, bytes_455.Length - start);
+                                    var len = Math.Min(size, mcuImage.Length - start);
                                     var data = new byte[size];
                                     Array.Fill<byte>(data, 0xff, 0, size);
-                                    Array.Copy(bytes_455, start, data, 0, len);
+                                    Array.Copy(mcuImage, start, data, 0, len);
                                 
                                     await _MotorDevice.WriteFirmware(0x80, i, data);
                                 
