@@ -696,7 +696,7 @@ public class DeviceManager
                     double totalCount = 0;
                     const int size = 56;
                 
-                    var num = 0;
+                    var chunksWritten = 0;
                     for (var i = 0; i < list.Count; i++)
                     {
                         var (vid, pid, url, chip) = list[i];
@@ -751,8 +751,8 @@ public class DeviceManager
                             
                                 await _MotorDevice.WriteFirmware(GetWriteCmd(chip), j, data);
                                 
-                                num++;
-                                progress.Invoke(10 + num * 90 / totalCount);
+                                chunksWritten++;
+                                progress.Invoke(10 + chunksWritten * 90 / totalCount);
                             }
                         
                             if (chip != Chip.MCU)
