@@ -89,9 +89,9 @@ public class DeviceManager
                     if (mainDevice != null)
                     {
                         _MotorDevice = new MotorDevice(mainDevice, joystick, gamepad, filter.IsBootMode);
-                        _MotorDevice.DevicePropertyChanged += o =>
+                        _MotorDevice.DevicePropertyChanged += property =>
                         {
-                            DevicePropertyChanged?.Invoke(o);
+                            DevicePropertyChanged?.Invoke(property);
                         };
                         DeviceConnectionChanged?.Invoke(DeviceConnectionState.CONNECTED);
                     }
