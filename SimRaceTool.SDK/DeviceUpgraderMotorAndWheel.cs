@@ -77,11 +77,11 @@ namespace SimRaceTool.SDK
             {
                 try
                 {
-                    Version dev = WorkingDevice.Instance.DeviceState.WheelVersion;
+                    Version wheelVersion = WorkingDevice.Instance.DeviceState.WheelVersion;
                     using var response = await HttpClient.GetAsync(GetVersionUrl(Chip.WHEEL), HttpCompletionOption.ResponseHeadersRead);
                     response.EnsureSuccessStatusCode();
-                    Version net = new Version(await response.Content.ReadAsStringAsync());
-                    callback(net > dev);
+                    Version latestVersion = new Version(await response.Content.ReadAsStringAsync());
+                    callback(latestVersion > wheelVersion);
                 }
                 catch (Exception)
                 {
