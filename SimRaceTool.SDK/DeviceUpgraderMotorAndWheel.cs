@@ -137,7 +137,7 @@ namespace SimRaceTool.SDK
                        }
                    }
 
-                   int now = 0;
+                   int completed = 0;
 
                    for (int i = 0; i < chips.Length; i++)
                    {
@@ -165,7 +165,7 @@ namespace SimRaceTool.SDK
 
                            UpgradeDevice.Instance.Write(new Commands.RequestCommand(data)
                            {
-                               Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
+                               Callback = (x) => { progress?.Invoke((++completed) * 100d / pkgCount); },
                                OnError = (x) => { status?.Invoke(2); }
                            });
                            addr++;
@@ -224,7 +224,7 @@ namespace SimRaceTool.SDK
 
                             UpgradeDevice.Instance.Write(new Commands.RequestCommand(new byte[] { 0x01, Chip.WHEEL.GetEraseCmd(), 0x00 }) { WaitTime = 5000, OnError = (x) => { status?.Invoke(2); } });
 
-                            int now = 0;
+                            int completed = 0;
                             int addr = 0;
 
                             for (int index = 0; index < result.Length; index += pkgLen)
@@ -246,7 +246,7 @@ namespace SimRaceTool.SDK
 
                                 UpgradeDevice.Instance.Write(new Commands.RequestCommand(data)
                                 {
-                                    Callback = (x) => { progress?.Invoke((++now) * 100d / pkgCount); },
+                                    Callback = (x) => { progress?.Invoke((++completed) * 100d / pkgCount); },
                                     OnError = (x) => { status?.Invoke(2); }
                                 });
 
