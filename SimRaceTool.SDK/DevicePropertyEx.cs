@@ -100,30 +100,30 @@ namespace SimRaceTool.SDK
         /// <summary>
         /// Same offsets as MotorParameters.Unpack.
         /// </summary>
-        public static void Unpack(this MotorData obj, byte[] data)
+        public static void Unpack(this MotorData motor, byte[] data)
         {
-            obj.MaxAngle = BitConverter.ToUInt16(data, 4);
-            obj.ForceFeedbackGain = data[6];
-            obj.GameSpringGain = data[7];
-            obj.GameDamperGain = data[8];
-            obj.GameSineGain = data[9];
-            obj.GameConstantGain = data[10];
-            obj.MaxTorque = data[11];
-            obj.MaxRPM = data[12];
-            obj.MachineSpringGain = data[13];
-            obj.MachineDamperGain = data[14];
-            obj.LoadSense = data[15];
-            obj.InertiaGain = data[16];
-            obj.ForceFeedbackReverse = data[17];
-            obj.LockForceGain = data[18];
-            obj.HandFreeProtect = data[19];
+            motor.MaxAngle = BitConverter.ToUInt16(data, 4);
+            motor.ForceFeedbackGain = data[6];
+            motor.GameSpringGain = data[7];
+            motor.GameDamperGain = data[8];
+            motor.GameSineGain = data[9];
+            motor.GameConstantGain = data[10];
+            motor.MaxTorque = data[11];
+            motor.MaxRPM = data[12];
+            motor.MachineSpringGain = data[13];
+            motor.MachineDamperGain = data[14];
+            motor.LoadSense = data[15];
+            motor.InertiaGain = data[16];
+            motor.ForceFeedbackReverse = data[17];
+            motor.LockForceGain = data[18];
+            motor.HandFreeProtect = data[19];
         }
 
         /// <summary>
         /// Unwritten bytes keep rawData's values. Byte 3 is always 9, and the byte casts keep only
         /// the low 8 bits.
         /// </summary>
-        public static byte[] Pack(this MotorData obj, byte[]? rawData)
+        public static byte[] Pack(this MotorData motor, byte[]? rawData)
         {
             byte[] datas = new byte[64];
             if (rawData != null)
@@ -131,52 +131,52 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, datas, Math.Min(rawData.Length, datas.Length));
             }
             datas[3] = 9;
-            BitConverter.GetBytes((short)obj.MaxAngle).CopyTo(datas, 4);
-            datas[6] = (byte)obj.ForceFeedbackGain;
-            datas[7] = (byte)obj.GameSpringGain;
-            datas[8] = (byte)obj.GameDamperGain;
-            datas[9] = (byte)obj.GameSineGain;
-            datas[10] = (byte)obj.GameConstantGain;
-            datas[11] = (byte)obj.MaxTorque;
-            datas[12] = (byte)obj.MaxRPM;
-            datas[13] = (byte)obj.MachineSpringGain;
-            datas[14] = (byte)obj.MachineDamperGain;
-            datas[15] = (byte)obj.LoadSense;
-            datas[16] = (byte)obj.InertiaGain;
-            datas[17] = (byte)obj.ForceFeedbackReverse;
-            datas[18] = (byte)obj.LockForceGain;
-            datas[19] = (byte)obj.HandFreeProtect;
+            BitConverter.GetBytes((short)motor.MaxAngle).CopyTo(datas, 4);
+            datas[6] = (byte)motor.ForceFeedbackGain;
+            datas[7] = (byte)motor.GameSpringGain;
+            datas[8] = (byte)motor.GameDamperGain;
+            datas[9] = (byte)motor.GameSineGain;
+            datas[10] = (byte)motor.GameConstantGain;
+            datas[11] = (byte)motor.MaxTorque;
+            datas[12] = (byte)motor.MaxRPM;
+            datas[13] = (byte)motor.MachineSpringGain;
+            datas[14] = (byte)motor.MachineDamperGain;
+            datas[15] = (byte)motor.LoadSense;
+            datas[16] = (byte)motor.InertiaGain;
+            datas[17] = (byte)motor.ForceFeedbackReverse;
+            datas[18] = (byte)motor.LockForceGain;
+            datas[19] = (byte)motor.HandFreeProtect;
             return datas;
         }
 
         /// <summary>
         /// Same 16-byte curve blocks as PedalsCurve.
         /// </summary>
-        public static void Unpack(this PedalsData obj, byte[] data)
+        public static void Unpack(this PedalsData pedals, byte[] data)
         {
-            for (int i = 0; i < obj.ThrottleCurve.Length; i++)
+            for (int i = 0; i < pedals.ThrottleCurve.Length; i++)
             {
-                obj.ThrottleCurve[i] = new System.Drawing.Point { X = BitConverter.ToInt16(data, 4 + 4 * i), Y = BitConverter.ToInt16(data, 6 + 4 * i) };
+                pedals.ThrottleCurve[i] = new System.Drawing.Point { X = BitConverter.ToInt16(data, 4 + 4 * i), Y = BitConverter.ToInt16(data, 6 + 4 * i) };
             }
-            for (int i = 0; i < obj.BrakeCurve.Length; i++)
+            for (int i = 0; i < pedals.BrakeCurve.Length; i++)
             {
-                obj.BrakeCurve[i] = new System.Drawing.Point { X = BitConverter.ToInt16(data, 20 + 4 * i), Y = BitConverter.ToInt16(data, 22 + 4 * i) };
+                pedals.BrakeCurve[i] = new System.Drawing.Point { X = BitConverter.ToInt16(data, 20 + 4 * i), Y = BitConverter.ToInt16(data, 22 + 4 * i) };
             }
-            for (int i = 0; i < obj.ClutchCurve.Length; i++)
+            for (int i = 0; i < pedals.ClutchCurve.Length; i++)
             {
-                obj.ClutchCurve[i] = new System.Drawing.Point { X = BitConverter.ToInt16(data, 36 + 4 * i), Y = BitConverter.ToInt16(data, 38 + 4 * i) };
+                pedals.ClutchCurve[i] = new System.Drawing.Point { X = BitConverter.ToInt16(data, 36 + 4 * i), Y = BitConverter.ToInt16(data, 38 + 4 * i) };
             }
-            obj.PaddlesClutchMode = data[52];
-            obj.ClutchBitePoint = data[53];
-            obj.ThrottleReverse = data[54];
-            obj.BrakeReverse = data[55];
-            obj.ClutchReverse = data[56];
+            pedals.PaddlesClutchMode = data[52];
+            pedals.ClutchBitePoint = data[53];
+            pedals.ThrottleReverse = data[54];
+            pedals.BrakeReverse = data[55];
+            pedals.ClutchReverse = data[56];
         }
 
         /// <summary>
         /// Curves longer than four points overwrite the next block.
         /// </summary>
-        public static byte[] Pack(this PedalsData obj, byte[]? rawData)
+        public static byte[] Pack(this PedalsData pedals, byte[]? rawData)
         {
             byte[] datas = new byte[64];
             if (rawData != null)
@@ -184,48 +184,48 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, datas, Math.Min(rawData.Length, datas.Length));
             }
             datas[3] = 4;
-            for (int i = 0; i < obj.ThrottleCurve.Length; i++)
+            for (int i = 0; i < pedals.ThrottleCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)obj.ThrottleCurve[i].X).CopyTo(datas, 4 + 4 * i);
-                BitConverter.GetBytes((short)obj.ThrottleCurve[i].Y).CopyTo(datas, 6 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ThrottleCurve[i].X).CopyTo(datas, 4 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ThrottleCurve[i].Y).CopyTo(datas, 6 + 4 * i);
             }
-            for (int i = 0; i < obj.BrakeCurve.Length; i++)
+            for (int i = 0; i < pedals.BrakeCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)obj.BrakeCurve[i].X).CopyTo(datas, 20 + 4 * i);
-                BitConverter.GetBytes((short)obj.BrakeCurve[i].Y).CopyTo(datas, 22 + 4 * i);
+                BitConverter.GetBytes((short)pedals.BrakeCurve[i].X).CopyTo(datas, 20 + 4 * i);
+                BitConverter.GetBytes((short)pedals.BrakeCurve[i].Y).CopyTo(datas, 22 + 4 * i);
             }
-            for (int i = 0; i < obj.ClutchCurve.Length; i++)
+            for (int i = 0; i < pedals.ClutchCurve.Length; i++)
             {
-                BitConverter.GetBytes((short)obj.ClutchCurve[i].X).CopyTo(datas, 36 + 4 * i);
-                BitConverter.GetBytes((short)obj.ClutchCurve[i].Y).CopyTo(datas, 38 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ClutchCurve[i].X).CopyTo(datas, 36 + 4 * i);
+                BitConverter.GetBytes((short)pedals.ClutchCurve[i].Y).CopyTo(datas, 38 + 4 * i);
             }
-            datas[52] = (byte)obj.PaddlesClutchMode;
-            datas[53] = (byte)obj.ClutchBitePoint;
-            datas[54] = (byte)obj.ThrottleReverse;
-            datas[55] = (byte)obj.BrakeReverse;
-            datas[56] = (byte)obj.ClutchReverse;
+            datas[52] = (byte)pedals.PaddlesClutchMode;
+            datas[53] = (byte)pedals.ClutchBitePoint;
+            datas[54] = (byte)pedals.ThrottleReverse;
+            datas[55] = (byte)pedals.BrakeReverse;
+            datas[56] = (byte)pedals.ClutchReverse;
             return datas;
         }
 
         /// <summary>
         /// Clears Colors first, so repeated calls replace the list rather than append to it.
         /// </summary>
-        public static void Unpack(this LightingData obj, byte[] data)
+        public static void Unpack(this LightingData lighting, byte[] data)
         {
-            obj.Type = data[4];
-            obj.Scheme = data[5];
-            obj.PacketNum = Math.Min((byte)16, data[6]);
-            obj.Count = Math.Min((byte)16, data[8]);
-            obj.Brightness = data[9];
-            obj.Colors.Clear();
-            for (int i = 0; i < obj.Count; i++)
+            lighting.Type = data[4];
+            lighting.Scheme = data[5];
+            lighting.PacketNum = Math.Min((byte)16, data[6]);
+            lighting.Count = Math.Min((byte)16, data[8]);
+            lighting.Brightness = data[9];
+            lighting.Colors.Clear();
+            for (int i = 0; i < lighting.Count; i++)
             {
                 byte r = data[10 + i * 3], g = data[11 + i * 3], b = data[12 + i * 3];
-                obj.Colors.Add(System.Drawing.Color.FromArgb(r, g, b));
+                lighting.Colors.Add(System.Drawing.Color.FromArgb(r, g, b));
             }
         }
 
-        public static byte[] Pack(this LightingData obj, byte[]? rawData)
+        public static byte[] Pack(this LightingData lighting, byte[]? rawData)
         {
             byte[] datas = new byte[64];
             if (rawData != null)
@@ -233,15 +233,15 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, datas, Math.Min(rawData.Length, datas.Length));
             }
             datas[3] = 5;
-            datas[4] = (byte)obj.Type;
-            datas[5] = (byte)obj.Scheme;
-            datas[6] = (byte)obj.PacketNum;
+            datas[4] = (byte)lighting.Type;
+            datas[5] = (byte)lighting.Scheme;
+            datas[6] = (byte)lighting.PacketNum;
             datas[7] = 1;
-            datas[8] = (byte)Math.Min(16, obj.Colors.Count);
-            datas[9] = (byte)obj.Brightness;
+            datas[8] = (byte)Math.Min(16, lighting.Colors.Count);
+            datas[9] = (byte)lighting.Brightness;
             for (int i = 0; i < datas[8]; i++)
             {
-                var color = obj.Colors[i];
+                var color = lighting.Colors[i];
                 datas[10 + i * 3] = color.R;
                 datas[11 + i * 3] = color.G;
                 datas[12 + i * 3] = color.B;
@@ -253,19 +253,19 @@ namespace SimRaceTool.SDK
         /// Clears PercentList first. Count is not clamped, so it must be at most 57 for the reads
         /// to stay inside the report.
         /// </summary>
-        public static void Unpack(this RpmThreshold obj, byte[] data)
+        public static void Unpack(this RpmThreshold threshold, byte[] data)
         {
-            obj.Count = data[5];
-            obj.TelemetryMode = data[6] & 1;
-            obj.Threshold = data[6] >> 1;
-            obj.PercentList.Clear();
-            for (int i = 0; i < obj.Count; i++)
+            threshold.Count = data[5];
+            threshold.TelemetryMode = data[6] & 1;
+            threshold.Threshold = data[6] >> 1;
+            threshold.PercentList.Clear();
+            for (int i = 0; i < threshold.Count; i++)
             {
-                obj.PercentList.Add(data[7 + i]);
+                threshold.PercentList.Add(data[7 + i]);
             }
         }
 
-        public static byte[] Pack(this RpmThreshold obj, byte[]? rawData)
+        public static byte[] Pack(this RpmThreshold threshold, byte[]? rawData)
         {
             byte[] datas = new byte[64];
             if (rawData != null)
@@ -273,11 +273,11 @@ namespace SimRaceTool.SDK
                 Array.Copy(rawData, datas, Math.Min(rawData.Length, datas.Length));
             }
             datas[3] = 6;
-            datas[5] = (byte)obj.PercentList.Count;
-            datas[6] = (byte)(obj.Threshold << 1 | obj.TelemetryMode);
-            for (int i = 0; i < obj.PercentList.Count; i++)
+            datas[5] = (byte)threshold.PercentList.Count;
+            datas[6] = (byte)(threshold.Threshold << 1 | threshold.TelemetryMode);
+            for (int i = 0; i < threshold.PercentList.Count; i++)
             {
-                datas[7 + i] = (byte)obj.PercentList[i];
+                datas[7 + i] = (byte)threshold.PercentList[i];
             }
             return datas;
         }
@@ -287,26 +287,26 @@ namespace SimRaceTool.SDK
         /// value means curve points at 5 onwards plus invert at 21. Fields of the layout not
         /// selected are left as they were.
         /// </summary>
-        public static void Unpack(this HandbrakeData obj, byte[] data)
+        public static void Unpack(this HandbrakeData handbrake, byte[] data)
         {
             if (data[4] == 0)
             {
-                obj.Mode = data[5];
-                obj.Threshold = data[6];
+                handbrake.Mode = data[5];
+                handbrake.Threshold = data[6];
             }
             else
             {
-                for (int i = 0; i < obj.Curve.Length; i++)
+                for (int i = 0; i < handbrake.Curve.Length; i++)
                 {
                     // Read unsigned but written as a short, so 0 to 65535 keeps the same bit
                     // pattern both ways.
-                    obj.Curve[i] = new System.Drawing.Point
+                    handbrake.Curve[i] = new System.Drawing.Point
                     {
                         X = BitConverter.ToUInt16(data, 5 + 4 * i),
                         Y = BitConverter.ToUInt16(data, 7 + 4 * i)
                     };
                 }
-                obj.Invert = data[21];
+                handbrake.Invert = data[21];
             }
         }
 
@@ -314,23 +314,23 @@ namespace SimRaceTool.SDK
         /// Unlike the other Pack methods, this takes no rawData, so bytes 0 to 3 are always zero.
         /// Type should fit in a byte: 256 writes 0 yet takes the curve branch.
         /// </summary>
-        public static byte[] Pack(this HandbrakeData obj, int type)
+        public static byte[] Pack(this HandbrakeData handbrake, int type)
         {
             byte[] datas = new byte[64];
             datas[4] = (byte)type;
             if (type == 0)
             {
-                datas[5] = (byte)obj.Mode;
-                datas[6] = (byte)obj.Threshold;
+                datas[5] = (byte)handbrake.Mode;
+                datas[6] = (byte)handbrake.Threshold;
             }
             else
             {
-                for (int i = 0; i < obj.Curve.Length; i++)
+                for (int i = 0; i < handbrake.Curve.Length; i++)
                 {
-                    BitConverter.GetBytes((short)obj.Curve[i].X).CopyTo(datas, 5 + 4 * i);
-                    BitConverter.GetBytes((short)obj.Curve[i].Y).CopyTo(datas, 7 + 4 * i);
+                    BitConverter.GetBytes((short)handbrake.Curve[i].X).CopyTo(datas, 5 + 4 * i);
+                    BitConverter.GetBytes((short)handbrake.Curve[i].Y).CopyTo(datas, 7 + 4 * i);
                 }
-                datas[21] = (byte)obj.Invert;
+                datas[21] = (byte)handbrake.Invert;
             }
             return datas;
         }
