@@ -107,10 +107,10 @@ namespace SimRaceTool.SDK
 
             for (var i = 0; i < data[8]; i++)
             {
-                var c = lightings.Colors[i];
-                data[10 + i * 3] = c.R;
-                data[11 + i * 3] = c.G;
-                data[12 + i * 3] = c.B;
+                var color = lightings.Colors[i];
+                data[10 + i * 3] = color.R;
+                data[11 + i * 3] = color.G;
+                data[12 + i * 3] = color.B;
             }
 
             return data;
