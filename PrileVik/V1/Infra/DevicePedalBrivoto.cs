@@ -44,18 +44,18 @@ namespace PrileVik.V1.Infra
                 Type = PedalMessageType.GetFirmInfo
             };
 
-            PedalFirmwareInfoDTO inf = this.SendRequest<PedalFirmwareInfoDTO>(req);
+            PedalFirmwareInfoDTO firmwareInfo = this.SendRequest<PedalFirmwareInfoDTO>(req);
 
-            if (inf != null)
+            if (firmwareInfo != null)
             {
-                Info.HardwareType = inf.HardwareType;
-                Info.FirmwareVersion.Str = inf.FirmwareVersion;
+                Info.HardwareType = firmwareInfo.HardwareType;
+                Info.FirmwareVersion.Str = firmwareInfo.FirmwareVersion;
                 // Expects "major.minor.patch", such as "3.1.0", which gives 3, 1 and 0. Fewer
                 // parts or non-numeric parts throw out of the handshake, and Connect then logs the
                 // exception and tries the next port.
-                Info.FirmwareVersion.Major = Convert.ToInt16(inf.FirmwareVersion.Split('.')[0]);
-                Info.FirmwareVersion.Minor = Convert.ToInt16(inf.FirmwareVersion.Split('.')[1]);
-                Info.FirmwareVersion.Patch = Convert.ToInt16(inf.FirmwareVersion.Split('.')[2]);
+                Info.FirmwareVersion.Major = Convert.ToInt16(firmwareInfo.FirmwareVersion.Split('.')[0]);
+                Info.FirmwareVersion.Minor = Convert.ToInt16(firmwareInfo.FirmwareVersion.Split('.')[1]);
+                Info.FirmwareVersion.Patch = Convert.ToInt16(firmwareInfo.FirmwareVersion.Split('.')[2]);
                 Info.Port = serial.Port;
             }
 
@@ -66,7 +66,7 @@ namespace PrileVik.V1.Infra
                 return false;
             }
 
-            return inf?.Type == PedalMessageType.GetFirmInfo;
+            return firmwareInfo?.Type == PedalMessageType.GetFirmInfo;
 
         }
 
