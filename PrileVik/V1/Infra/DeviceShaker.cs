@@ -164,11 +164,11 @@ namespace PrileVik.V1.Infra
             {
                 for (int i = 0; i < values.Length; i++)
                 {
-                    var v = values[i];
-                    if (lastData[i] != v)
+                    var value = values[i];
+                    if (lastData[i] != value)
                     {
-                        lastData[i] = v;
-                        AxisDataDTO axisValue = new AxisDataDTO() { Id = i, Value = v };
+                        lastData[i] = value;
+                        AxisDataDTO axisValue = new AxisDataDTO() { Id = i, Value = value };
                         AxisValueChanged.Invoke(this, axisValue);
                     }
                 }
