@@ -232,13 +232,13 @@ namespace PrileVik.V1.Infra
         /// </summary>
         private void UpdatePort(bool refresh = false)
         {
-            Dictionary<string, AudioConnectionConfigDTO> plist = DeviceConnectionAudio.GetConnectionsDic(refresh);
+            Dictionary<string, AudioConnectionConfigDTO> connectionsDic = DeviceConnectionAudio.GetConnectionsDic(refresh);
             connection.Port = null;
             if (Config?.Connection?.Guid != null)
             {
-                if (plist.ContainsKey(Config?.Connection?.Guid))
+                if (connectionsDic.ContainsKey(Config?.Connection?.Guid))
                 {
-                    int port = plist[Config.Connection.Guid].Id;
+                    int port = connectionsDic[Config.Connection.Guid].Id;
                     connection.Port = port.ToString();
                 }
             }
