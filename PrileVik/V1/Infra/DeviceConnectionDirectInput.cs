@@ -144,10 +144,10 @@ namespace PrileVik.V1.Infra
                 {
                     joystick.Poll();
                     joyUpdate = joystick.GetBufferedData();
-                    foreach (var Data in joyUpdate)
+                    foreach (var update in joyUpdate)
                     {
-                        DirectInputDataDTO responseDTO = new DirectInputDataDTO() { Offset = Data.RawOffset, Value = Data.Value };
-                        DataChanged?.Invoke(this, responseDTO);
+                        DirectInputDataDTO data = new DirectInputDataDTO() { Offset = update.RawOffset, Value = update.Value };
+                        DataChanged?.Invoke(this, data);
                     }
                 }
                 catch (Exception ex)
