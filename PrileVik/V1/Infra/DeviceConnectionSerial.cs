@@ -240,14 +240,14 @@ namespace PrileVik.V1.Infra
                 if (DeviceIDs != null)
                 {
                     bool founded = false;
-                    foreach (UsbDeviceIdsDTO usbs in DeviceIDs)
+                    foreach (UsbDeviceIdsDTO ids in DeviceIDs)
                     {
                         try
                         {
                             // Ports from the GetPortNames fallback have null Vid and Pid.
                             // Convert.ToInt32 turns null into 0, so they match only an entry whose
                             // Vid and Pid are both 0.
-                            if (Convert.ToInt32(p.Vid, 16) == usbs.Vid && Convert.ToInt32(p.Pid, 16) == usbs.Pid)
+                            if (Convert.ToInt32(p.Vid, 16) == ids.Vid && Convert.ToInt32(p.Pid, 16) == ids.Pid)
                             {
                                 if (serial.IsOpen)
                                 {
