@@ -6,6 +6,6 @@ namespace PrileVik.Modules.Crypt
     public interface IEncDec
     {
         byte[] Encrypt(byte[] clearData);
-        byte[] Decrypt(byte[] clearData);
+        byte[] Decrypt(byte[] encryptedData);
     }
 }
