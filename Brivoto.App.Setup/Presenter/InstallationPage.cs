@@ -160,7 +160,7 @@ namespace Brivoto.App.Setup.Presenter
         /// Writes a .lnk through the shell link COM object, with the target's folder as the working
         /// directory. Targets here always contain a folder, so DirectoryName is not null.
         /// </summary>
-        private static void CreateShortcut(string shortcutPath, string shortcutName, string target, string descr)
+        private static void CreateShortcut(string shortcutFolder, string shortcutName, string target, string descr)
         {
             var link = (IShellLink)new ShellLink();
 
@@ -170,7 +170,7 @@ namespace Brivoto.App.Setup.Presenter
             link.SetWorkingDirectory(file.DirectoryName!);
 
             IPersistFile persist = (IPersistFile)link;
-            var path = Path.Combine(shortcutPath, shortcutName + ".lnk");
+            var path = Path.Combine(shortcutFolder, shortcutName + ".lnk");
             persist.Save(path, false);
         }
 
