@@ -1,5 +1,3 @@
-using PrileVik.Modules.Crypt;
-
 namespace PrileVik.Modules.Decoder
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using PrileVik.Modules.FirmwareUpdate;
 using System;
 using System.ComponentModel;
 

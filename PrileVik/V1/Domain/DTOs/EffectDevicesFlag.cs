@@ -1,8 +1,3 @@
-using PrileVik.Modules.Serializer;
-
-using PrileVik.V1.Domain.Enums;
-using PrileVik.V1.Infra;
-
 namespace PrileVik.V1.Domain.DTOs
 {
     /// <summary>

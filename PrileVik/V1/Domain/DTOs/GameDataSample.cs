@@ -1,4 +1,3 @@
-using PrileVik.V1.Domain.Enums;
 using System.Runtime.InteropServices;
 
 namespace PrileVik.V1.Domain.DTOs

@@ -1,5 +1,3 @@
-using PrileVik.V1.Domain.Enums;
-using PrileVik.V1.Infra;
 using System;
 
 namespace PrileVik.V1.Domain.Interfaces
