@@ -52,9 +52,9 @@ namespace PrileVik.Modules.Comm
             this.decoder = decoder;
             this.devices = devices;
             // Timeout
-            this.serial.ReadTimeout = 1000;
             // A read that gets no byte within 1000 ms throws, and SendRequest then returns
             // default.
+            this.serial.ReadTimeout = 1000;
             this.serial.WriteTimeout = 500;
             this.serial.BaudRate = 115200;
             // DTR is raised so the device sees the host as connected.

@@ -30,14 +30,14 @@ namespace PrileVik.V1.Domain.DTOs
         RepeatSeat = 128,
     }
 
+    /// <summary>
+    /// Each value is the device count minus one.
+    /// </summary>
     public enum EffectDevicesFlagType
     {
         OneDevice = 0,
         TwoDevices = 1,
         ThreeDevices = 2,
-        /// <summary>
-        /// Each value is the device count minus one.
-        /// </summary>
         FourDevicess = 3
     }
 

@@ -10,11 +10,11 @@ namespace PrileVik.V1.Domain.Interfaces
     /*
      * Interface base de todo efeito utilizado pelos jogos
      * */
+    /// <summary>
+    /// Effect driven by game data and played out on its devices.
+    /// </summary>
     public interface IEffect
     {
-        /// <summary>
-        /// Effect driven by game data and played out on its devices.
-        /// </summary>
         CommunicationStatus Communication { get; set; }
 
         EffectConfigDTO Config { get; set; }
