@@ -1,8 +1,3 @@
-using PrileVik.Modules.Serializer;
-
-using PrileVik.V1.Domain.Enums;
-using PrileVik.V1.Infra;
-
 namespace PrileVik.V1.Domain.DTOs
 {
     /// <summary>
@@ -35,14 +30,14 @@ namespace PrileVik.V1.Domain.DTOs
         RepeatSeat = 128,
     }
 
+    /// <summary>
+    /// Each value is the device count minus one.
+    /// </summary>
     public enum EffectDevicesFlagType
     {
         OneDevice = 0,
         TwoDevices = 1,
         ThreeDevices = 2,
-        /// <summary>
-        /// Each value is the device count minus one.
-        /// </summary>
         FourDevicess = 3
     }
 
