@@ -183,7 +183,7 @@ namespace SimRaceTool.Desktop.ViewModels
                         var wheelConfigData = new WheelConfigData();
                         // Only this wheel product gets RPM lighting presets; other products keep
                         // WheelConfigData's own values.
-                        if (product == 41225)
+                        if (product == 0xA109)
                         {
                             // Ten thresholds from 10 to 100 in steps of 10, matched one-to-one
                             // with the ten colours below.
