@@ -347,17 +347,17 @@ namespace SimRaceTool.Desktop.ViewModels
                     if (motorModel == null || wheelModel == null || pedalsModel == null)
                         return 1;
 
-                    MotorConfigData motorConfigData2 = new();
-                    motorConfigData2.Unpack(motorModel.Value);
-                    WheelConfigData wheelConfigData2 = new();
-                    wheelConfigData2.Unpack(wheelModel.Value);
-                    PedalsConfigData pedalsConfigData2 = new();
-                    pedalsConfigData2.Unpack(pedalsModel.Value);
+                    MotorConfigData motorData = new();
+                    motorData.Unpack(motorModel.Value);
+                    WheelConfigData wheelData = new();
+                    wheelData.Unpack(wheelModel.Value);
+                    PedalsConfigData pedalsData = new();
+                    pedalsData.Unpack(pedalsModel.Value);
                     // The pedals go last and get the curves and the wheel's paddle settings in a
                     // single write.
-                    WriteMotorData(motorConfigData2);
-                    WriteWheelData(wheelConfigData2);
-                    WritePedalsData(wheelConfigData2, pedalsConfigData2);
+                    WriteMotorData(motorData);
+                    WriteWheelData(wheelData);
+                    WritePedalsData(wheelData, pedalsData);
                     break;
                 default:
                     break;
