@@ -13,9 +13,9 @@ namespace SimRaceTool.Desktop.Data
         /// <summary>
         /// Matches only rows where all three PIDs are equal to the given ones.
         /// </summary>
-        public List<ComboConfigModel> GetAll(int m_pid, int w_pid, int p_pid)
+        public List<ComboConfigModel> GetAll(int motorPid, int wheelPid, int pedalsPid)
         {
-            return Db.Queryable<ComboConfigModel>().Where(it => it.MotorPid == m_pid && it.WheelPid == w_pid && it.PedalsPid == p_pid).ToList();
+            return Db.Queryable<ComboConfigModel>().Where(it => it.MotorPid == motorPid && it.WheelPid == wheelPid && it.PedalsPid == pedalsPid).ToList();
         }
 
         public List<ComboConfigModel> GetAll(string name)
