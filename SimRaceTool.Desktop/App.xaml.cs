@@ -58,8 +58,8 @@ namespace SimRaceTool.Desktop
         static System.Threading.Mutex mutex;
         protected override void OnStartup(StartupEventArgs e)
         {
-            mutex = new Mutex(true, "71684fbe-38e3-4680-8108-eb5e767ff146", out bool ret);
-            if (!ret)
+            mutex = new Mutex(true, "71684fbe-38e3-4680-8108-eb5e767ff146", out bool createdNew);
+            if (!createdNew)
             {
                 BringExistingInstanceToFront();
                 Environment.Exit(0);
