@@ -118,8 +118,8 @@ namespace SimRaceTool.Desktop
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
-            string currDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string cacheDir = Path.Combine(currDir, "SimRaceTool", "UpdateTemp");
+            string appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string cacheDir = Path.Combine(appDataDir, "SimRaceTool", "UpdateTemp");
             if (Directory.Exists(cacheDir))
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update.exe"));
