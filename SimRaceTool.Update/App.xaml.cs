@@ -27,14 +27,14 @@ namespace SimRaceTool.Update
             {
             } while (Process.GetProcessesByName("SimRaceTool").Length != 0);
             string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SimRaceTool", "UpdateTemp");
-            if (Directory.Exists(temp))
+            string updateDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SimRaceTool", "UpdateTemp");
+            if (Directory.Exists(updateDir))
             {
-                CopyFiles(temp, baseDirectory);
+                CopyFiles(updateDir, baseDirectory);
                 // A failed copy keeps the new files, so the next exit of the app runs the update again.
                 if (!copyFailed)
                 {
-                    Directory.Delete(temp, true);
+                    Directory.Delete(updateDir, true);
                 }
             }
 
