@@ -50,10 +50,10 @@ namespace SimRaceTool.Update
 
         private static void KillProcess(string name)
         {
-            Process? p = Process.GetProcesses().FirstOrDefault(o => o.ProcessName.ToUpper().Equals(name.ToUpper()));
-            if (p != null)
+            Process? process = Process.GetProcesses().FirstOrDefault(o => o.ProcessName.ToUpper().Equals(name.ToUpper()));
+            if (process != null)
             {
-                p.Kill();
+                process.Kill();
             }
         }
 
