@@ -15,8 +15,7 @@ internal class LogUtil
         {
             Directory.CreateDirectory(rootPath);
         }
-        DateTime dt = DateTime.Now;
-        string filePath = $@"{rootPath}\error_{dt:yyyyMMdd}.log";
+        string filePath = $@"{rootPath}\error_{DateTime.Now:yyyyMMdd}.log";
 
         string content = "\r\n----------------------" + DateTime.Now + " --------------------------\r\n" + ex.Message + "\r\n" +
                          ex.InnerException + "\r\n" + ex.StackTrace + "\r\n" +
