@@ -31,9 +31,9 @@ internal class DR2DataReceiver : GameDataReceiver
             // SetDeviceDefines too, but receiving still starts.
             string path = Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + @"\My Games\DiRT Rally 2.0\hardwaresettings\hardware_settings_config.xml";
             XElement xml = XDocument.Load(path).Root;
-            XElement e = xml?.Element("motion_platform")?.Element("udp");
-            e?.SetAttributeValue("enabled", true);
-            e?.SetAttributeValue("extradata", 3);
+            XElement udp = xml?.Element("motion_platform")?.Element("udp");
+            udp?.SetAttributeValue("enabled", true);
+            udp?.SetAttributeValue("extradata", 3);
             xml?.Save(path);
             SetDeviceDefines();
         }
