@@ -82,8 +82,8 @@ internal class DR2DataReceiver : GameDataReceiver
     {
         string path = Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Valve\Steam", "SteamPath", null) as string + @"\steamapps\common\DiRT Rally 2.0\input\devices\device_defines.xml";
         XElement xml = XDocument.Load(path).Root;
-        var ds = xml?.Elements("device");
-        if (ds == null) return;
+        var devices = xml?.Elements("device");
+        if (devices == null) return;
         // A missing ID becomes 0. No name matches vendor 0, so no entry is added.
         int pid = DeviceManager.Instance.GetMotorProductId().GetValueOrDefault();
         int vid = DeviceManager.Instance.GetMotorVendorId().GetValueOrDefault();
@@ -92,7 +92,7 @@ internal class DR2DataReceiver : GameDataReceiver
         // "{400D36E6-0000-0000-0000-504944564944}".
         string id = $"{{{pid:X4}{vid:X4}-0000-0000-0000-504944564944}}";
         // The match ignores case, so repeated runs never add the same device twice.
-        bool dup = ds.Any(x => string.Equals((string)x.Attribute("id"), id, StringComparison.OrdinalIgnoreCase));
+        bool dup = devices.Any(device => string.Equals((string)device.Attribute("id"), id, StringComparison.OrdinalIgnoreCase));
         if (dup || string.IsNullOrEmpty(name)) return;
         xml?.Add(new XElement("device", new XAttribute("id", id), new XAttribute("name", name), new XAttribute("priority", "100"), new XAttribute("type", "wheel")));
         xml?.Save(path);
