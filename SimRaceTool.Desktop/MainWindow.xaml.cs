@@ -162,7 +162,7 @@ namespace SimRaceTool.Desktop
             base.OnSourceInitialized(e);
             DatabaseHelper.InitializeDatabase();
             HwndSource hwndSource = HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle);
-            hwndSource.AddHook(new HwndSourceHook(WndProc));
+            hwndSource.AddHook(WndProc);
             List<DeviceFilter> filters = new List<DeviceFilter>()
             {
                 new DeviceFilter { VID = 14054, PID = 16399 },
