@@ -28,7 +28,7 @@ namespace SimRaceTool.Desktop
             InitNotifyIcon();
             AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((o, e) =>
             {
-                if (e.OriginalSource is Button b && b.Name.Equals("MaximizeButton"))
+                if (e.OriginalSource is Button button && button.Name.Equals("MaximizeButton"))
                 {
                     Maximize();
                 }
