@@ -225,15 +225,15 @@ namespace SimRaceTool.Desktop
         }
         private void OnSizeChanged(double ratio)
         {
-            double v = 50 * ratio;
-            WindowBorder.Margin = new Thickness(v);
-            if (WindowBorder.Effect is DropShadowEffect dr)
+            double margin = 50 * ratio;
+            WindowBorder.Margin = new Thickness(margin);
+            if (WindowBorder.Effect is DropShadowEffect shadow)
             {
-                dr.BlurRadius = 40 * ratio;
+                shadow.BlurRadius = 40 * ratio;
             }
             if (Content.Clip is RectangleGeometry rect)
             {
-                rect.Rect = new Rect(0, 0, Width - v * 2, Height - v * 2);
+                rect.Rect = new Rect(0, 0, Width - margin * 2, Height - margin * 2);
                 rect.RadiusX = 8 * ratio;
                 rect.RadiusY = 8 * ratio;
             }
