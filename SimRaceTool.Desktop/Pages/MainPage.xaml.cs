@@ -42,47 +42,47 @@ namespace SimRaceTool.Desktop.Pages
                 {
                     this.HomeButton.IsChecked = true;
                 }
-                if (e.Content is MotorPage MotorPage)
+                if (e.Content is MotorPage motorPage)
                 {
                     this.MotorButton.IsChecked = true;
-                    MotorPage.DialogController = this;
+                    motorPage.DialogController = this;
                 }
-                if (e.Content is WheelPage WheelPage)
+                if (e.Content is WheelPage wheelPage)
                 {
                     this.WheelButton.IsChecked = true;
-                    WheelPage.DialogController = this;
+                    wheelPage.DialogController = this;
                 }
-                if (e.Content is PedalsPage PedalsPage)
+                if (e.Content is PedalsPage pedalsPage)
                 {
                     this.PedalsButton.IsChecked = true;
-                    PedalsPage.DialogController = this;
+                    pedalsPage.DialogController = this;
                 }
-                if (e.Content is DashboardPage DashboardPage)
+                if (e.Content is DashboardPage dashboardPage)
                 {
                     this.DashboardButton.IsChecked = true;
-                    DashboardPage.DialogController = this;
+                    dashboardPage.DialogController = this;
                 }
-                if (e.Content is SettingsPage SettingsPage)
+                if (e.Content is SettingsPage settingsPage)
                 {
                     this.SettingsButton.IsChecked = true;
-                    SettingsPage.DialogController = this;
+                    settingsPage.DialogController = this;
                 }
-                if (e.Content is ShiftPage ShiftPage)
+                if (e.Content is ShiftPage shiftPage)
                 {
                     this.ShiftButton.IsChecked = true;
-                    ShiftPage.DialogController = this;
+                    shiftPage.DialogController = this;
                 }
-                if (e.Content is HandbrakePage HandbrakePage)
+                if (e.Content is HandbrakePage handbrakePage)
                 {
                     this.HandbrakeButton.IsChecked = true;
-                    HandbrakePage.DialogController = this;
+                    handbrakePage.DialogController = this;
                 }
-                if (e.Content is ConfigCenterPage ConfigPage)
+                if (e.Content is ConfigCenterPage configPage)
                 {
                     this.ConfigButton.IsChecked = true;
                     // This is the navigation service hosting MainPage, not ContentFrame's.
-                    ConfigPage.RootNavigationService = this.NavigationService;
-                    ConfigPage.DialogController = this;
+                    configPage.RootNavigationService = this.NavigationService;
+                    configPage.DialogController = this;
                 }
             };
         }
