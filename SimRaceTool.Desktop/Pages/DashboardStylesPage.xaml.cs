@@ -15,19 +15,19 @@ namespace SimRaceTool.Desktop.Pages
             // DataContext adds another handler.
             DataContextChanged += (o, e) =>
             {
-                if (DataContext is DashboardViewModel ViewModel)
+                if (DataContext is DashboardViewModel viewModel)
                 {
-                    ViewModel.PropertyChanged += (o, e) =>
+                    viewModel.PropertyChanged += (o, e) =>
                     {
                         // The QR code is regenerated on every style change. With no style
                         // selected, the panel is hidden but keeps its old image.
-                        if (e.PropertyName == nameof(ViewModel.SelectedStyle))
+                        if (e.PropertyName == nameof(viewModel.SelectedStyle))
                         {
-                            StyleEmptyText.Visibility = ViewModel.SelectedStyle == null ? Visibility.Visible : Visibility.Collapsed;
-                            QRCodePanel.Visibility = ViewModel.SelectedStyle != null ? Visibility.Visible : Visibility.Collapsed;
-                            if (ViewModel.SelectedStyle != null)
+                            StyleEmptyText.Visibility = viewModel.SelectedStyle == null ? Visibility.Visible : Visibility.Collapsed;
+                            QRCodePanel.Visibility = viewModel.SelectedStyle != null ? Visibility.Visible : Visibility.Collapsed;
+                            if (viewModel.SelectedStyle != null)
                             {
-                                QRCodeImage.Source = QRCodeHelper.GenerateQRCode(ViewModel.GetDashboardUrl());
+                                QRCodeImage.Source = QRCodeHelper.GenerateQRCode(viewModel.GetDashboardUrl());
                             }
                         }
                     };
