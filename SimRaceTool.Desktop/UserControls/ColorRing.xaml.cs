@@ -106,10 +106,10 @@ public partial class ColorRing : UserControl
         // Atan2 measures from the +X axis and turns clockwise because screen Y points down. Adding
         // 90 puts hue 0 at the top: straight above the centre gives -90 + 90 = 0, and to the right
         // gives 0 + 90 = 90.
-        var t = Math.Atan2(my, mx) * 180 / Math.PI;
-        t += 90;
+        var angle = Math.Atan2(my, mx) * 180 / Math.PI;
+        angle += 90;
         // Adding 360 before the modulo folds the -90..270 range into 0..360.
-        H = (t + 360) % 360;
+        H = (angle + 360) % 360;
         Color = new HSVColor(H, S, V);
     }
     private void UpdateOutside()
@@ -119,8 +119,8 @@ public partial class ColorRing : UserControl
         // Inset 12 px from the smaller half-size so the thumb sits on the ring.
         var R = Math.Min(CenterX, CenterY) - 12;
         // Reverses the +90 offset from MoveOutsideThumb.
-        var T = (H - 90) * Math.PI / 180;
-        var thumbCenter = new Point(CenterX + R * Math.Cos(T), CenterY + R * Math.Sin(T));
+        var angle = (H - 90) * Math.PI / 180;
+        var thumbCenter = new Point(CenterX + R * Math.Cos(angle), CenterY + R * Math.Sin(angle));
         var margin = OutsideThumb.Margin;
         margin.Left = thumbCenter.X - OutsideThumb.ActualWidth / 2;
         margin.Top = thumbCenter.Y - OutsideThumb.ActualHeight / 2;
@@ -146,10 +146,10 @@ public partial class ColorRing : UserControl
         InsideThumb.Background = new SolidColorBrush(ColorUtils.HSVToRGB(H, S, V));
 
         // The thumb margin is relative to this control, so the square's offset inside it is added.
-        var t = InsideRect.TranslatePoint(new Point(), this);
+        var offset = InsideRect.TranslatePoint(new Point(), this);
         var margin = InsideThumb.Margin;
-        margin.Left = t.X + InsideRect.ActualWidth * S - InsideThumb.ActualWidth / 2;
-        margin.Top = t.Y + InsideRect.ActualHeight * (1 - V) - InsideThumb.ActualHeight / 2;
+        margin.Left = offset.X + InsideRect.ActualWidth * S - InsideThumb.ActualWidth / 2;
+        margin.Top = offset.Y + InsideRect.ActualHeight * (1 - V) - InsideThumb.ActualHeight / 2;
         InsideThumb.Margin = margin;
     }
 
