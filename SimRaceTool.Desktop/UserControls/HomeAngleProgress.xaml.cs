@@ -34,9 +34,9 @@ public partial class HomeAngleProgress : UserControl
 
     public void OnMaximumChanged()
     {
-        var v = Maximum / 2;
-        LeftText.Text = $"-{v}°";
-        RightText.Text = $"{v}°";
+        var halfRange = Maximum / 2;
+        LeftText.Text = $"-{halfRange}°";
+        RightText.Text = $"{halfRange}°";
         OnValueChanged();
     }
 
