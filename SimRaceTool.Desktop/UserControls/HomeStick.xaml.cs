@@ -62,19 +62,19 @@ public partial class HomeStick : UserControl
                 return;
             }
             // Longer vectors are scaled to length 1 so corners stay on the circle. X = Y = 0 gives
-            // m ≈ 1.41, scaled by 0.71.
-            var m = Math.Sqrt(Math.Pow(xx, 2) + Math.Pow(yy, 2));
-            var d = m > 1.0 ? 1 / m : 1;
-            xx *= d;
-            yy *= d;
+            // length ≈ 1.41, scaled by 0.71.
+            var length = Math.Sqrt(Math.Pow(xx, 2) + Math.Pow(yy, 2));
+            var scale = length > 1.0 ? 1 / length : 1;
+            xx *= scale;
+            yy *= scale;
             var point = new Point(center.X + xmax * xx, center.Y + ymax * yy);
 
             // Invariant culture keeps '.' as the decimal separator, which path markup requires.
             ValuePath.Data = Geometry.Parse(string.Format(CultureInfo.InvariantCulture, "M{0},{1}L{2},{3}", center.X, center.Y, point.X, point.Y));
             ValuePointer.Margin = new Thickness() { Left = point.X - ValuePointer.ActualWidth / 2, Top = point.Y - ValuePointer.ActualHeight / 2 };
 
-            ValueEllipse.Width = BackgroundPanel.ActualWidth * Math.Min(1, Math.Abs(m));
-            ValueEllipse.Height = BackgroundPanel.ActualHeight * Math.Min(1, Math.Abs(m));
+            ValueEllipse.Width = BackgroundPanel.ActualWidth * Math.Min(1, Math.Abs(length));
+            ValueEllipse.Height = BackgroundPanel.ActualHeight * Math.Min(1, Math.Abs(length));
             ValuePanel.Visibility = Visibility.Visible;
         }
         else
