@@ -253,14 +253,14 @@ namespace SimRaceTool.Desktop.ViewModels {
         }
 
         public void LoadAppVersion() {
-            Utils.HttpHelper.LoadAppVersion((v) => {
-                UpdateInfo.LatestVersion = new Version(v?.Version ?? "0.0.0.0");
+            Utils.HttpHelper.LoadAppVersion((appVersion) => {
+                UpdateInfo.LatestVersion = new Version(appVersion?.Version ?? "0.0.0.0");
                 UpdateInfo.Description = Settings.Default.Language switch {
-                    "zh-CN" => v?.Message ?? "",
-                    "pt-PT" => v?.MessagePt ?? "",
-                    "pl-PL" => v?.MessagePl ?? "",
-                    "ru" => v?.MessageRu ?? "",
-                    _ => v?.MessageEn ?? "",
+                    "zh-CN" => appVersion?.Message ?? "",
+                    "pt-PT" => appVersion?.MessagePt ?? "",
+                    "pl-PL" => appVersion?.MessagePl ?? "",
+                    "ru" => appVersion?.MessageRu ?? "",
+                    _ => appVersion?.MessageEn ?? "",
                 };
                 RaisePropertyChanged(nameof(NewVersionText));
             });
