@@ -66,8 +66,8 @@ namespace SimRaceTool.Desktop.ViewModels {
             get { return _MotorVersion; }
             set {
                 SetProperty(ref _MotorVersion, value, () => {
-                    DeviceManager.Instance.CheckMotorUpdate((res) => {
-                        IsMotorUpgradable = res;
+                    DeviceManager.Instance.CheckMotorUpdate((upgradable) => {
+                        IsMotorUpgradable = upgradable;
                     });
                 });
             }
@@ -77,8 +77,8 @@ namespace SimRaceTool.Desktop.ViewModels {
             get { return _WheelVersion; }
             set {
                 SetProperty(ref _WheelVersion, value, () => {
-                    DeviceManager.Instance.CheckWheelUpdate((res) => {
-                        IsWheelUpgradable = res;
+                    DeviceManager.Instance.CheckWheelUpdate((upgradable) => {
+                        IsWheelUpgradable = upgradable;
                     });
                 });
             }
