@@ -629,16 +629,16 @@ namespace SimRaceTool.Desktop.ViewModels
                 DpadButtons[3] = (data.Dpad == 6 || data.Dpad == 7 || data.Dpad == 8) || dpad_lb || ht3;
                 foreach (var button in Buttons)
                 {
-                    data.Buttons.TryGetValue(button.Button, out bool v);
-                    button.IsPressed = v;
+                    data.Buttons.TryGetValue(button.Button, out bool pressed);
+                    button.IsPressed = pressed;
                 }
                 bool isSelected = false;
                 // The loop has no break, so if several gear buttons are pressed, the last one in
                 // GearSequence wins.
                 for (int i = 0; i < GearSequence.Length; i++)
                 {
-                    data.Buttons.TryGetValue(GearSequence[i], out bool v);
-                    if (v)
+                    data.Buttons.TryGetValue(GearSequence[i], out bool pressed);
+                    if (pressed)
                     {
                         Gear = i + 1;
                         isSelected = true;
