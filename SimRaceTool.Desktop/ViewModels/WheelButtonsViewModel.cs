@@ -258,8 +258,8 @@ namespace SimRaceTool.Desktop.ViewModels
                     // colour.
                     if (item != null && item.Id < data.Colors.Count)
                     {
-                        var c = data.Colors[item.Id];
-                        item.Color = Color.FromRgb(c.R, c.G, c.B);
+                        var color = data.Colors[item.Id];
+                        item.Color = Color.FromRgb(color.R, color.G, color.B);
                     }
                 }
             }
@@ -281,12 +281,12 @@ namespace SimRaceTool.Desktop.ViewModels
 					var item = Buttons[i];
 					if (item != null)
 					{
-						var c = item.Color;
+						var color = item.Color;
 						if (item.Id < data.Colors.Count)
 						{
 							// Alpha is not carried over; FromArgb with three components gives an
 							// opaque colour.
-							data.Colors[item.Id] = System.Drawing.Color.FromArgb(c.R, c.G, c.B);
+							data.Colors[item.Id] = System.Drawing.Color.FromArgb(color.R, color.G, color.B);
 						}
 					}
 				}
