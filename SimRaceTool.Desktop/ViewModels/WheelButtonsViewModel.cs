@@ -103,13 +103,13 @@ namespace SimRaceTool.Desktop.ViewModels
 
         public WheelButtonsViewModel()
         {
-            PresetsCommand = new((ListBoxItem o) =>
+            PresetsCommand = new((ListBoxItem container) =>
             {
                 // The container may not belong to any ItemsControl, and then the click is ignored.
-                var list = ItemsControl.ItemsControlFromItemContainer(o);
+                var list = ItemsControl.ItemsControlFromItemContainer(container);
                 if (list != null)
                 {
-                    var idx = list.ItemContainerGenerator.IndexFromContainer(o);
+                    var idx = list.ItemContainerGenerator.IndexFromContainer(container);
                     var color = (Color)ColorConverter.ConvertFromString(Presets[idx]);
                     HSV = new(ColorUtils.RGBToHSV(color));
                     // Choosing a preset writes every button colour and the brightness to the
@@ -117,12 +117,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     SaveButtonLighting();
                 }
             });
-            InsertCommand = new((ListBoxItem o) =>
+            InsertCommand = new((ListBoxItem container) =>
             {
-                var list = ItemsControl.ItemsControlFromItemContainer(o);
+                var list = ItemsControl.ItemsControlFromItemContainer(container);
                 if (list != null)
                 {
-                    var idx = list.ItemContainerGenerator.IndexFromContainer(o);
+                    var idx = list.ItemContainerGenerator.IndexFromContainer(container);
                     if (CurrentItem != null)
                     {
                         // Inserts at the clicked slot and keeps at most ten presets. With ten
@@ -135,12 +135,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     }
                 }
             });
-            RemoveCommand = new((ListBoxItem o) =>
+            RemoveCommand = new((ListBoxItem container) =>
             {
-                var list = ItemsControl.ItemsControlFromItemContainer(o);
+                var list = ItemsControl.ItemsControlFromItemContainer(container);
                 if (list != null)
                 {
-                    var idx = list.ItemContainerGenerator.IndexFromContainer(o);
+                    var idx = list.ItemContainerGenerator.IndexFromContainer(container);
                     Presets.RemoveAt(idx);
                     // Refills with a single empty entry while below ten. The Contains check stops
                     // a second one being added.

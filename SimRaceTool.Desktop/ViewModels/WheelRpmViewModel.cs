@@ -50,12 +50,12 @@ namespace SimRaceTool.Desktop.ViewModels
 
         public WheelRpmViewModel()
         {
-            PresetsCommand = new(o =>
+            PresetsCommand = new(container =>
             {
-                ItemsControl? items = ItemsControl.ItemsControlFromItemContainer(o);
+                ItemsControl? items = ItemsControl.ItemsControlFromItemContainer(container);
                 if (items != null)
                 {
-                    var index = items.ItemContainerGenerator.IndexFromContainer(o);
+                    var index = items.ItemContainerGenerator.IndexFromContainer(container);
                     var color = (Color)ColorConverter.ConvertFromString(Presets[index]);
                     // HSV is assigned first so the preset colour is already in the current lamp
                     // when SaveLightingData sends the lamps to the device.
@@ -63,12 +63,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     SaveLightingData();
                 }
             });
-            InsertCommand = new(o =>
+            InsertCommand = new(container =>
             {
-                ItemsControl? items = ItemsControl.ItemsControlFromItemContainer(o);
+                ItemsControl? items = ItemsControl.ItemsControlFromItemContainer(container);
                 if (items != null)
                 {
-                    var index = items.ItemContainerGenerator.IndexFromContainer(o);
+                    var index = items.ItemContainerGenerator.IndexFromContainer(container);
                     if (CurrentLamp != null)
                     {
                         // Inserts before the clicked entry and caps the list at ten. Example: ten
@@ -83,12 +83,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     }
                 }
             });
-            RemoveCommand = new(o =>
+            RemoveCommand = new(container =>
             {
-                ItemsControl? items = ItemsControl.ItemsControlFromItemContainer(o);
+                ItemsControl? items = ItemsControl.ItemsControlFromItemContainer(container);
                 if (items != null)
                 {
-                    var index = items.ItemContainerGenerator.IndexFromContainer(o);
+                    var index = items.ItemContainerGenerator.IndexFromContainer(container);
                     Presets.RemoveAt(index);
                     // Keeps a single empty entry at the end while fewer than ten remain. Contains
                     // stops a second one being added.
