@@ -96,7 +96,7 @@ namespace SimRaceTool.Desktop.Pages
 				if (result == 1)
 				{
 					success = false;
-					ResultImage.Source = new BitmapImage(new System.Uri($"/Assets/firmware_update_fail.png", System.UriKind.Relative));
+					ResultImage.Source = new BitmapImage(new System.Uri("/Assets/firmware_update_fail.png", System.UriKind.Relative));
 					ResultText.Text = Properties.Resources.app_update_fail;
 					RebootButton.Content = Properties.Resources.app_update_retry;
 				}
