@@ -67,13 +67,13 @@ namespace SimRaceTool.Desktop.Device
                     {
                         for (int i = 0; i < 8; i++)
                         {
-                            var key = (j - 1) * 8 + i;
+                            var button = (j - 1) * 8 + i;
                             // This guard skips bits past the end of Buttons if it holds fewer than
                             // 16 entries.
-                            if (key < Input.Buttons.Length)
+                            if (button < Input.Buttons.Length)
                             {
-                                bool keyon = (buff[j] & (1 << i)) != 0;
-                                Input.Buttons[key] = keyon;
+                                bool pressed = (buff[j] & (1 << i)) != 0;
+                                Input.Buttons[button] = pressed;
                             }
                         }
                     }
