@@ -648,10 +648,10 @@ namespace SimRaceTool.Desktop.ViewModels
                 {
                     Gear = 0;
                 }
-                var hb = DeviceManager.Instance.GetHandbrakeData();
+                var handbrake = DeviceManager.Instance.GetHandbrakeData();
                 // In handbrake mode 2 the value comes from a button and is 0 or 100. In mode 1,
                 // SetPedalsInput sets it from the analog reading instead.
-                if (hb?.Mode == 2)
+                if (handbrake?.Mode == 2)
                 {
                     data.Buttons.TryGetValue(InputButton.HANDBRAKE, out bool handbrakePressed);
                     Handbrake = handbrakePressed ? 100 : 0;
@@ -669,8 +669,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 Throttle = (int)(data.Throttle * 100f / 65535);
                 Brake = (int)(data.Brake * 100f / 65535);
                 Clutch = (int)(data.Clutch * 100f / 65535);
-                var hb = DeviceManager.Instance.GetHandbrakeData();
-                if (hb?.Mode == 1)
+                var handbrake = DeviceManager.Instance.GetHandbrakeData();
+                if (handbrake?.Mode == 1)
                 {
                     // A truncated percent like the pedals and the USB handbrake: 32768 gives 50.
                     Handbrake = (int)(data.Handbrake * 100f / 65535);
