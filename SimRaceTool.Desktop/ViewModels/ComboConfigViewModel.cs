@@ -223,9 +223,9 @@ namespace SimRaceTool.Desktop.ViewModels
                 throw new ArgumentNullException(nameof(propertyName));
             // Returns a copy, so callers cannot change the stored list.
             List<string> result = [];
-            if (_Errors.TryGetValue(propertyName, out var value))
+            if (_Errors.TryGetValue(propertyName, out var errors))
             {
-                foreach (var error in value)
+                foreach (var error in errors)
                     result.Add(error);
             }
             return result;
