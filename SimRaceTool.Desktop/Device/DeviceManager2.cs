@@ -148,9 +148,9 @@ namespace SimRaceTool.Desktop.Device
 
             // Each report replaces InputData with a new reference, so every report raises a
             // change.
-            SimApi.DeviceInput += (o) =>
+            SimApi.DeviceInput += (input) =>
             {
-                InputData = o;
+                InputData = input;
             };
 
             // Elapsed fires on a thread-pool thread, so the state reads and change notifications
