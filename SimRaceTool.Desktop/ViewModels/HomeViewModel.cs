@@ -629,16 +629,16 @@ namespace SimRaceTool.Desktop.ViewModels
                 DpadButtons[3] = (data.Dpad == 6 || data.Dpad == 7 || data.Dpad == 8) || dpad_lb || ht3;
                 foreach (var button in Buttons)
                 {
-                    data.Buttons.TryGetValue(button.Button, out bool v);
-                    button.IsPressed = v;
+                    data.Buttons.TryGetValue(button.Button, out bool pressed);
+                    button.IsPressed = pressed;
                 }
                 bool isSelected = false;
                 // The loop has no break, so if several gear buttons are pressed, the last one in
                 // GearSequence wins.
                 for (int i = 0; i < GearSequence.Length; i++)
                 {
-                    data.Buttons.TryGetValue(GearSequence[i], out bool v);
-                    if (v)
+                    data.Buttons.TryGetValue(GearSequence[i], out bool pressed);
+                    if (pressed)
                     {
                         Gear = i + 1;
                         isSelected = true;
@@ -648,10 +648,10 @@ namespace SimRaceTool.Desktop.ViewModels
                 {
                     Gear = 0;
                 }
-                var hb = DeviceManager.Instance.GetHandbrakeData();
+                var handbrake = DeviceManager.Instance.GetHandbrakeData();
                 // In handbrake mode 2 the value comes from a button and is 0 or 100. In mode 1,
                 // SetPedalsInput sets it from the analog reading instead.
-                if (hb?.Mode == 2)
+                if (handbrake?.Mode == 2)
                 {
                     data.Buttons.TryGetValue(InputButton.HANDBRAKE, out bool handbrakePressed);
                     Handbrake = handbrakePressed ? 100 : 0;
@@ -669,8 +669,8 @@ namespace SimRaceTool.Desktop.ViewModels
                 Throttle = (int)(data.Throttle * 100f / 65535);
                 Brake = (int)(data.Brake * 100f / 65535);
                 Clutch = (int)(data.Clutch * 100f / 65535);
-                var hb = DeviceManager.Instance.GetHandbrakeData();
-                if (hb?.Mode == 1)
+                var handbrake = DeviceManager.Instance.GetHandbrakeData();
+                if (handbrake?.Mode == 1)
                 {
                     // A truncated percent like the pedals and the USB handbrake: 32768 gives 50.
                     Handbrake = (int)(data.Handbrake * 100f / 65535);

@@ -103,13 +103,13 @@ namespace SimRaceTool.Desktop.ViewModels
 
         public WheelButtonsViewModel()
         {
-            PresetsCommand = new((ListBoxItem o) =>
+            PresetsCommand = new((ListBoxItem container) =>
             {
                 // The container may not belong to any ItemsControl, and then the click is ignored.
-                var list = ItemsControl.ItemsControlFromItemContainer(o);
+                var list = ItemsControl.ItemsControlFromItemContainer(container);
                 if (list != null)
                 {
-                    var idx = list.ItemContainerGenerator.IndexFromContainer(o);
+                    var idx = list.ItemContainerGenerator.IndexFromContainer(container);
                     var color = (Color)ColorConverter.ConvertFromString(Presets[idx]);
                     HSV = new(ColorUtils.RGBToHSV(color));
                     // Choosing a preset writes every button colour and the brightness to the
@@ -117,12 +117,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     SaveButtonLighting();
                 }
             });
-            InsertCommand = new((ListBoxItem o) =>
+            InsertCommand = new((ListBoxItem container) =>
             {
-                var list = ItemsControl.ItemsControlFromItemContainer(o);
+                var list = ItemsControl.ItemsControlFromItemContainer(container);
                 if (list != null)
                 {
-                    var idx = list.ItemContainerGenerator.IndexFromContainer(o);
+                    var idx = list.ItemContainerGenerator.IndexFromContainer(container);
                     if (CurrentItem != null)
                     {
                         // Inserts at the clicked slot and keeps at most ten presets. With ten
@@ -135,12 +135,12 @@ namespace SimRaceTool.Desktop.ViewModels
                     }
                 }
             });
-            RemoveCommand = new((ListBoxItem o) =>
+            RemoveCommand = new((ListBoxItem container) =>
             {
-                var list = ItemsControl.ItemsControlFromItemContainer(o);
+                var list = ItemsControl.ItemsControlFromItemContainer(container);
                 if (list != null)
                 {
-                    var idx = list.ItemContainerGenerator.IndexFromContainer(o);
+                    var idx = list.ItemContainerGenerator.IndexFromContainer(container);
                     Presets.RemoveAt(idx);
                     // Refills with a single empty entry while below ten. The Contains check stops
                     // a second one being added.
@@ -258,8 +258,8 @@ namespace SimRaceTool.Desktop.ViewModels
                     // colour.
                     if (item != null && item.Id < data.Colors.Count)
                     {
-                        var c = data.Colors[item.Id];
-                        item.Color = Color.FromRgb(c.R, c.G, c.B);
+                        var color = data.Colors[item.Id];
+                        item.Color = Color.FromRgb(color.R, color.G, color.B);
                     }
                 }
             }
@@ -281,12 +281,12 @@ namespace SimRaceTool.Desktop.ViewModels
 					var item = Buttons[i];
 					if (item != null)
 					{
-						var c = item.Color;
+						var color = item.Color;
 						if (item.Id < data.Colors.Count)
 						{
 							// Alpha is not carried over; FromArgb with three components gives an
 							// opaque colour.
-							data.Colors[item.Id] = System.Drawing.Color.FromArgb(c.R, c.G, c.B);
+							data.Colors[item.Id] = System.Drawing.Color.FromArgb(color.R, color.G, color.B);
 						}
 					}
 				}
